@@ -1,0 +1,11 @@
+namespace IxreVex.Client.Infrastructure.Interfaces;
+
+public interface IEncodedFileService
+{
+    T Read<T>(string folderPath, string fileName);
+
+    void Save<T>(string folderPath, string fileName, T content);
+
+    void Delete(string folderPath, string fileName);
+
+}

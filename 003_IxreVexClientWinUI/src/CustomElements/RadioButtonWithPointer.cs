@@ -1,0 +1,32 @@
+using Microsoft.UI.Input;
+using Microsoft.UI.Xaml.Controls;
+using Microsoft.UI.Xaml.Input;
+
+namespace IxreVex.Client.WinUI.CustomElements
+{
+    /// <summary>
+    /// RadioButton that shows a hand cursor while the pointer is over it.
+    /// </summary>
+    public class RadioButtonWithPointer : RadioButton
+    {
+        public RadioButtonWithPointer()
+        {
+            // Exit always sets the arrow cursor, replacing any custom cursor that was in use
+            // before entry.
+            PointerEntered += OnPointerEntered;
+            PointerExited += OnPointerExited;
+        }
+
+        private void OnPointerEntered(object sender, PointerRoutedEventArgs e)
+        {
+            // Change the cursor to a hand when the pointer enters the element
+            ProtectedCursor = InputSystemCursor.Create(InputSystemCursorShape.Hand);
+        }
+
+        private void OnPointerExited(object sender, PointerRoutedEventArgs e)
+        {
+            // Return to the default cursor when the pointer exits the element
+            ProtectedCursor = InputSystemCursor.Create(InputSystemCursorShape.Arrow);
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace IxreVex.Client.WinUI.Models
+{
+    /// <summary>
+    /// Holds no members; present only as a named type.
+    /// </summary>
+    public class NotificationCollection
+    {
+    }
+}

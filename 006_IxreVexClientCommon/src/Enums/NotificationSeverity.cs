@@ -1,0 +1,9 @@
+namespace IxreVex.Client.Common.Enums;
+/// <summary>
+/// Normal is the zero value.
+/// </summary>
+public enum NotificationSeverity
+{
+    Normal,
+    Critical,
+}
