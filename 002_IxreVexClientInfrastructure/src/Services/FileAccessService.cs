@@ -1,5 +1,6 @@
 using Microsoft.Extensions.Logging;
 using IxreVex.Client.Common.Interfaces;
+using IxreVex.Client.Infrastructure.Interfaces;
 using IxreVex.Client.Common.Models.DTOs;
 using System.IO;
 using System.Threading.Tasks;

@@ -1,5 +1,6 @@
 using System.Net.NetworkInformation;
 using System.Timers;
+using Timer = System.Timers.Timer;
 using IxreVex.Client.Common.Interfaces;
 
 namespace IxreVex.Client.Common.Services;
