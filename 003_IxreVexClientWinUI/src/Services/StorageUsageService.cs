@@ -130,7 +130,7 @@ public class StorageUsageService : IStorageUsageService
     /// Gets the current storage usage
     /// </summary>
     /// <returns>A tuple containing the total size and total size on disk</returns>
-    public async Task<(long totalSize, long totalSizeOnDisk)> GetSnapshot()
+    public async Task<(long TotalSize, long SizeOnDisk)> GetSnapshot()
     {
        if(!_isInitialaze)
         {

@@ -196,7 +196,7 @@ namespace IxreVex.Client.WinUI.ViewModels
                     // nothing is synced or started.
                     if (user == null)
                     {
-                        HandleLoginResult(AuthenticationState.UserNotFound);
+                        _navigationService.HandleLoginResult(AuthenticationState.UserNotFound);
                         return;
                     }
 
@@ -295,7 +295,7 @@ namespace IxreVex.Client.WinUI.ViewModels
             Message = "";
             IsLoading = false;
             ShowCancel = false;
-            HandleLoginResult(authState);
+            _navigationService.HandleLoginResult(authState);
         }
     }
 }

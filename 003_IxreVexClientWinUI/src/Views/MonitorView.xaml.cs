@@ -4,7 +4,6 @@ using CommunityToolkit.Mvvm.Input;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using IxreVex.Client.WinUI.CustomElements;
-using IxreVex.Client.WinUI.Utils;
 using IxreVex.Client.WinUI.ViewModels;
 using IxreVex.Client.WinUI.Views.LeftOrientedElements;
 

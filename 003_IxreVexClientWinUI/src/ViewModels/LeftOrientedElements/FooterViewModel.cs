@@ -3,7 +3,7 @@ using CommunityToolkit.Mvvm.Input;
 using Microsoft.Extensions.Logging;
 using MediatR;
 using IxreVex.Client.Common.Enums;
-using IxreVex.Client.CloudDriveManage.Controls.Commands.Folder;
+using IxreVex.Client.Core.Controls.Commands.Folder;
 using IxreVex.Client.Core.Controls.Queries;
 using IxreVex.Client.Common.Helpers;
 using IxreVex.Client.Core.Controls.Commands.Url;

@@ -5,8 +5,6 @@ using IxreVex.Client.Common.Enums.Shares;
 using IxreVex.Client.Common.Models;
 using IxreVex.Client.Common.Services;
 using IxreVex.Client.Core;
-using IxreVex.Client.Core.Controls.Queries.CloudDrive;
-using IxreVex.Client.Core.Controls.Queries.Share;
 using IxreVex.Client.Core.Interfaces;
 using IxreVex.Client.WinUI.Helpers;
 using IxreVex.Client.WinUI.Interfaces;

@@ -9,7 +9,6 @@ using Microsoft.UI.Xaml;
 using IxreVex.Client.Common.Enums;
 using IxreVex.Client.Common.Extensions;
 using IxreVex.Client.Common.Models.Toasts;
-using IxreVex.Client.Common.Notifications;
 using IxreVex.Client.Core.Controls.Commands.Authorization;
 using IxreVex.Client.Core.Controls.Commands.DriveName;
 using IxreVex.Client.Core.Controls.Commands.FileMessages;
@@ -321,8 +320,8 @@ public partial class SettingsViewModel : PageViewModel
                 Notification = new Error(
                         "Error",
                         "Retry",
-                     isUserSpecific: true,
-                     notificationSeverity: NotificationSeverity.Low)
+                     isLocalizedStrings: true,
+                     severity: NotificationSeverity.Low)
             });
             return;
         }
@@ -347,8 +346,8 @@ public partial class SettingsViewModel : PageViewModel
                     "Error",
                     "Zip",
                     "l_Failed",
-                isUserSpecific: true,
-                notificationSeverity: NotificationSeverity.Low)
+                isLocalizedStrings: true,
+                severity: NotificationSeverity.Low)
         });
     }
     #endregion

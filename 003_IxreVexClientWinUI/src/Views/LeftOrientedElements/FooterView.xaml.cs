@@ -2,7 +2,6 @@ using CommunityToolkit.Mvvm.DependencyInjection;
 using FluentValidation;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
-using IxreVex.Client.Domain.Extensions;
 using IxreVex.Client.WinUI.Extensions;
 using IxreVex.Client.WinUI.ViewModels.LeftOrientedElements;
 

@@ -2,7 +2,6 @@ using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using IxreVex.Client.ApiClient.Models;
 using IxreVex.Client.WinUI.ViewModels.LeftOrientedElements;
-using IxreVex.Client.WinUI.Views.Contents;
 
 namespace IxreVex.Client.WinUI.Views.LeftOrientedElements
 {

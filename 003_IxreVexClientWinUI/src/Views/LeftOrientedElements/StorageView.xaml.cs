@@ -2,7 +2,6 @@ using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Media;
 using IxreVex.Client.WinUI.Controls;
-using IxreVex.Client.WinUI.Languages;
 using IxreVex.Client.WinUI.ViewModels.LeftOrientedElements;
 using System.Runtime.InteropServices.WindowsRuntime;
 using Windows.Foundation;

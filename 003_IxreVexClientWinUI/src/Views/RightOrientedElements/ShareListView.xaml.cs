@@ -7,7 +7,6 @@ using IxreVex.Client.WinUI.ViewModels.RightOrientedElements;
 using Windows.System;
 using CommunityToolkit.Mvvm.DependencyInjection;
 using WinUIEx;
-using IxreVex.Client.WinUI.Views.Utility;
 
 namespace IxreVex.Client.WinUI.Views.RightOrientedElements
 {
