@@ -25,9 +25,8 @@ namespace IxreVex.Client.WinUI.Converters
                     switch (parameter as string)
                     {
                         case "Storage":
-                            // "Storage" is visible on every view except Home, not only on a
-                            // storage view.
-                            return (LeftSideView)value != LeftSideView.Home;
+                            // Like "About": the button is visible while its view is not shown.
+                            return (LeftSideView)value != LeftSideView.Storage;
 
                         case nameof(LeftSideView.About):
                             return (LeftSideView)value != LeftSideView.About;

@@ -227,7 +227,7 @@ public class LocalScanningForUploadFilesAndFoldersBackgroundService : ILocalScan
             // 🔹 Handle updated files
             if (file.IsUpdated)
             {
-                EnqueueFile(OperationType.Update, filePath, relativePath);
+                EnqueueFile(OperationType.FileUpdate, filePath, relativePath);
                 continue;
             }
 
@@ -236,14 +236,14 @@ public class LocalScanningForUploadFilesAndFoldersBackgroundService : ILocalScan
             {
                 _folderOperationsQueueService.EnqueueTask(new QueueTask
                 {
-                    Type = OperationType.CreateFolder,
+                    Type = OperationType.FolderCreate,
                     FullPath = filePath,
                     RelativePath = relativePath,
                 });
             }
             else
             {
-                EnqueueFile(OperationType.Create, filePath, relativePath);
+                EnqueueFile(OperationType.FileCreate, filePath, relativePath);
             }
         }
     }
@@ -272,7 +272,7 @@ public class LocalScanningForUploadFilesAndFoldersBackgroundService : ILocalScan
             FullPath = fullPath,
             RelativePath = relativePath,
             IsOfficeFile = isOfficeFile,
-            IsUniqueTask = type == OperationType.Update
+            IsUniqueTask = type == OperationType.FileUpdate
         });
     }
 }

@@ -1,3 +1,4 @@
+using IxreVex.Client.Common.Enums;
 using IxreVex.Client.Common.Models.Toasts;
 using IxreVex.Client.Common.Services;
 using IxreVex.Client.WinUI.Interfaces;
@@ -68,12 +69,12 @@ public class NotificationMappingService(ILocalizationService localizationService
         }
         
 
-        // Tag and Group let the system identify the toast, and Severity sets its priority.
+        // Tag and Group let the system identify the toast; a Critical severity gives it high priority.
         return new ToastNotification(builder.GetToastContent().GetXml()) 
         { 
             Tag = notification.Tag,
             Group = notification.Group,
-            Priority = notification.Severity 
+            Priority = notification.Severity == NotificationSeverity.Critical ? ToastNotificationPriority.High : ToastNotificationPriority.Default
         };
 
     }

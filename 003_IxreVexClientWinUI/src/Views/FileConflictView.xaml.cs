@@ -28,7 +28,7 @@ public sealed partial class FileConflictView : Window
         var windowId = Win32Interop.GetWindowIdFromWindow(windowHandler);
         var appWindow = AppWindow.GetFromWindowId(windowId);
 
-        appWindow.Resize(new Windows.Graphics.SizeInt32 { Width = 850, Height = 350 });
+        appWindow.Resize(new global::Windows.Graphics.SizeInt32 { Width = 850, Height = 350 });
 
         var displayArea = DisplayArea.GetFromWindowId(appWindow.Id, DisplayAreaFallback.Primary);
         // Centring subtracts the fixed 850x350 size from the work area, e.g. a 1920x1040 area

@@ -41,14 +41,14 @@ public sealed partial class PublicLinkView : Window
         int desiredHeight = Math.Min(815, maxHeight);
 
         // اعمال ابعاد جدید
-        appWindow.Resize(new Windows.Graphics.SizeInt32(desiredWidth, desiredHeight));
+        appWindow.Resize(new global::Windows.Graphics.SizeInt32(desiredWidth, desiredHeight));
 
         // === مرکز دقیق وسط صفحه ===
         int posX = area.X + (area.Width - desiredWidth) / 2;
         // Centres within the work area, offset by its origin for secondary monitors. Example:
         // (1040 - 815) / 2 = 112 pixels from the top of the area.
         int posY = area.Y + (area.Height - desiredHeight) / 2;
-        appWindow.Move(new Windows.Graphics.PointInt32(posX, posY));
+        appWindow.Move(new global::Windows.Graphics.PointInt32(posX, posY));
 
         // Set the Overlapped presenter first, because the cast to OverlappedPresenter below
         // depends on it.
