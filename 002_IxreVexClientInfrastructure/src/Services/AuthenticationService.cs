@@ -79,7 +79,7 @@ public class AuthenticationService : IAuthenticationService
     });
 
     /// <summary>
-    /// A stored refresh token decides the state: none means Denied, offline means AppInOfflineMode
+    /// A stored refresh token decides the state: none means Failed, offline means AuthenticatedOffline
     /// without contacting the provider, otherwise a refresh is attempted.
     /// </summary>
     public async Task<AuthenticationState> GetAuthState()
@@ -89,7 +89,7 @@ public class AuthenticationService : IAuthenticationService
         {
             if (!_internetConnectionMonitorService.IsConnected)
             {
-                return AuthenticationState.AppInOfflineMode;
+                return AuthenticationState.AuthenticatedOffline;
             }
             else
             {
@@ -98,7 +98,7 @@ public class AuthenticationService : IAuthenticationService
         }
         else
         {
-            return AuthenticationState.Denied;
+            return AuthenticationState.Failed;
         }
     }
 
@@ -126,7 +126,7 @@ public class AuthenticationService : IAuthenticationService
                 // this session.
                 _windowsCredentialService.SaveCredentials(loginResult.RefreshToken);
                 _logger.LogInformation("Authentication success");
-                return AuthenticationState.Authorized;
+                return AuthenticationState.Authenticated;
             }
             else
             {
@@ -137,13 +137,13 @@ public class AuthenticationService : IAuthenticationService
                     return AuthenticationState.Blocked;
                 }
                 _logger.LogError("Authentication failed");
-                return AuthenticationState.Denied;
+                return AuthenticationState.Failed;
             }
         }
         catch (Exception ex)
         {
             _logger.LogError(ex, "Exception when making the login request");
-            return AuthenticationState.Error;
+            return AuthenticationState.Undetermined;
         }
     }
 
@@ -162,7 +162,7 @@ public class AuthenticationService : IAuthenticationService
                 if (string.IsNullOrEmpty(storedCredential?.Password))
                 {
                     _logger.LogInformation("Refresh token cannot be retreived from credential manager");
-                    return AuthenticationState.Denied;
+                    return AuthenticationState.Failed;
                 }
 
                 _logger.LogInformation("Refresh token successfully retreived from credential manager");
@@ -185,7 +185,7 @@ public class AuthenticationService : IAuthenticationService
                 var jwt = handler.ReadJwtToken(_tokenInfo.AccessToken);
                 _claims = jwt.Claims;
                 _logger.LogInformation("Refresh finished, Authentication success");
-                return AuthenticationState.Authorized;
+                return AuthenticationState.Authenticated;
             }
             else
             {
@@ -198,7 +198,7 @@ public class AuthenticationService : IAuthenticationService
                 }
                 ClearAuthData();
                 _logger.LogError("Refresh finished, Authentication failed");
-                return AuthenticationState.Denied;
+                return AuthenticationState.Failed;
 
             }
         }
@@ -206,7 +206,7 @@ public class AuthenticationService : IAuthenticationService
         {
             ClearAuthData();
             _logger.LogError(ex, "Exception when refreshing token");
-            return AuthenticationState.Error;
+            return AuthenticationState.Undetermined;
         }
     }
 

@@ -27,7 +27,7 @@ public class KeepPeriodHandleService : IKeepPeriodHandleService
     {
         // A missing setting falls back to the month period in its UI string form, the same form
         // SetKeepPeriodAsync stores.
-        KeepPeriodAsString = _appSettingsService.ReadSetting<string>(SettingKey) ?? KeepPeriodType.Month.KeepPeriodTypeToUIUsable();
+        KeepPeriodAsString = _appSettingsService.ReadSetting<string>(SettingKey) ?? KeepPeriodType.Days30.KeepPeriodTypeToUIUsable();
         return Task.CompletedTask;
     }
 

@@ -21,7 +21,7 @@ public class LockOrUnlockService : ILockOrUnlockService
     public Permissions GetFilePermissions(ShareAssociationType shareRights, AssociationType companyRights, bool isFileLockedByUser)
     {
         // User has write permission if he is company owner or has write permission in share
-        var canWrite = shareRights == ShareAssociationType.Write || companyRights == AssociationType.Owner;
+        var canWrite = shareRights == ShareAssociationType.Write || companyRights == AssociationType.Admin;
         var canRead = shareRights == ShareAssociationType.Read || shareRights == ShareAssociationType.Write;
 
         // The lock-dependent flags are granted only when the user holds the lock and can read; the

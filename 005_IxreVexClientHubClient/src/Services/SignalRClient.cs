@@ -89,7 +89,7 @@ namespace IxreVex.Client.HubClient.Services
                 _logger.LogError("SignalRHUb failed to connect: " + ex.Message, ex);
                 // A failed start is not thrown to the caller; the user gets an error toast
                 // instead.
-                _notificationService.HandleNotification(new Error("Error", "l_syncronizing", "l_Failed", true, NotificationSeverity.Hight));
+                _notificationService.HandleNotification(new Error("Error", "l_syncronizing", "l_Failed", true, NotificationSeverity.Critical));
 
             }
         }
@@ -166,7 +166,7 @@ namespace IxreVex.Client.HubClient.Services
                 {
                     // Announces this client on each transition to Connected, so the server learns
                     // the user, shares and groups again after every connect.
-                    hubProxy.Invoke(SEND_METHOD_NAME, new Envelope { Message = message, RnaSender = _userId, MessageType = MessageType.ClientSync });
+                    hubProxy.Invoke(SEND_METHOD_NAME, new Envelope { Message = message, RnaSender = _userId, MessageType = MessageType.Online });
                 }
                 catch (Exception)
                 {

@@ -23,5 +23,6 @@ public enum ClientJournalEventType
     UnlockFile,
     Copy,
     Move,
-    DeletePermanently
+    DeletePermanently,
+    UserLogin
 }
