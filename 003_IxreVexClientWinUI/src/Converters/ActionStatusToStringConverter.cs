@@ -24,12 +24,12 @@ namespace IxreVex.Client.WinUI.Converters
                     ActionStatus.None => "",
                     ActionStatus.Pending => "l_pending",
                     ActionStatus.InProgress => "l_in_progress",
-                    ActionStatus.Completed => "l_complete",
+                    ActionStatus.Complete => "l_complete",
                     ActionStatus.Failed => "l_Failed",
-                    ActionStatus.FileSystemItemDeleted => "l_UserStatus_Deleted",
-                    ActionStatus.Cancelled => "Cancelled",
+                    ActionStatus.Deleted => "l_UserStatus_Deleted",
+                    ActionStatus.Canceled => "Cancelled",
                     ActionStatus.Recovered => "l_Recovered",
-                    ActionStatus.NotAllowed => "l_NotAllowed",
+                    ActionStatus.Forbidden => "l_NotAllowed",
                
                     _ => "",
                 };

@@ -29,11 +29,11 @@ namespace IxreVex.Client.WinUI.Converters
                     ActionType.Rename => "l_ClientJournalEventType.Rename",
                     ActionType.Move => "l_Move",
                     ActionType.Update => "l_ClientJournalEventType.Update",
-                    ActionType.DownQueue => "l_DownQueueDebth",
-                    ActionType.LockFile => "l_LockFile",
-                    ActionType.UnlockFile => "l_UnlockFile",
+                    ActionType.DownloadTotalCount => "l_DownQueueDebth",
+                    ActionType.Lock => "l_LockFile",
+                    ActionType.Unlock => "l_UnlockFile",
                     ActionType.LinkCreate => "l_LinkCreate",
-                    ActionType.ClearAllCache => "clear_local_cache",
+                    ActionType.ClearLocalCache => "clear_local_cache",
                     _ => "",
                 };
                 

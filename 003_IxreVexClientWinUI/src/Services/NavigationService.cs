@@ -150,13 +150,13 @@ internal class NavigationService : INavigationService
         // States not listed cause no navigation.
         switch (authState)
         {
-            case AuthenticationState.TollManOK:
-            case AuthenticationState.ValidLoginAndPassword:
+            case AuthenticationState.Authenticated:
+            case AuthenticationState.AuthenticatedOffline:
                 NavigateTo(typeof(MainViewModel).FullName!);
                 break;
-            case AuthenticationState.NoInternetConnection:
-            case AuthenticationState.WarningDebt:
-            case AuthenticationState.ErrorDebt:
+            case AuthenticationState.Failed:
+            case AuthenticationState.Undetermined:
+            case AuthenticationState.Blocked:
                 NavigateTo(typeof(LoginViewModel).FullName!);
                 break;
         }

@@ -167,7 +167,7 @@ namespace IxreVex.Client.WinUI.ViewModels
                 {
                     await CancelLogin();
                     await _mediator.Send(new ShowNotificationCommand() { Notification = new Error("Login_Header", "Error", "l_BlockedDevices") });
-                    Logout(AuthenticationState.UserNotFound);
+                    Logout(AuthenticationState.Failed);
                     return;
                 }
             }
@@ -175,11 +175,11 @@ namespace IxreVex.Client.WinUI.ViewModels
             {
                 _logger.LogError(e.Message, e);
                 await _mediator.Send(new ShowNotificationCommand() { Notification = new Error("Login_Header", "Error", "l_BlockedDevices") });
-                Logout(AuthenticationState.UserNotFound);
+                Logout(AuthenticationState.Failed);
                 return;
             }
 
-            if (authState == AuthenticationState.Valid)
+            if (authState == AuthenticationState.Authenticated)
             {
                 // After authorization succeeds the cancel button is hidden, so the remaining steps
                 // cannot be interrupted from the UI.
@@ -196,7 +196,7 @@ namespace IxreVex.Client.WinUI.ViewModels
                     // nothing is synced or started.
                     if (user == null)
                     {
-                        HandleLoginResult(AuthenticationState.UserNotFound);
+                        HandleLoginResult(AuthenticationState.Failed);
                         return;
                     }
 
@@ -291,7 +291,7 @@ namespace IxreVex.Client.WinUI.ViewModels
 
             // The final state is always reported, including for failed authorization. The early
             // returns above skip this block.
-            _logger.Log(authState == AuthenticationState.Valid ? LogLevel.Information : LogLevel.Error, $"Authentication ended with state: {authState}");
+            _logger.Log(authState == AuthenticationState.Authenticated ? LogLevel.Information : LogLevel.Error, $"Authentication ended with state: {authState}");
             Message = "";
             IsLoading = false;
             ShowCancel = false;

@@ -522,7 +522,7 @@ public class MonitorViewModel : PageViewModel, IDisposable
                 _state.LastFailedFileName = file;
                 _state.LastFailedDateTime = dto.StartTime;
                 _state.TotalFailedFilesCount++;
-                var isLocalDiskChange = type is ActionType.New or ActionType.Change;
+                var isLocalDiskChange = type is ActionType.Create or ActionType.Update;
                 if (isLocalDiskChange)
                     _state.FilesWaitingForUploadCount = Math.Max(0, _state.FilesWaitingForUploadCount - 1);
                 else if (type == ActionType.Download)
@@ -535,7 +535,7 @@ public class MonitorViewModel : PageViewModel, IDisposable
                         // cleared.
                         var rows = await _mediator.Send(new GetSessionEventsByActionStatusAndActionTypesQuery
                         {
-                            ActionStatus = ActionStatus.Processing,
+                            ActionStatus = ActionStatus.InProgress,
                             ActionTypes = [ActionType.Download]
                         });
                         _state.CurrentDownloadingFileName = rows.Any() ? rows.First().FileName : string.Empty;
@@ -546,7 +546,7 @@ public class MonitorViewModel : PageViewModel, IDisposable
 
                 break;
 
-            case ActionStatus.Resolved:
+            case ActionStatus.Recovered:
                 _state.TotalFailedFilesCount = Math.Max(0, _state.TotalFailedFilesCount - 1);
                 if (_state.LastFailedFileName == file)
                 {
@@ -556,7 +556,7 @@ public class MonitorViewModel : PageViewModel, IDisposable
                     var rows = await _mediator.Send(new GetSessionEventsByActionStatusAndActionTypesQuery
                     {
                         ActionStatus = ActionStatus.Failed,
-                        ActionTypes = [ActionType.Change, ActionType.New]
+                        ActionTypes = [ActionType.Update, ActionType.Create]
                     });
                     if (rows.Any())
                     {
@@ -572,15 +572,15 @@ public class MonitorViewModel : PageViewModel, IDisposable
                 }
                 break;
 
-            case ActionStatus.Waiting:
+            case ActionStatus.Pending:
                 // Folders are not counted in the upload queue. The Processing case below applies
                 // the same test, so increments and decrements stay paired.
-                if ((type is ActionType.Change or ActionType.New) && !isFolder)
+                if ((type is ActionType.Update or ActionType.Create) && !isFolder)
                     _state.FilesWaitingForUploadCount++;
                 break;
 
-            case ActionStatus.Processing:
-                if ((type is ActionType.Change or ActionType.New) && !isFolder)
+            case ActionStatus.InProgress:
+                if ((type is ActionType.Update or ActionType.Create) && !isFolder)
                 {
                     _state.FilesWaitingForUploadCount = Math.Max(0, _state.FilesWaitingForUploadCount - 1);
                     _state.CurrentUploadingFileName = file;
@@ -592,7 +592,7 @@ public class MonitorViewModel : PageViewModel, IDisposable
 
                 break;
             
-            case ActionStatus.Success:
+            case ActionStatus.Complete:
             {
                 switch (type)
                 {
@@ -600,8 +600,8 @@ public class MonitorViewModel : PageViewModel, IDisposable
                     case ActionType.Logout:
                         break;
 
-                    case ActionType.Change:
-                    case ActionType.New:
+                    case ActionType.Update:
+                    case ActionType.Create:
                     {
                         if (!isFolder)
                         {
@@ -625,7 +625,7 @@ public class MonitorViewModel : PageViewModel, IDisposable
                         // still in Processing, or is cleared if none remains.
                         var rows = await _mediator.Send(new GetSessionEventsByActionStatusAndActionTypesQuery
                         {
-                            ActionStatus = ActionStatus.Processing,
+                            ActionStatus = ActionStatus.InProgress,
                             ActionTypes = [ActionType.Download]
                         });
                         if (rows.Any()) _state.CurrentDownloadingFileName = rows.First().FileName;
@@ -634,7 +634,7 @@ public class MonitorViewModel : PageViewModel, IDisposable
                         break;
                     }
 
-                    case ActionType.ChangeReceivedFromSignalR:
+                    case ActionType.SignalR:
                     {
                         if (string.IsNullOrWhiteSpace(dto.Message)) break;
 
@@ -656,7 +656,7 @@ public class MonitorViewModel : PageViewModel, IDisposable
                         break;
                     }
 
-                    case ActionType.TransferQueueCount:
+                    case ActionType.DownloadTotalCount:
                     {
                         if (!string.IsNullOrWhiteSpace(dto.Message) &&
                             int.TryParse(dto.Message, out var downloadCount))
@@ -778,7 +778,7 @@ public class MonitorViewModel : PageViewModel, IDisposable
         var openInBrowserUrl = SkinningConfig.OpenBrowserUrl;
 
         var state = await _mediator.Send(new CheckAuthorizationQuery());
-        if (state is AuthenticationState.SignedIn or AuthenticationState.SigningOut)
+        if (state is AuthenticationState.Authenticated or AuthenticationState.AuthenticatedOffline)
         {
             var domains = await _mediator.Send(new GetUserDomainsQuery());
             if (domains != null)

@@ -121,9 +121,9 @@ public class PublicLinkViewModel : PageViewModel
 
         _possibleLinkTypeOptions = new[]
         {
-            new LinkTypeOption(LinkTypes.Read, _languageLabelService),
-            new LinkTypeOption(LinkTypes.Write, _languageLabelService),
-            new LinkTypeOption(LinkTypes.Editor, _languageLabelService)
+            new LinkTypeOption(LinkTypes.PreviewDownload, _languageLabelService),
+            new LinkTypeOption(LinkTypes.Preview, _languageLabelService),
+            new LinkTypeOption(LinkTypes.Download, _languageLabelService)
         };
     }
 
@@ -476,9 +476,9 @@ public class PublicLinkViewModel : PageViewModel
 
             OnPropertyChanged(nameof(SelectedLinkTypeOption));
 
-            // A Write link cannot take a download limit. The limit box is disabled and forced to
+            // A Preview link cannot take a download limit. The limit box is disabled and forced to
             // the last option in the list, which is -1 when policy allows it.
-            if(_selectedLinkTypeOption is { Type: LinkTypes.Write })
+            if(_selectedLinkTypeOption is { Type: LinkTypes.Preview })
             {
                 DownloadLimitIsEnabled = false;
                 SelectedDownloadLimitOption = DownloadLimitOptions.LastOrDefault();
@@ -529,7 +529,7 @@ public class PublicLinkViewModel : PageViewModel
             // list has at least one entry.
             dto.DownloadLimit = SelectedDownloadLimitOption!.Value;
             dto.Collaborators = collaborator;
-            dto.SharingOptions = EmailEnabled ? LinkSharingOptions.InputEmails : LinkSharingOptions.None;
+            dto.SharingOptions = EmailEnabled ? LinkSharingOptions.CollaboratorsOnly : LinkSharingOptions.AnyoneWithLink;
         }
 
         // The command reports success as a bool. Both branches below only choose which

@@ -73,7 +73,7 @@ public class SplashViewModel : PageViewModel
             if (isConnected)
             {
                 AuthenticationState state = await _mediator.Send(new CheckAuthorizationQuery());
-                if (state == AuthenticationState.LoggedIn)
+                if (state == AuthenticationState.Authenticated)
                 {
                     _executeCommandRequestSchedulerService.Start();
                     _ = Sync(false);
@@ -170,7 +170,7 @@ public class SplashViewModel : PageViewModel
 
         // The block check runs for both online and local sign-in. If the check itself throws, that
         // is treated the same as a blocked device, so the user is signed out either way.
-        if (authenticationState is AuthenticationState.LoggedIn or AuthenticationState.LocalLoggedIn)
+        if (authenticationState is AuthenticationState.Authenticated or AuthenticationState.AuthenticatedOffline)
         {
             try
             {
@@ -184,7 +184,7 @@ public class SplashViewModel : PageViewModel
                     // Logout is not shown in this class. Both calls pass the blocked-by-policy
                     // state with showMessage false, since the blocked-device error has already
                     // been shown.
-                    Logout(AuthenticationState.LoginFailed_CompanyBlockedByClientPolicy, false);
+                    Logout(AuthenticationState.Blocked, false);
                     return;
                 }
             }
@@ -195,14 +195,14 @@ public class SplashViewModel : PageViewModel
                                      {
                                          Notification = new Error("Login_Header", "Error", "l_BlockedDevices")
                                      });
-                Logout(AuthenticationState.LoginFailed_CompanyBlockedByClientPolicy, false);
+                Logout(AuthenticationState.Blocked, false);
                 return;
             }
         }
 
         // A local-only sign-in starts the drive but does no sync, hub connection or background
         // services, and only warns that it is offline.
-        if (authenticationState is AuthenticationState.LocalLoggedIn)
+        if (authenticationState is AuthenticationState.AuthenticatedOffline)
         {
             await _mediator.Send(new StartCloudDriveCommand());
             await _mediator.Send(new ShowNotificationCommand
@@ -210,7 +210,7 @@ public class SplashViewModel : PageViewModel
                 Notification = new Warning("InformationHeader", "l_progress_offline")
             });
         }
-        else if (authenticationState is AuthenticationState.LoggedIn)
+        else if (authenticationState is AuthenticationState.Authenticated)
         {
             _logger.LogInformation("Successfully logged in. Start Cloud. Sync shares. Sync Virtual files...");
             // Sync runs first so the drive, user and companies are in place before the hubs
@@ -242,7 +242,7 @@ public class SplashViewModel : PageViewModel
             if (user == null)
             {
                 // A null user sends navigation to this login-failed state and stops the sync.
-                _navigationService.HandleLoginResult(AuthenticationState.LoginFailed_UserWithEmailAlreadyExists);
+                _navigationService.HandleLoginResult(AuthenticationState.Failed);
                 return;
             }
 

@@ -110,7 +110,7 @@ public class OnDeleteLocalDelegate : IOnDeleteLocalDelegate
             {
                 _logger.LogInformation("Do not have permission to delete folder with locked file(s).FolderId: " + virtualFile.Id);
                 _logger.LogInformation("Do not have permission to delete folder with locked file(s).Folder: " + fullPath);
-                var warning = new Warning("l_Delete", $"PermissionError\n{relativeFilePath}", true, NotificationSeverity.Warning);
+                var warning = new Warning("l_Delete", $"PermissionError\n{relativeFilePath}", true, NotificationSeverity.Normal);
                 await _mediator.Send(new ShowNotificationCommand { Notification = warning });
                 return new FileLocalDeleteResultDto { IsSuccess = false };
             }
@@ -131,9 +131,9 @@ public class OnDeleteLocalDelegate : IOnDeleteLocalDelegate
         // Captured before the local records are removed so the size can still be read afterwards.
         var info = new FileInfo(fullPath);
 
-        // Only shares of type IxreVex have a placeholder to delete, and only when the resolved
+        // Only shares of type Normal have a placeholder to delete, and only when the resolved
         // path exists on disk.
-        if (share.ShareType == ShareType.IxreVex)
+        if (share.ShareType == ShareType.Normal)
         {
             //Delete placeholder for share/VirtualFile
             string relativePath = await _mediator.Send(new GetVirtualFilePath
@@ -209,8 +209,8 @@ public class OnDeleteLocalDelegate : IOnDeleteLocalDelegate
 
         await _mediator.Send(new CreateLocalSessionEventCommand
         {
-            ActionType = ActionType.Sync,
-            ActionStatus = ActionStatus.Success,
+            ActionType = ActionType.Delete,
+            ActionStatus = ActionStatus.Pending,
             FullPath = fullPath
         });
 

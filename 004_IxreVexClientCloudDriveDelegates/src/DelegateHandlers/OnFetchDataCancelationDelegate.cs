@@ -38,11 +38,11 @@ public class OnFetchDataCancelationDelegate : IOnFetchDataCancelationDelegate
             SizeOnDisk = 0
         });
 
-        // Marks the file's session event as Cancelled for this path.
+        // Marks the file's session event as Canceled for this path.
         await _mediator.Send(new UpdateLocalSessionEventCommand 
         {
-            ActionType = ActionType.File,
-            ActionStatus = ActionStatus.Cancelled,
+            ActionType = ActionType.Download,
+            ActionStatus = ActionStatus.Canceled,
             FullPath = fullPath
         });
     }

@@ -89,7 +89,7 @@ public class OnFetchDataDelegate : IOnFetchDataDelegate
             await _mediator.Send(new UpdateLocalSessionEventCommand()
             {
                 ActionType = ActionType.Download,
-                ActionStatus = ActionStatus.Cancelled,
+                ActionStatus = ActionStatus.Canceled,
                 FullPath = fullPath
             });
             // A cancelled download reports zero file size and zero size on disk for the share, so
@@ -114,7 +114,7 @@ public class OnFetchDataDelegate : IOnFetchDataDelegate
                     await _mediator.Send(new UpdateLocalSessionEventCommand()
                     {
                         ActionType = ActionType.Download,
-                        ActionStatus = ActionStatus.Cancelled,
+                        ActionStatus = ActionStatus.Canceled,
                         FullPath = fullPath
                     });
                 }

@@ -53,7 +53,7 @@ public class OnFetchDataSuccessfulDelegate : IOnFetchDataSuccessfulDelegate
         await _mediator.Send(new UpdateLocalSessionEventCommand()
         {
             ActionType = ActionType.Download,
-            ActionStatus = ActionStatus.Success,
+            ActionStatus = ActionStatus.Complete,
             FullPath = fullPath
         });
     }

@@ -114,15 +114,15 @@ public class OnFileCreateLocalDelegate : IOnFileCreateLocalDelegate
         var fileInfo = new FileInfo(fullpath);
 
         var parentId = isShareParentDirectory ? share.Id : parentVirtualFile.Id;
-        // Shares with the Upload association type refuse local creation: the result is marked
+        // Shares with the Read association type refuse local creation: the result is marked
         // forbidden and a failed upload event is logged before returning.
-        if (share.ShareAssociationType == ShareAssociationType.Upload)
+        if (share.ShareAssociationType == ShareAssociationType.Read)
         {
             result.IsForbidden = true;
            
             await _mediator.Send(new CreateLocalSessionEventCommand()
             {
-                ActionType = ActionType.Upload,
+                ActionType = ActionType.Create,
                 ActionStatus = ActionStatus.Failed,
                 FullPath = fullpath
             });
@@ -186,7 +186,7 @@ public class OnFileCreateLocalDelegate : IOnFileCreateLocalDelegate
         
         await _mediator.Send(new CreateLocalSessionEventCommand()
         {
-            ActionType = ActionType.Upload,
+            ActionType = ActionType.Create,
             ActionStatus = ActionStatus.Pending,
             FullPath = fullpath
         });
@@ -204,7 +204,7 @@ public class OnFileCreateLocalDelegate : IOnFileCreateLocalDelegate
         {
             await _mediator.Send(new CreateLocalSessionEventCommand()
             {
-                ActionType = ActionType.Upload,
+                ActionType = ActionType.Create,
                 ActionStatus = ActionStatus.Failed,
                 FullPath = fullpath
             });

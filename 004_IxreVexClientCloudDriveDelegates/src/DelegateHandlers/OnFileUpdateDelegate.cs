@@ -82,7 +82,7 @@ namespace IxreVex.Client.CloudDriveDelegates.DelegateHandlers
                     _ = _mediator.Send(new CreatePlaceholderCommand { VirtualFile = virtualFile });
                 
                 _logger?.LogWarning("Do not have permission to update a locked file.FileId: " + virtualFile.Id);
-                var warningNotification = new FileOperationWarning("l_FileUpdate", "PermissionError", true, NotificationSeverity.Error);
+                var warningNotification = new FileOperationWarning("l_FileUpdate", "PermissionError", true, NotificationSeverity.Critical);
                 await _mediator.Send(new ShowNotificationCommand { Notification = warningNotification });
                 return;
             }
@@ -120,9 +120,9 @@ namespace IxreVex.Client.CloudDriveDelegates.DelegateHandlers
 
             await _mediator.Send(new CreateLocalSessionEventCommand
             {
-                ActionType = ActionType.EditFile,
+                ActionType = ActionType.Update,
                 FullPath = fullpath,
-                ActionStatus = ActionStatus.Queued
+                ActionStatus = ActionStatus.Pending
             });
 
             _logger?.LogInformation("File update process completed for path: " + fullpath);

@@ -91,11 +91,11 @@ public class OnLockOrUnlockFileDelegate : IOnLockOrUnlockFileDelegate
 
         var rfVirtualFile = _mapper.Map<VirtualFileDto>(virtualFile);
         // The event type is fixed here from the state before the toggle: a locked file sends
-        // FileUnlocked.
+        // UnlockFile.
         var clientJournalDto = new PutClientJournalDto
         {
             RfVirtualFile = rfVirtualFile,
-            ClientJournalEventType = virtualFile.IsLocked ? ClientJournalEventType.FileUnlocked : ClientJournalEventType.FileLocked,
+            ClientJournalEventType = virtualFile.IsLocked ? ClientJournalEventType.UnlockFile : ClientJournalEventType.LockFile,
             DeviceId = _authenticationService.DeviceId,
         };
 

@@ -164,7 +164,7 @@ namespace IxreVex.Client.CloudDriveDelegates.DelegateHandlers
                 var journalRecord = new PutClientJournalDto()
                 {
                     RfVirtualFile = virtualFileDto,
-                    ClientJournalEventType = ClientJournalEventType.MoveFile,
+                    ClientJournalEventType = ClientJournalEventType.Move,
                     DeviceId = _authenticationService.DeviceId
                 };
 
@@ -181,9 +181,9 @@ namespace IxreVex.Client.CloudDriveDelegates.DelegateHandlers
                 // >>> Docs\Sub\a.txt".
                 await _mediator.Send(new CreateLocalSessionEventCommand
                 {
-                    ActionType = ActionType.MoveFile,
+                    ActionType = ActionType.Move,
                     FullPath = oldPath,
-                    ActionStatus = ActionStatus.Queued,
+                    ActionStatus = ActionStatus.Pending,
                     CustomMessage = oldRelativePath + " >>> " + newRelativePathFromNew
                 });
 

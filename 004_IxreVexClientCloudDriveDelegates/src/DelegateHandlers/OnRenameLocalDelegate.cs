@@ -125,7 +125,7 @@ public class OnRenameLocalDelegate : IOnRenameLocalDelegate
                 await _mediator.Send(new UpdateLocalVirtualFileCommand { VirtualFile = virtualFile });
                 await _mediator.Send(new CreateLocalSessionEventCommand
                 {
-                    ActionType = ActionType.Upload, ActionStatus = ActionStatus.Added, FullPath = newFullPath
+                    ActionType = ActionType.Create, ActionStatus = ActionStatus.Pending, FullPath = newFullPath
                 });
                 return virtualFile;
             }
@@ -167,7 +167,7 @@ public class OnRenameLocalDelegate : IOnRenameLocalDelegate
         // path >>> new relative path".
         await _mediator.Send(new CreateLocalSessionEventCommand
         {
-            ActionType = ActionType.Rename, ActionStatus = ActionStatus.Added, FullPath = oldFullPath,
+            ActionType = ActionType.Rename, ActionStatus = ActionStatus.Pending, FullPath = oldFullPath,
             CustomMessage = $"{oldRelativeFilePath} >>> {relativeFilePath}"
         });
 

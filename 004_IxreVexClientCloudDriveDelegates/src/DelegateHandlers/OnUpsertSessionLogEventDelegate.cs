@@ -29,8 +29,8 @@ public class OnUpsertSessionLogEventDelegate : IOnUpsertSessionLogEventDelegate
 
         switch (actionStatus)
         {
-            case ActionStatus.Added:
-                // With forceUpdate set, an Added status rewrites the existing entry and the custom
+            case ActionStatus.Pending:
+                // With forceUpdate set, a Pending status rewrites the existing entry and the custom
                 // message is dropped.
                 if (forceUpdate)
                 {
@@ -56,10 +56,9 @@ public class OnUpsertSessionLogEventDelegate : IOnUpsertSessionLogEventDelegate
                 break;
             // Progress and final statuses always update the existing entry for the path and never
             // create one.
-            case ActionStatus.Uploading:
-            case ActionStatus.Downloading:
+            case ActionStatus.InProgress:
             case ActionStatus.Complete:
-            case ActionStatus.Error:
+            case ActionStatus.Failed:
                 await _mediator.Send(
                     new UpdateLocalSessionEventCommand()
                     {

@@ -45,8 +45,8 @@ public class OnGetShareAndCompanyAssociationDelegate: IOnGetShareAndCompanyAssoc
         // read from the share's Company.
         return new ShareAndCompanyAssociation()
         {
-            ShareAssociationType = share?.ShareAssociationType ?? ShareAssociationType.Default,
-            CompanyAssociationType = share?.Company.AssociationType ?? AssociationType.Default
+            ShareAssociationType = share?.ShareAssociationType ?? ShareAssociationType.Read,
+            CompanyAssociationType = share?.Company.AssociationType ?? AssociationType.External
         };
     }
 }

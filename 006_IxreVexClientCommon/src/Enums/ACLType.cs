@@ -8,5 +8,6 @@ public enum ACLType
 {
     Read,
     Write,
-    Owner
+    Owner,
+    BackupSender
 }

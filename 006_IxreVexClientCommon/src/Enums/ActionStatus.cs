@@ -12,5 +12,6 @@ public enum ActionStatus
     Deleted,
     Canceled,
     Recovered,
-    Forbidden
+    Forbidden,
+    Conflicted
 }

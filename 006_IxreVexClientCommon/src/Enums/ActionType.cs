@@ -18,4 +18,8 @@ public enum ActionType
     ClearLocalCache,
     SignalR,
     DownloadTotalCount,
+    BulkFilesMove,
+    Login,
+    Logout,
+    Share
 }

@@ -92,7 +92,7 @@ namespace IxreVex.Client.HubClientHandler.Services
 
         public async Task ReceiveEnvelope(Envelope envelope)
         {
-            if (envelope.MessageType == MessageType.Broadcast)
+            if (envelope.MessageType == MessageType.BroadCast)
             {
                 _logger.LogInformation("Receive envelop message");
                 await ReceiveBroadCast(envelope);
@@ -171,8 +171,8 @@ namespace IxreVex.Client.HubClientHandler.Services
 
             bool wasReadOnly = false;
 
-            var isLockOrUnlockEvent = message.ClientJournalEventType == ClientJournalEventType.LockFileHolder ||
-                                      message.ClientJournalEventType == ClientJournalEventType.UnlockFileHolder;
+            var isLockOrUnlockEvent = message.ClientJournalEventType == ClientJournalEventType.LockFile ||
+                                      message.ClientJournalEventType == ClientJournalEventType.UnlockFile;
 
             foreach (var nestedPath in nestedPaths)
             {
@@ -240,7 +240,7 @@ namespace IxreVex.Client.HubClientHandler.Services
 
             string customMessage = string.Empty;
             string fileName = string.Empty;
-            if (message.ClientJournalEventType == ClientJournalEventType.Add)
+            if (message.ClientJournalEventType == ClientJournalEventType.Create)
             {
                 // These are label keys; the notification receives the key, while the session
                 // message below uses its translation.
@@ -290,7 +290,7 @@ namespace IxreVex.Client.HubClientHandler.Services
                 });
                 customMessage = _languageLabelService.GetTranslation("l_Edit") + NotificationDelimiter + virtualFile.PublicName + " " + message.UserOrigin;
             }
-            else if (message.ClientJournalEventType == ClientJournalEventType.Restore)
+            else if (message.ClientJournalEventType == ClientJournalEventType.Undelete)
             {
                 await CreateVirtualFile(virtualFile);
                 await _mediator.Publish(new ShareDiskUsageUpdatedNotification
@@ -312,12 +312,12 @@ namespace IxreVex.Client.HubClientHandler.Services
                 });
                 customMessage = _languageLabelService.GetTranslation("l_Recover") + NotificationDelimiter + virtualFile.PublicName + " " + message.UserOrigin;
             }
-            else if (message.ClientJournalEventType == ClientJournalEventType.LockFileHolder)
+            else if (message.ClientJournalEventType == ClientJournalEventType.LockFile)
             {
                 await LockUnlockVirtualFile(virtualFile);
                 customMessage = _languageLabelService.GetTranslation("l_LockFile") + NotificationDelimiter + virtualFile.PublicName + " " + message.UserOrigin;
             }
-            else if (message.ClientJournalEventType == ClientJournalEventType.UnlockFileHolder)
+            else if (message.ClientJournalEventType == ClientJournalEventType.UnlockFile)
             {
                 await LockUnlockVirtualFile(virtualFile);
                 customMessage = _languageLabelService.GetTranslation("l_UnlockFile") + NotificationDelimiter + virtualFile.PublicName + " " + message.UserOrigin;
@@ -351,7 +351,7 @@ namespace IxreVex.Client.HubClientHandler.Services
                 if (finalInfo != null)
                 {
                     // Determine whether to enforce ReadOnly:
-                    var shouldMarkReadOnly = (wasReadOnly && message.ClientJournalEventType != ClientJournalEventType.UnlockFileHolder) || share.ShareAssociationType == ShareAssociationType.Read;
+                    var shouldMarkReadOnly = (wasReadOnly && message.ClientJournalEventType != ClientJournalEventType.UnlockFile) || share.ShareAssociationType == ShareAssociationType.Read;
                     try
                     {
                         finalInfo.Attributes = shouldMarkReadOnly ? FileAttributes.ReadOnly : FileAttributes.Normal;
@@ -393,7 +393,7 @@ namespace IxreVex.Client.HubClientHandler.Services
                 Notification = new FileOperationInformation("l_syncronizing", "l_ShareView", "l_DoneButton", true)
             });
 
-            if (message?.DomainEventType == DomainEventType.ShareAssociationChanged)
+            if (message?.DomainEventType == DomainEventType.UserUpdateAcls)
             {
                 // The disconnect is awaited before the connect, so the old connection ends before
                 // the new one opens.
@@ -489,10 +489,10 @@ namespace IxreVex.Client.HubClientHandler.Services
 
             // Regular shares have one path; parent-child shares have a subshare path and, when
             // they have a parent share, also a path through it, and each one is moved on its own.
-            if (shareFromDb.ShareType == ShareType.Regular)
+            if (shareFromDb.ShareType == ShareType.Normal)
                 oldPath = await _mediator.Send(new GetVirtualFilePath { VirtualFileId = virtualFile.Id });
 
-            if (shareFromDb.ShareType == ShareType.ParentChild)
+            if (shareFromDb.ShareType == ShareType.SubShare)
             {
                 oldPathSubshare = await _mediator
                     .Send(new GetVirtualFilePath { VirtualFileId = virtualFile.Id, InSubshare = true });
@@ -502,10 +502,10 @@ namespace IxreVex.Client.HubClientHandler.Services
 
             if (await _mediator.Send(new UpdateLocalVirtualFileCommand { VirtualFile = virtualFile }))
             {
-                if (shareFromDb.ShareType == ShareType.Regular)
+                if (shareFromDb.ShareType == ShareType.Normal)
                     newPath = await _mediator.Send(new GetVirtualFilePath { VirtualFileId = virtualFile.Id });
 
-                if (shareFromDb.ShareType == ShareType.ParentChild)
+                if (shareFromDb.ShareType == ShareType.SubShare)
                 {
                     newPathSubshare = await _mediator
                         .Send(new GetVirtualFilePath { VirtualFileId = virtualFile.Id, InSubshare = true });
@@ -551,7 +551,7 @@ namespace IxreVex.Client.HubClientHandler.Services
                         // replay is parked again and picked up by a later pass.
                         _conflictFileService.RemoveFromDictionary(dictElem.Key);
 
-                        if (message.ClientJournalEventType == ClientJournalEventType.LockFileHolder)
+                        if (message.ClientJournalEventType == ClientJournalEventType.LockFile)
                         {
                             // For lock events the placeholder is recreated first so the lock state
                             // seen on disk comes from the new record.

@@ -89,12 +89,12 @@ public class SessionEventRepository : BaseRepository, ISessionEventRepository
                         SessionEventFromDB.StartTime = DateTime.MinValue;
                         SessionEventFromDB.EndTime = DateTime.MinValue;
                         break;
-                    case ActionStatus.Running:
+                    case ActionStatus.InProgress:
                         SessionEventFromDB.StartTime = DateTime.Now;
                         SessionEventFromDB.EndTime = DateTime.MinValue;
                         break;
                     case ActionStatus.Failed:
-                    case ActionStatus.Completed:
+                    case ActionStatus.Complete:
                         SessionEventFromDB.EndTime = DateTime.Now;
                         break;
                     default:
@@ -142,14 +142,14 @@ public class SessionEventRepository : BaseRepository, ISessionEventRepository
                     SessionEventFromDB.StartTime = DateTime.MinValue;
                     SessionEventFromDB.EndTime = DateTime.MinValue;
                     break;
-                case ActionStatus.Running:
+                case ActionStatus.InProgress:
                     SessionEventFromDB.StartTime = DateTime.Now;
                     SessionEventFromDB.EndTime = DateTime.MinValue;
                     break;
                 case ActionStatus.Failed:
-                case ActionStatus.Completed:
+                case ActionStatus.Complete:
                 // Each terminal status stamps EndTime. StartTime keeps whatever Running set.
-                case ActionStatus.Skipped:
+                case ActionStatus.Canceled:
                 case ActionStatus.Conflicted:
                     SessionEventFromDB.EndTime = DateTime.Now;
                     break;
@@ -181,7 +181,7 @@ public class SessionEventRepository : BaseRepository, ISessionEventRepository
         // EndTime is compared to now minus 3 seconds. FirstOrDefault without ordering means that
         // when several rows match, the one chosen is up to the database.
         var result = await applicationDbContext.SessionEvents.Where(s => s.FilePath == fullPath && s.ActionType == actionType)
-            .Where(s => s.ActionStatus != ActionStatus.Completed || (fetchRecentlyCompleted && s.ActionStatus == ActionStatus.Completed && s.EndTime > now.AddSeconds(-3)))
+            .Where(s => s.ActionStatus != ActionStatus.Complete || (fetchRecentlyCompleted && s.ActionStatus == ActionStatus.Complete && s.EndTime > now.AddSeconds(-3)))
             .FirstOrDefaultAsync();
         return result;
     }
@@ -197,7 +197,7 @@ public class SessionEventRepository : BaseRepository, ISessionEventRepository
         using var scope = _scopeFactory.CreateScope();
         // Only Upload and Download failures are checked, and the 12-hour window does not apply.
         var result = await GetDbContext(scope).SessionEvents.OrderByDescending(s => s.CreationDate)
-            .FirstOrDefaultAsync(s => s.Message == message && s.ActionStatus == ActionStatus.Failed && (s.ActionType == Common.Enums.ActionType.Upload || s.ActionType == Common.Enums.ActionType.Download));
+            .FirstOrDefaultAsync(s => s.Message == message && s.ActionStatus == ActionStatus.Failed && (s.ActionType == Common.Enums.ActionType.Create || s.ActionType == Common.Enums.ActionType.Update || s.ActionType == Common.Enums.ActionType.Download));
 
         return result != null;
     }

@@ -222,9 +222,9 @@ namespace IxreVex.Client.Domain.Repositories
             if (share == null) return null;
 
             var virtualFile = _applicationDbContext.VirtualFiles.FirstOrDefault(v => v.ParentId == share.Id && v.PublicName.TrimEnd() == parts[1]);
-            // For a Direct share, the first part may sit under the share itself or under the
+            // For a subshare, the first part may sit under the share itself or under the
             // shared root folder (SharedVirtualFileId).
-            if (share.ShareType == ShareType.Direct)
+            if (share.ShareType == ShareType.SubShare)
             {
                 virtualFile = _applicationDbContext.VirtualFiles.FirstOrDefault(v => v.ParentId == share.Id && v.PublicName.TrimEnd() == parts[1]);
                 if (virtualFile == null)
@@ -496,9 +496,9 @@ namespace IxreVex.Client.Domain.Repositories
 
             var allShares = await applicationDbContext.Shares.ToListAsync();
 
-            // The path is rooted at a Regular share: either the item's own share or, for a
+            // The path is rooted at a Normal share: either the item's own share or, for a
             // sub-share, its parent share.
-            var parentShare = virtualFile.Share?.ShareType == ShareType.Regular
+            var parentShare = virtualFile.Share?.ShareType == ShareType.Normal
                 ? virtualFile.Share
                 : !string.IsNullOrEmpty(virtualFile.Share?.ParentShareId)
                     ? allShares.FirstOrDefault(s => s.Id == virtualFile.Share.ParentShareId)
@@ -556,9 +556,9 @@ namespace IxreVex.Client.Domain.Repositories
             var share = await _applicationDbContext.Shares.FirstOrDefaultAsync(s => s.Id == virtualFile.ShareId);
             if (share == null) return null;
 
-            // A Direct share builds its path up to its own id and prefixes the share name. A null
+            // A subshare builds its path up to its own id and prefixes the share name. A null
             // parent along the way ends the walk with null.
-            if (share.ShareType == ShareType.Direct)
+            if (share.ShareType == ShareType.SubShare)
             {
                 var sharePath = share.Id;
                 var path = virtualFile.PublicName.Normalize(NormalizationForm.FormC).TrimEnd();
@@ -625,7 +625,7 @@ namespace IxreVex.Client.Domain.Repositories
 
             if (share == null) return null;
 
-            if (share.ShareType == ShareType.Direct)
+            if (share.ShareType == ShareType.SubShare)
             {
                 virtualFile.Share = share;
                 return virtualFile;

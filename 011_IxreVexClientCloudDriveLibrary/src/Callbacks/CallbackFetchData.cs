@@ -231,7 +231,7 @@ namespace IxreVex.Client.CloudDriveLibrary.Callbacks
                     {
                         _windowsProcessHandlerService.KillActiveOfficeProcessWithOpenedFilePath(fullPath);
                     }
-                    _notificationService.HandleNotification(new FileOperationError("l_download", fileName, true, NotificationSeverity.Warning));
+                    _notificationService.HandleNotification(new FileOperationError("l_download", fileName, true, NotificationSeverity.Normal));
                     // A path is queued for a later retry only when dehydration fails now, and is
                     // never added twice; the retry runs when the connection comes back.
                     if (!_pathsToDehydrate.Contains(fullPath) && !state.DehydratePlaceholder())

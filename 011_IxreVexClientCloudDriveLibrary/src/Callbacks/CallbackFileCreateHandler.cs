@@ -60,7 +60,7 @@ public class CallbackFileCreateHandler : IQueueTaskHandler<CallbackFileCreate>
                 // logged as skipped and the state reset to inherit.
                 if (localPlaceholder.PlaceholderInfoStandard.PinState == CldApi.CF_PIN_STATE.CF_PIN_STATE_EXCLUDED)
                 {
-                    await _externalDelegatesService.ExternalDelegates.OnUpsertSessionLogEventDelegate(ActionType.Upload, ActionStatus.Skipped, task.FullPath, "", false);
+                    await _externalDelegatesService.ExternalDelegates.OnUpsertSessionLogEventDelegate(ActionType.Create, ActionStatus.Canceled, task.FullPath, "", false);
                     localPlaceholder.SetPinState(CldApi.CF_PIN_STATE.CF_PIN_STATE_INHERIT);
                     return;
                 }

@@ -131,20 +131,20 @@ namespace IxreVex.Client.CloudDriveLibrary.Callbacks
 							// The dehydrate is logged as in progress and then as success before it
 							// is actually attempted. The outcome is reported afterwards as
 							// complete or as an error with no action.
-							await _externalDelegatesService.ExternalDelegates.OnUpsertSessionLogEventDelegate.Invoke(ActionType.FileDehydrate, ActionStatus.InProgress, e.FullPath);
-							await _externalDelegatesService.ExternalDelegates.OnUpsertSessionLogEventDelegate.Invoke(ActionType.FileDehydrate, ActionStatus.Success, e.FullPath);
+							await _externalDelegatesService.ExternalDelegates.OnUpsertSessionLogEventDelegate.Invoke(ActionType.ClearLocalCache, ActionStatus.InProgress, e.FullPath);
+							await _externalDelegatesService.ExternalDelegates.OnUpsertSessionLogEventDelegate.Invoke(ActionType.ClearLocalCache, ActionStatus.Complete, e.FullPath);
 
 							if (localPlaceholder.DehydratePlaceholder())
 							{
 								string relativePath = PathHelper.GetRelativePath(_configService.CloudDriveContext, e.FullPath);
-								await _externalDelegatesService.ExternalDelegates.OnUpsertSessionLogEventDelegate.Invoke(ActionType.FileDehydrate, ActionStatus.Complete, e.FullPath);
+								await _externalDelegatesService.ExternalDelegates.OnUpsertSessionLogEventDelegate.Invoke(ActionType.ClearLocalCache, ActionStatus.Complete, e.FullPath);
 								// The local cache entry is cleared only after dehydration
 								// succeeds, so a failed release keeps its cached data.
 								await _externalDelegatesService.ExternalDelegates.OnClearFileCacheDelegate.Invoke(e.FullPath, relativePath);
 							}
 							else
 							{
-								await _externalDelegatesService.ExternalDelegates.OnUpsertSessionLogEventDelegate.Invoke(ActionType.FileDehydrate, ActionStatus.ErrorNoAction, e.FullPath);
+								await _externalDelegatesService.ExternalDelegates.OnUpsertSessionLogEventDelegate.Invoke(ActionType.ClearLocalCache, ActionStatus.Failed, e.FullPath);
 							}
 
 							break;
@@ -219,7 +219,7 @@ namespace IxreVex.Client.CloudDriveLibrary.Callbacks
 			
 			try
 			{
-				await _externalDelegatesService.ExternalDelegates.OnUpsertSessionLogEventDelegate.Invoke(ActionType.FileUploadingFinish, ActionStatus.Success, task.FullPath);
+				await _externalDelegatesService.ExternalDelegates.OnUpsertSessionLogEventDelegate.Invoke(ActionType.Update, ActionStatus.Complete, task.FullPath);
 				if (_externalDelegatesService.ExternalDelegates.OnFileUpdateDelegate == null)
 				{
 					throw new Exception("Callback_File_Update: OnFileUpdateDelegate is not defined. Path: \"" + task.FullPath + "\"");
@@ -251,7 +251,7 @@ namespace IxreVex.Client.CloudDriveLibrary.Callbacks
 					if (localPlaceholder.PlaceholderInfoStandard.PinState == CF_PIN_STATE.CF_PIN_STATE_EXCLUDED)
 					{
 						localPlaceholder.SetPinState(CF_PIN_STATE.CF_PIN_STATE_INHERIT);
-						await _externalDelegatesService.ExternalDelegates.OnUpsertSessionLogEventDelegate.Invoke(ActionType.FileUploadingFinish, ActionStatus.ErrorNoAction, task.FullPath);
+						await _externalDelegatesService.ExternalDelegates.OnUpsertSessionLogEventDelegate.Invoke(ActionType.Update, ActionStatus.Failed, task.FullPath);
 
 						return;
 					}
@@ -271,7 +271,7 @@ namespace IxreVex.Client.CloudDriveLibrary.Callbacks
 				// succeeded, it is error with no action. If conversion failed, it is complete when
 				// the upload had already finished and success otherwise. The exception is then
 				// rethrown so the queue can retry.
-				await _externalDelegatesService.ExternalDelegates.OnUpsertSessionLogEventDelegate.Invoke(ActionType.FileUploadingFinish, isConvertedToPlacehodler ? ActionStatus.ErrorNoAction : task.ServerInSync ? ActionStatus.Complete : ActionStatus.Success,
+				await _externalDelegatesService.ExternalDelegates.OnUpsertSessionLogEventDelegate.Invoke(ActionType.Update, isConvertedToPlacehodler ? ActionStatus.Failed : task.ServerInSync ? ActionStatus.Complete : ActionStatus.Complete,
                     task.FullPath);
 
                 throw;

@@ -138,7 +138,7 @@ public class VirtualFilesHelperResolver
             paths.Add(regularPath);
         }
 
-        if (share.ShareType == Common.Enums.Shares.ShareType.Subshare)
+        if (share.ShareType == Common.Enums.Shares.ShareType.SubShare)
         {
             var subSharePath = GetSubSharePath(virtualFile, virtualFilesDict, sharesDict);
             if (!string.IsNullOrEmpty(subSharePath))
@@ -215,7 +215,7 @@ public class VirtualFilesHelperResolver
             return null;
         }
 
-        if (share.ShareType == Common.Enums.Shares.ShareType.Subshare)
+        if (share.ShareType == Common.Enums.Shares.ShareType.SubShare)
         {
             // For a subshare the path is built within the subshare itself, stopping at the
             // subshare's id.

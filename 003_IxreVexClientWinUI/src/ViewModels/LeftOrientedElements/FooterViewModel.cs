@@ -45,9 +45,9 @@ namespace IxreVex.Client.WinUI.ViewModels.LeftOrientedElements
             string openInBrowserUrl = SkinningConfig.OpenBrowserUrl;
 
             var authState = await _mediator.Send(new CheckAuthorizationQuery());
-            // A Faulted state is still treated as having a session, so the user's domains are
+            // An offline session is still treated as having a session, so the user's domains are
             // queried in that case as well.
-            if (authState == AuthenticationState.Authenticated || authState == AuthenticationState.Faulted)
+            if (authState == AuthenticationState.Authenticated || authState == AuthenticationState.AuthenticatedOffline)
             {
                 var domains = await _mediator.Send(new GetUserDomainsQuery());
                 if (domains != null)

@@ -158,7 +158,7 @@ namespace IxreVex.Client.WinUI.ViewModels.RightOrientedElements
 					|| message.SessionEventDto?.ActionType == Common.Enums.ActionType.Share))
 				{
 					switch (message.ActionType) {
-						case SessionEventChangeAction.Add:
+						case SessionEventChangeAction.Create:
 							NewSessionLogEventHandler(message.SessionEventDto!);
 							break;
 						case SessionEventChangeAction.Update:

@@ -115,7 +115,7 @@ public class SessionLogViewModel : PageViewModel
 
         switch (message.ActionType)
         {
-            case SessionEventChangeAction.Insert:
+            case SessionEventChangeAction.Create:
                 {
                     NewSessionLogEventHandler(message.SessionEventDto);
                     break;

@@ -322,7 +322,7 @@ public partial class SettingsViewModel : PageViewModel
                         "Error",
                         "Retry",
                      isUserSpecific: true,
-                     notificationSeverity: NotificationSeverity.Low)
+                     notificationSeverity: NotificationSeverity.Normal)
             });
             return;
         }
@@ -348,7 +348,7 @@ public partial class SettingsViewModel : PageViewModel
                     "Zip",
                     "l_Failed",
                 isUserSpecific: true,
-                notificationSeverity: NotificationSeverity.Low)
+                notificationSeverity: NotificationSeverity.Normal)
         });
     }
     #endregion

@@ -88,7 +88,7 @@ namespace IxreVex.Client.WinUI.ViewModels.RightOrientedElements
                 // the dispatcher captured in the constructor.
                 _dispatcherQueue.TryEnqueue(() =>
                 {
-                    Logout(AuthenticationState.Revoked, true);
+                    Logout(AuthenticationState.Blocked, true);
                 });
             };
             _notificationHandlerService.SharesSyncedNotificationReceived += async (object? sender, EventArgs _) =>

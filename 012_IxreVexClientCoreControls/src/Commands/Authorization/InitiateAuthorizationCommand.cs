@@ -36,12 +36,12 @@ namespace IxreVex.Client.Core.Controls.Commands.Authorization
             catch (TaskCanceledException)
             {
                 _logger.LogInformation("Initiate authorization command. Authorization was canceled.");
-                return AuthenticationState.Canceled;
+                return AuthenticationState.Failed;
             }
             catch (Exception ex)
             {
                 _logger.LogError(ex, "Initiate authorization command. An error occurred during authorization.");
-                return AuthenticationState.Canceled;
+                return AuthenticationState.Failed;
             }
         }
     }

@@ -31,7 +31,7 @@ namespace IxreVex.Client.Core.Controls.Commands.Files
         public async Task<bool> Handle(LockOrUnlockFileCommand request, CancellationToken cancellationToken)
         {
             // Any event type other than Lock is logged as "Unlock", including unrelated types.
-            string logString = request.Dto.ClientJournalEventType == Common.Enums.Files.ClientJournalEventType.Lock ? "Lock" : "Unlock";
+            string logString = request.Dto.ClientJournalEventType == Common.Enums.Files.ClientJournalEventType.LockFile ? "Lock" : "Unlock";
             _logger.LogInformation($"LockOrUnlockFileCommandHandler: Attempting to {logString} file for Share '{request.Share.Domain}'.");
             try
             {

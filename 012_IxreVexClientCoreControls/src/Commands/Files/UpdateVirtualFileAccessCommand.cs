@@ -87,7 +87,7 @@ namespace IxreVex.Client.Core.Controls.Commands.Files
                     if (filePermissions == null)
                     {
                         // This branch also switches the association to the loaded share's type, so
-                        // the Guest/External check uses it.
+                        // the Write/Owner check uses it.
                         var userId = await _authenticationService.GetUserId();
                         currentAssociationType = virtualFileShare.ShareAssociationType;
 
@@ -97,8 +97,8 @@ namespace IxreVex.Client.Core.Controls.Commands.Files
 
                     }
 
-                    // Only Guest and External associations set the change flag.
-                    var change = currentAssociationType == ShareAssociationType.Guest || currentAssociationType == ShareAssociationType.External;
+                    // Only Write and Owner associations set the change flag.
+                    var change = currentAssociationType == ShareAssociationType.Write || currentAssociationType == ShareAssociationType.Owner;
 
                     // Each path overwrites result, so the return value reflects only the last
                     // path; if there are no paths it is false.

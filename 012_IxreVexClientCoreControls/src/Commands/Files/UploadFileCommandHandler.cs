@@ -192,14 +192,14 @@ namespace IxreVex.Client.Core.Controls.Commands.Files
                 }
             }
 
-            if (journalResponse?.Code == FileResponseCode.Denied)
+            if (journalResponse?.Code == FileResponseCode.DeniedAccess)
             {
                 _logger.LogError("Command_Upload: Upload process failed. Access denied. Path: \"{FilePath}\"", request?.FilePath);
                 await _commandRequestRepository.DeleteCommandRequest(commandRequest);
                 return (null, new DeniedAccessError());
             }
 
-            if (journalResponse?.Code == FileResponseCode.State)
+            if (journalResponse?.Code == FileResponseCode.FileIsLocked)
             {
                 _logger.LogError("Command_Upload: Upload process failed. File is locked. Path: \"{FilePath}\"", request?.FilePath);
                 await _commandRequestRepository.DeleteCommandRequest(commandRequest);
@@ -213,7 +213,7 @@ namespace IxreVex.Client.Core.Controls.Commands.Files
                     await _virtualFileRepository.LockOrUnlockVirtualFile(virtualFile.Id, true);
                 }
 
-                FileOperationWarning notification = new("l_FileUpdate", "l_LockFile", "Error", true, NotificationSeverity.Warning);
+                FileOperationWarning notification = new("l_FileUpdate", "l_LockFile", "Error", true, NotificationSeverity.Normal);
                 await _mediator.Send(new ShowNotificationCommand() { Notification = notification });
                 return (null, new FileLockedError());
             }
@@ -224,7 +224,7 @@ namespace IxreVex.Client.Core.Controls.Commands.Files
                 return (null, new JournalAlreadyExistsError());
             }
 
-            if (journalResponse?.Code == FileResponseCode.NoParentFound)
+            if (journalResponse?.Code == FileResponseCode.ParentNotFound)
             {
                 _logger.LogError("Command_Upload: Upload process failed. No parent found yet. Path: \"{FilePath}\"", request.FilePath);
                 return (null, new NoParentFoundError());
@@ -328,7 +328,7 @@ namespace IxreVex.Client.Core.Controls.Commands.Files
                         {
                             var share = await _shareRepository.GetShareById(virtualFileById.ShareId);
                             
-                            if(share is not null && share.ShareType == Common.Enums.Shares.ShareType.Share)
+                            if(share is not null && share.ShareType == Common.Enums.Shares.ShareType.Normal)
                             {
                                 virtualFile.ShareId = share.Id;
                                 // Only a share root element keeps the local parent: when the temp
@@ -460,7 +460,7 @@ namespace IxreVex.Client.Core.Controls.Commands.Files
                 {
                     var share = await _shareRepository.GetShareById(virtualFileById.ShareId);
 
-                    if(share != null && share.ShareType == Common.Enums.Shares.ShareType.Share)
+                    if(share != null && share.ShareType == Common.Enums.Shares.ShareType.Normal)
                     {
                         if (virtualFile != null)
                         {

@@ -127,8 +127,8 @@ public class UploadLocalFilesToServerCommandHandler(IMediator mediator,
 
                     await _mediator.Send(new CreateLocalSessionEventCommand
                     {
-                        ActionType = Common.Enums.ActionType.Upload,
-                        ActionStatus = Common.Enums.ActionStatus.ReadFiles,
+                        ActionType = Common.Enums.ActionType.Create,
+                        ActionStatus = Common.Enums.ActionStatus.Forbidden,
                         FullPath = fullPath
                     }, cancellationToken);
                     continue;
@@ -195,7 +195,7 @@ public class UploadLocalFilesToServerCommandHandler(IMediator mediator,
 
             await _mediator.Send(new CreateLocalSessionEventCommand
             {
-                ActionType = Common.Enums.ActionType.Upload,
+                ActionType = Common.Enums.ActionType.Create,
                 ActionStatus = Common.Enums.ActionStatus.Pending,
                 FullPath = fullPath
             }, cancellationToken);

@@ -95,7 +95,7 @@ namespace IxreVex.Client.Core.Controls.Commands.SessionEvents
                                new SessionEventsChangedEventMessage
                                {
                                    SessionEventDto = sessionEventDto,
-                                   ActionType = isExist ? SessionEventChangeAction.Add : SessionEventChangeAction.Update,
+                                   ActionType = isExist ? SessionEventChangeAction.Create : SessionEventChangeAction.Update,
                                });
 
 
@@ -136,9 +136,9 @@ namespace IxreVex.Client.Core.Controls.Commands.SessionEvents
 
             var relativePath = Path.GetRelativePath(_configService.CloudDriveContext.LocalRootFolder, request.FullPath);
 
-            // For ManageCloudFile with a custom message, the shown name comes from the last
+            // For Move with a custom message, the shown name comes from the last
             // segment of that message instead of the path.
-            var tempFileName = request.ActionType == ActionType.ManageCloudFile && !string.IsNullOrEmpty(request?.CustomMessage) ? Path.GetFileName(request.CustomMessage) : fileName;
+            var tempFileName = request.ActionType == ActionType.Move && !string.IsNullOrEmpty(request?.CustomMessage) ? Path.GetFileName(request.CustomMessage) : fileName;
 
             return new SessionEvent()
             {

@@ -98,8 +98,8 @@ namespace IxreVex.Client.Core.Controls.Commands.SessionEvents
                 {
                     CreationDate = DateTime.Now,
                     EndTime = DateTime.Now,
-                    ActionStatus = Common.Enums.ActionStatus.Success,
-                    ActionType = Common.Enums.ActionType.ProccessingError,
+                    ActionStatus = Common.Enums.ActionStatus.Complete,
+                    ActionType = Common.Enums.ActionType.SignalR,
                     StartTime = DateTime.Now,
                     Size = 0,
                     Message = request.CustomMessage,
@@ -120,8 +120,8 @@ namespace IxreVex.Client.Core.Controls.Commands.SessionEvents
             {
                 CreationDate = DateTime.Now,
                 EndTime = DateTime.Now,
-                ActionStatus = Common.Enums.ActionStatus.Success,
-                ActionType = Common.Enums.ActionType.ProccessingError,
+                ActionStatus = Common.Enums.ActionStatus.Complete,
+                ActionType = Common.Enums.ActionType.SignalR,
                 StartTime = DateTime.Now,
                 Size = isFolder ? 0 : fileInfo.Length,
                 Message = request.CustomMessage,

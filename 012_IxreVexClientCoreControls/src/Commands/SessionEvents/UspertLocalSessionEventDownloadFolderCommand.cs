@@ -92,8 +92,8 @@ namespace IxreVex.Client.Core.Controls.Commands.SessionEvents
             {
                 CreationDate = DateTime.Now,
                 EndTime = DateTime.Now,
-                ActionStatus = Common.Enums.ActionStatus.Success,
-                ActionType = Common.Enums.ActionType.FolderDownload,
+                ActionStatus = Common.Enums.ActionStatus.Complete,
+                ActionType = Common.Enums.ActionType.DownloadTotalCount,
                 StartTime = DateTime.Now,
                 Size = 0,
                 Message = request.CustomMessage,

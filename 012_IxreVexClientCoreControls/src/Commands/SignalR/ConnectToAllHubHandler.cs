@@ -46,7 +46,7 @@ public class ConnectToAllHubHandler : IRequestHandler<ConnectToAllHubCommand>
                 _logger.LogInformation($"ConnectToAllHubHandler: Retrieved full profile for domain '{domain.Domain}'.");
                 // Smart shares subscribe under their parent share id, while all other share types
                 // use their own id.
-                var sharedIds = profile.ManagedShares.Select(s => s.ShareType == Common.Enums.Shares.ShareType.SmartShare ? s.ParentShareId : s.ShareId).ToList();
+                var sharedIds = profile.ManagedShares.Select(s => s.ShareType == Common.Enums.Shares.ShareType.SubShare ? s.ParentShareId : s.ShareId).ToList();
                 var groupIds = profile.Groups.Select(g => g.GroupId).ToList();
 
                 // A profile with a null or empty cookie gets no connection; it is logged as a

@@ -229,8 +229,8 @@ public class SyncSharesCommandHandler : IRequestHandler<SyncSharesCommand>
             {
                 // Any association other than Reader counts as write access. Attributes are
                 // rewritten only when the share moves between Reader and a non-Reader type.
-                bool oldCanModigy = item.local.ShareAssociationType != ShareAssociationType.Reader;
-                bool newCanModify = item.sync.ShareAssociationType != ShareAssociationType.Reader;
+                bool oldCanModigy = item.local.ShareAssociationType != ShareAssociationType.Read;
+                bool newCanModify = item.sync.ShareAssociationType != ShareAssociationType.Read;
                 if (oldCanModigy != newCanModify)
                 {
                     // ReadOnly changed for share item.sync
@@ -259,7 +259,7 @@ public class SyncSharesCommandHandler : IRequestHandler<SyncSharesCommand>
                                     // The stored path is treated as relative to the local root
                                     // folder and combined with it, so it can match the full paths
                                     // from directory enumeration.
-                                    var path = await _virtualFileRepository.GetPath(file.Id, item.sync.ShareType == ShareType.Disk);
+                                    var path = await _virtualFileRepository.GetPath(file.Id, item.sync.ShareType == ShareType.SubShare);
                                     var fullPath = Path.Combine(_configService.CloudDriveContext.LocalRootFolder, path);
                                     lockedPaths.Add(fullPath);
                                 }
@@ -356,13 +356,13 @@ public class SyncSharesCommandHandler : IRequestHandler<SyncSharesCommand>
 
                 foreach (var userShare in userShares)
                 {
-                    if (userShare.ShareType == ShareType.User)
+                    if (userShare.ShareType == ShareType.SubShare)
                     {
                         // A user share is skipped when its parent is also in the list and the
                         // parent has any association above None, or an association at least equal
                         // to the child's.
                         var perentShare = userShares.FirstOrDefault(s => s.Id ==  userShare.ParentShareId);
-                        if (perentShare != null && (perentShare.ShareAssociationType > ShareAssociationType.None 
+                        if (perentShare != null && (perentShare.ShareAssociationType > ShareAssociationType.Read 
                                  || perentShare.ShareAssociationType >= userShare.ShareAssociationType))
                             continue;
 
@@ -582,7 +582,7 @@ public class SyncSharesCommandHandler : IRequestHandler<SyncSharesCommand>
 
                 // Files are re-synced when the server tick differs from the last applied tick, for
                 // Disk shares always, or when forced.
-                if ((shareFromDb.LastAppliedTick != share.Tick || share.ShareType == ShareType.Disk) || forceSyncVirtualFile)
+                if ((shareFromDb.LastAppliedTick != share.Tick || share.ShareType == ShareType.SubShare) || forceSyncVirtualFile)
                     await _mediator.Send(new SyncVirtualFilesCommand() 
                     { ShareId = share.Id, SyncLocalVirtualFiles = forceSyncVirtualFile},
                      CancellationToken.None); //no cancel token, no user interaction

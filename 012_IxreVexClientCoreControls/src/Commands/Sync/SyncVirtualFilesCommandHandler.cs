@@ -102,7 +102,7 @@ public class SyncVirtualFilesCommandHandler : IRequestHandler<SyncVirtualFilesCo
         {
             // With OnlySubShares set, only shares of type Sub are processed; all others are
             // skipped without touching their tick.
-            if (!request.OnlySubShares || (share.ShareType == ShareType.Sub))
+            if (!request.OnlySubShares || (share.ShareType == ShareType.SubShare))
             {
                 // Each share gets its own try, so a failure shows an error toast and the loop goes
                 // on with the next share. The failed share keeps its LastAppliedTick, so the next
@@ -114,7 +114,7 @@ public class SyncVirtualFilesCommandHandler : IRequestHandler<SyncVirtualFilesCo
 
                     var shareSw = Stopwatch.StartNew();
                     _logger.LogInformation("Processing share - ID: {ShareId} with name: {ShareName}", share.Id, share.Name);
-                    bool isSubshare = share.ShareType == ShareType.Sub;
+                    bool isSubshare = share.ShareType == ShareType.SubShare;
 
                     var localFetchSw = Stopwatch.StartNew();
                     // This snapshot is taken before any change is applied. It is used to find
@@ -474,7 +474,7 @@ public class SyncVirtualFilesCommandHandler : IRequestHandler<SyncVirtualFilesCo
                     {
                         var Permissions = _lockOrUnlockService.GetFilePermissions(share.ShareAssociationType, share.Company.AssociationType, virtualFile.LockedBy == _userId);
 
-                        var propagateFromPermissionsToPath = share.ShareAssociationType is ShareAssociationType.Team or ShareAssociationType.Company;
+                        var propagateFromPermissionsToPath = share.ShareAssociationType is ShareAssociationType.Write or ShareAssociationType.Owner;
 
                         await _fileAccessService.UpdateVirtualFileAccess(fullNewPath, virtualFile.IsLocked, Permissions, propagateFromPermissionsToPath);
 
@@ -538,9 +538,9 @@ public class SyncVirtualFilesCommandHandler : IRequestHandler<SyncVirtualFilesCo
 
                     await new CustomStateProvider().SetItemStatesAsync(fullFinalpath, virtualFile.IsLocked, failed);
 
-                    // Items in a share of Unknown association type, or locked by another user, are
+                    // Items in a share of Read association type, or locked by another user, are
                     // made read-only. This replaces all of the file's other attributes.
-                    if (share.ShareAssociationType is ShareAssociationType.Unknown || (virtualFile.IsLocked && virtualFile.LockedBy != _userId))
+                    if (share.ShareAssociationType is ShareAssociationType.Read || (virtualFile.IsLocked && virtualFile.LockedBy != _userId))
                     {
                         if (File.Exists(fullFinalpath))
                         {
@@ -677,7 +677,7 @@ public class SyncVirtualFilesCommandHandler : IRequestHandler<SyncVirtualFilesCo
                                     await new CustomStateProvider().SetItemStatesAsync(fullPath, virtualFile.IsLocked, failed);
                                 }
 
-                                if (share.ShareAssociationType == ShareAssociationType.Unknown || (virtualFile.IsLocked && virtualFile.LockedBy != _userId))
+                                if (share.ShareAssociationType == ShareAssociationType.Read || (virtualFile.IsLocked && virtualFile.LockedBy != _userId))
                                 {
                                     var fileInfo = new FileInfo(fullPath);
                                     fileInfo.Attributes = FileAttributes.ReadOnly;

@@ -58,7 +58,7 @@ public class GetIsDeviceBlockedQueryHandler : IRequestHandler<GetIsDeviceBlocked
             {
                 return false;
             }
-            return (device.Status == DeviceStatus.Blocked || device.Status == DeviceStatus.Removed);
+            return (device.Status == DeviceStatus.BlockedByOwner || device.Status == DeviceStatus.BlockedByAdmin);
         }
         catch (Exception ex)
         {

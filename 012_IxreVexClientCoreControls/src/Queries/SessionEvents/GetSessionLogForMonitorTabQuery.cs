@@ -27,7 +27,7 @@ namespace IxreVex.Client.Core.Controls.Queries.SessionEvents
             MonitorDto monitorDto = new MonitorDto();
 
             var sessionEventErrors = await _sessionEventRepository
-                .GetCurrentSessionEventsByActionStatus(ActionStatus.UnExpectedError, new List<ActionType>() { ActionType.SendOrUpdate, ActionType.Rename });
+                .GetCurrentSessionEventsByActionStatus(ActionStatus.Failed, new List<ActionType>() { ActionType.Create, ActionType.Update, ActionType.Rename });
 
             // The most recent failure is chosen by start time, whatever order the repository
             // returns.
@@ -45,7 +45,7 @@ namespace IxreVex.Client.Core.Controls.Queries.SessionEvents
             // Rename events count as uploads alongside SendOrUpdate in the upload counts and
             // current-upload name.
             var filesWaitingForUplaod = await _sessionEventRepository
-               .GetCurrentSessionEventsByActionStatus(ActionStatus.Waiting, new List<ActionType>() { ActionType.SendOrUpdate, ActionType.Rename });
+               .GetCurrentSessionEventsByActionStatus(ActionStatus.Pending, new List<ActionType>() { ActionType.Create, ActionType.Update, ActionType.Rename });
 
             if (filesWaitingForUplaod != null)
             {
@@ -53,14 +53,14 @@ namespace IxreVex.Client.Core.Controls.Queries.SessionEvents
             }
 
             var filesWaitingForDownload = await _sessionEventRepository
-               .GetCurrentSessionEventsByActionStatus(ActionStatus.Waiting, new List<ActionType>() { ActionType.GetCloudFile});
+               .GetCurrentSessionEventsByActionStatus(ActionStatus.Pending, new List<ActionType>() { ActionType.Download});
             if (filesWaitingForDownload != null)
             {
                 monitorDto.FilesWaitingForDownloadCount = filesWaitingForDownload.Count;
             }
 
             var currentSessionEventUploading = await _sessionEventRepository
-               .GetCurrentSessionEventsByActionStatus(ActionStatus.InProgress, new List<ActionType>() { ActionType.SendOrUpdate, ActionType.Rename });
+               .GetCurrentSessionEventsByActionStatus(ActionStatus.InProgress, new List<ActionType>() { ActionType.Create, ActionType.Update, ActionType.Rename });
 
             if (currentSessionEventUploading != null && currentSessionEventUploading.Count > 0)
             {
@@ -69,7 +69,7 @@ namespace IxreVex.Client.Core.Controls.Queries.SessionEvents
             }
 
             var currentSessionEventDownloading = await _sessionEventRepository
-               .GetCurrentSessionEventsByActionStatus(ActionStatus.InProgress, new List<ActionType>() { ActionType.GetCloudFile });
+               .GetCurrentSessionEventsByActionStatus(ActionStatus.InProgress, new List<ActionType>() { ActionType.Download });
 
             if (currentSessionEventDownloading != null && currentSessionEventDownloading.Count > 0)
             {
@@ -77,7 +77,7 @@ namespace IxreVex.Client.Core.Controls.Queries.SessionEvents
             }
 
             var lastRecivedIncomingChangesEvents = await _sessionEventRepository
-               .GetCurrentSessionEventsByActionStatus(ActionStatus.Done, new List<ActionType>() { ActionType.SyncIncomingChanges });
+               .GetCurrentSessionEventsByActionStatus(ActionStatus.Complete, new List<ActionType>() { ActionType.SignalR });
 
             if (lastRecivedIncomingChangesEvents != null && lastRecivedIncomingChangesEvents.Count > 0)
             {

@@ -60,13 +60,13 @@ public abstract class BaseCommandRequestHandler<T> : ICommandRequestHandler
                 return false;
             }
 
-            await UpdateSessionLog(ActionStatus.InQueue);
+            await UpdateSessionLog(ActionStatus.InProgress);
 
             (bool success, ApplicationErrorType? error) = await ExecuteCommand();
 
             if (success)
             {
-                await UpdateSessionLog(ActionStatus.OK);
+                await UpdateSessionLog(ActionStatus.Complete);
 
                 // If the placeholder cannot be marked in sync, an EndUpload task is queued to
                 // finish it later.
@@ -78,11 +78,11 @@ public abstract class BaseCommandRequestHandler<T> : ICommandRequestHandler
             }
             else
             {
-                await UpdateSessionLog(error?.Status ?? ActionStatus.Error);
+                await UpdateSessionLog(error?.Status ?? ActionStatus.Failed);
 
                 // A missing item on the server is treated as done so the command leaves the queue
                 // instead of retrying.
-                if (error?.Status == ActionStatus.NotFound) 
+                if (error?.Status == ActionStatus.Deleted) 
                 {
                     return true;
                 }

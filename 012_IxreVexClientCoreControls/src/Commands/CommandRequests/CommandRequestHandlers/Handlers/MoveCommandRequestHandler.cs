@@ -84,8 +84,8 @@ public class MoveCommandRequestHandler(
             return;
 
         var share = await mediator.Send(new GetLocalShareByIdQuery { Id = virtualFile.ShareId });
-        // Only default shares are mirrored into a parent. A null share also stops here.
-        if (share is not { ShareType: ShareType.Default })
+        // Only subshares are mirrored into a parent. A null share also stops here.
+        if (share is not { ShareType: ShareType.SubShare })
             return;
 
         if (string.IsNullOrEmpty(share?.ParentShareId))

@@ -76,7 +76,7 @@ public class RenameCommandRequestHandler(
             return;
 
         var share = await mediator.Send(new GetLocalShareByIdQuery { Id = virtualFile.ShareId });
-        if (share is not { ShareType: ShareType.Default })
+        if (share is not { ShareType: ShareType.SubShare })
             return;
 
         if (string.IsNullOrEmpty(share?.ParentShareId))

@@ -75,7 +75,7 @@ public class UploadCommandRequestHandler(
     protected override async Task UpdateSessionLog(ActionStatus status)
     {
         // No temp id means the file was added locally; a temp id marks an add from the server.
-        var actionType = string.IsNullOrEmpty(JsonRequest?.TempVirtualFileId) ? ActionType.AddFromLocal : ActionType.AddFromServer;
+        var actionType = string.IsNullOrEmpty(JsonRequest?.TempVirtualFileId) ? ActionType.Update : ActionType.Create;
         await mediator.Send(new UpdateLocalSessionEventCommand
         {
             ActionType = actionType,
@@ -91,7 +91,7 @@ public class UploadCommandRequestHandler(
         // record throws here.
         var share = await mediator.Send(new GetLocalShareByIdQuery { Id = virtualFile.ShareId });
         
-        if (share is not { ShareType: ShareType.Default })
+        if (share is not { ShareType: ShareType.SubShare })
             return;
 
         if (string.IsNullOrEmpty(share?.ParentShareId))

@@ -15,7 +15,7 @@ namespace IxreVex.Client.Core.Interfaces
         /// Only shareId is required. The rest default to no action, zero sizes, an empty name,
         /// debounce applied and no recalculation.
         /// </summary>
-        void ReciveShareDiskUsageUpdatedNotification(string shareId, long fileSize = 0, ShareActionType action = ShareActionType.None, string newName = "", bool ignoreDebounce = false, long sizeOnDisk = 0, bool isNeedRecalulation = false);
+        void ReciveShareDiskUsageUpdatedNotification(string shareId, long fileSize = 0, ShareActionType action = ShareActionType.Update, string newName = "", bool ignoreDebounce = false, long sizeOnDisk = 0, bool isNeedRecalulation = false);
 
         event EventHandler<(string Domain, bool shouldOpen, VirtualFileDto virtualFile, CompanyDto companySettings, bool createPublicLinkInClipboard)> CreatePublicLinkNotificationReceived;
         void ReceiveCreatePublicLinkNotification(string Domain, bool shouldOpen, VirtualFileDto virtualFile, CompanyDto companySettings, bool createPublicLinkInClipboard);

@@ -58,7 +58,7 @@ namespace IxreVex.Client.Core.Services
         /// <param name="ignoreDebounce">Whether to ignore debounce (default: false)</param>
         /// <param name="sizeOnDisk">Size on disk (default: 0)</param>
         /// <param name="isNeedRecalulation">Whether recalculation is needed (default: false)</param>
-        public void ReciveShareDiskUsageUpdatedNotification(string shareId, long fileSize = 0, ShareActionType action = ShareActionType.Default, string newName = "", bool ignoreDebounce = false, long sizeOnDisk = 0, bool isNeedRecalulation = false)
+        public void ReciveShareDiskUsageUpdatedNotification(string shareId, long fileSize = 0, ShareActionType action = ShareActionType.Update, string newName = "", bool ignoreDebounce = false, long sizeOnDisk = 0, bool isNeedRecalulation = false)
         {
             // Invoking through ?. means nothing happens when no subscriber is attached; handlers
             // run synchronously on the caller's thread.
