@@ -25,9 +25,9 @@ public static class FilePaths
 
     public static string GetStringsFolderPath()
     {
-        // A null solution path makes this a path starting with a backslash rather than an error;
-        // the same holds for the two helpers below.
-        return $"{GetSolutionFolderPath()}\\Presentation\\IxreVex.Client.WinUI\\Strings";
+        // A null solution path makes this a relative path rather than an error; the two helpers
+        // below start with a backslash instead.
+        return Path.Combine($"{GetSolutionFolderPath()}", "Presentation", "IxreVex.Client.WinUI", "Strings");
     }
 
     public static string GetSkinningFolderPath()

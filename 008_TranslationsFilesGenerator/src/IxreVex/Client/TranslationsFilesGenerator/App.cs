@@ -20,7 +20,7 @@ namespace IxreVex.Client.TranslationsFilesGenerator
 
             string stringsFolderPath = FilePaths.GetStringsFolderPath();
 
-            string languageFilePath = solutionFolder + "\\PreBuildExes\\IxreVex.Client.TranslationsFilesGenerator\\Language\\Language2.xml";
+            string languageFilePath = Path.Combine($"{solutionFolder}", "PreBuildExes", "IxreVex.Client.TranslationsFilesGenerator", "Language", "Language2.xml");
 
             // A missing output folder forces generation without comparing timestamps.
             bool generatePropFiles = !Directory.Exists(stringsFolderPath);

@@ -13,7 +13,7 @@ namespace IxreVex.Client.TranslationsFilesGenerator.Generators
             // related to app display name translation https://learn.microsoft.com/en-us/windows/apps/design/globalizing/use-language-tags-to-optimize-your-app-for-specific-languages#supporting-translations-of-your-apps-display-name
 
             string solutionFolder = FilePaths.GetSolutionFolderPath();
-            string manifestFilePath = solutionFolder + "\\Presentation\\IxreVex.Client.WinUI\\Package.appxmanifest";
+            string manifestFilePath = Path.Combine($"{solutionFolder}", "Presentation", "IxreVex.Client.WinUI", "Package.appxmanifest");
             XDocument manifest = XDocument.Load(manifestFilePath);
             XNamespace ns = manifest.Root.GetDefaultNamespace();
 

@@ -21,7 +21,7 @@ namespace IxreVex.Client.TranslationsFilesGenerator.Generators
                 if (Directory.Exists(writePath)) Directory.Delete(writePath, true);
 
                 string solutionFolder = FilePaths.GetSolutionFolderPath();
-                string templateFilePath = solutionFolder + "\\PreBuildExes\\IxreVex.Client.TranslationsFilesGenerator\\Templates\\ResourceTemplate.resw";
+                string templateFilePath = Path.Combine($"{solutionFolder}", "PreBuildExes", "IxreVex.Client.TranslationsFilesGenerator", "Templates", "ResourceTemplate.resw");
 
                 // Main logic
 
@@ -64,7 +64,7 @@ namespace IxreVex.Client.TranslationsFilesGenerator.Generators
                         }
                     }
 
-                    using (var stream = new FileStream(folderPath + "\\Resources.resw", FileMode.CreateNew, FileAccess.Write, FileShare.None, 4096, true))
+                    using (var stream = new FileStream(Path.Combine(folderPath, "Resources.resw"), FileMode.CreateNew, FileAccess.Write, FileShare.None, 4096, true))
                     {
                         await document.SaveAsync(stream, SaveOptions.None, default);
                     }
