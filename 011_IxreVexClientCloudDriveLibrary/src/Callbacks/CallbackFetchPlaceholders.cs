@@ -20,7 +20,6 @@ using Vanara.PInvoke;
 using static Vanara.PInvoke.CldApi;
 using IxreVex.Client.Common.Helpers;
 using IxreVex.Client.CloudDriveLibrary.Handlers.NotificationEvents;
-using IxreVex.Client.Data.Contexts;
 
 namespace IxreVex.Client.CloudDriveLibrary.Callbacks
 {

@@ -17,7 +17,6 @@ using IxreVex.Client.CloudDriveLibrary.Interfaces;
 using IxreVex.Client.CloudDriveLibrary.Models.DTOs;
 using IxreVex.Client.CloudDriveLibrary.Shell;
 using IxreVex.Client.Data.Entities;
-using IxreVex.Client.Data.DataManager;
 using IxreVex.Client.Domain.Interfaces;
 using IxreVex.Client.CloudDriveManage;
 

@@ -8,7 +8,6 @@ using IxreVex.Client.Common.Models;
 using IxreVex.Client.Common.Models.DTOs;
 using IxreVex.Client.Core.Controls.Commands.Files;
 using IxreVex.Client.Core.Controls.Commands.SessionEvents;
-using IxreVex.Client.Data.DataManager;
 using IxreVex.Client.Domain.Services;
 using IxreVex.Client.CloudDriveManage;
 using IxreVex.Client.Infrastructure.Interfaces;

@@ -1,0 +1,50 @@
+using IxreVex.Client.Common.Helpers;
+using IxreVex.Client.Data.Entities;
+using Microsoft.EntityFrameworkCore;
+
+namespace IxreVex.Client.Data.DataContext;
+
+/// <summary>
+/// The app's SQLite database, a file in the app's local folder. Register it scoped:
+/// services.AddDbContext&lt;IApplicationDbContext, ApplicationDbContext&gt;().
+/// The schema is created on first use when the database does not exist yet.
+/// </summary>
+public class ApplicationDbContext : DbContext, IApplicationDbContext
+{
+    public const string DatabaseFileName = "IxreVex.db";
+
+    private static bool _schemaEnsured;
+
+    public ApplicationDbContext(DbContextOptions<ApplicationDbContext> options) : base(options)
+    {
+        if (!_schemaEnsured)
+        {
+            Database.EnsureCreated();
+            _schemaEnsured = true;
+        }
+    }
+
+    public DbSet<VirtualFile> VirtualFiles { get; set; }
+    public DbSet<Share> Shares { get; set; }
+    public DbSet<SessionEvent> SessionEvents { get; set; }
+    public DbSet<CommandRequest> CommandRequests { get; set; }
+    public DbSet<User> Users { get; set; }
+    public DbSet<Setting> Settings { get; set; }
+    public DbSet<Company> Companies { get; set; }
+
+    protected override void OnConfiguring(DbContextOptionsBuilder optionsBuilder)
+    {
+        if (!optionsBuilder.IsConfigured)
+        {
+            var folder = FilePaths.GetLocalUserApplicatonFolderPath();
+            Directory.CreateDirectory(folder);
+            optionsBuilder.UseSqlite($"Data Source={Path.Combine(folder, DatabaseFileName)}");
+        }
+    }
+
+    protected override void OnModelCreating(ModelBuilder modelBuilder)
+    {
+        // A parent share can be removed while its sub-shares stay: they lose the link.
+        modelBuilder.Entity<Share>().HasOne(s => s.ParentShare).WithMany().HasForeignKey(s => s.ParentShareId).OnDelete(DeleteBehavior.SetNull);
+    }
+}
