@@ -65,8 +65,8 @@ public class SplashViewModel : PageViewModel
         _domainBlocklist = domainBlocklist;
 
         // The handler is attached in the constructor and never detached, so it runs for as long as
-        // the monitor lives. On reconnect the command scheduler restarts only for a full LoggedIn
-        // state, not LocalLoggedIn. Sync(false) is not awaited, so it runs without touching the
+        // the monitor lives. On reconnect the command scheduler restarts only for a full Authenticated
+        // state, not AuthenticatedOffline. Sync(false) is not awaited, so it runs without touching the
         // splash Message.
         _internetConnectionMonitorService.ConnectionStatusChanged += (async isConnected =>
         {
@@ -227,7 +227,7 @@ public class SplashViewModel : PageViewModel
 
 
         _logger.LogInformation($"Handle login result: {authenticationState}");
-        // Every state that is not LoggedIn or LocalLoggedIn comes straight here with nothing
+        // Every state that is not Authenticated or AuthenticatedOffline comes straight here with nothing
         // started.
         _navigationService.HandleLoginResult(authenticationState);
     }
