@@ -321,7 +321,7 @@ public partial class SettingsViewModel : PageViewModel
                         "Error",
                         "Retry",
                      isLocalizedStrings: true,
-                     severity: NotificationSeverity.Low)
+                     severity: NotificationSeverity.Normal)
             });
             return;
         }
@@ -347,7 +347,7 @@ public partial class SettingsViewModel : PageViewModel
                     "Zip",
                     "l_Failed",
                 isLocalizedStrings: true,
-                severity: NotificationSeverity.Low)
+                severity: NotificationSeverity.Normal)
         });
     }
     #endregion

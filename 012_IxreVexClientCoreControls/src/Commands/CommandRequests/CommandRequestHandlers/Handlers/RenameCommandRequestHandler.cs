@@ -12,7 +12,6 @@ using IxreVex.Client.Core.Controls.Commands.Files;
 using IxreVex.Client.Core.Controls.Commands.SessionEvents;
 using IxreVex.Client.Core.Controls.Queries.Files;
 using IxreVex.Client.Core.Controls.Queries.Shares;
-using IxreVex.Client.Data.DataManager;
 using IxreVex.Client.Domain.Interfaces;
 using IxreVex.Client.Domain.Services;
 using IxreVex.Client.CloudDriveManage;
@@ -76,7 +75,7 @@ public class RenameCommandRequestHandler(
             return;
 
         var share = await mediator.Send(new GetLocalShareByIdQuery { Id = virtualFile.ShareId });
-        if (share is not { ShareType: ShareType.Default })
+        if (share is not { ShareType: ShareType.SubShare })
             return;
 
         if (string.IsNullOrEmpty(share?.ParentShareId))
