@@ -31,7 +31,7 @@ namespace IxreVex.Client.CloudDriveLibrary.Callbacks
 
         /// <summary>
         /// Queued files and placeholder folders are hydrated only when their in-sync state is
-        /// SYNC_BASIC; anything else, and a path that no longer exists, is skipped.
+        /// IN_SYNC; anything else, and a path that no longer exists, is skipped.
         /// </summary>
         public async Task HandleAsync(QueueTask task)
         {
@@ -47,7 +47,7 @@ namespace IxreVex.Client.CloudDriveLibrary.Callbacks
 
                         // Files in a folder are hydrated fire-and-forget, so HandleAsync finishes
                         // before the downloads do and their failures are not observed here.
-                        if (fileState.IsPlaceholder && fileState.PlaceholderInfoStandard.InSyncState == CldApi.CF_IN_SYNC_STATE.CF_IN_SYNC_STATE_SYNC_BASIC)
+                        if (fileState.IsPlaceholder && fileState.PlaceholderInfoStandard.InSyncState == CldApi.CF_IN_SYNC_STATE.CF_IN_SYNC_STATE_IN_SYNC)
                         {
                             // fileState is disposed when the loop iteration ends, which can happen
                             // before the started task runs HydratePlaceholder on it.
@@ -60,7 +60,7 @@ namespace IxreVex.Client.CloudDriveLibrary.Callbacks
             {
                 if (state.IsPlaceholder)
                 {
-                    if (state.PlaceholderInfoStandard.InSyncState == CldApi.CF_IN_SYNC_STATE.CF_IN_SYNC_STATE_SYNC_BASIC)
+                    if (state.PlaceholderInfoStandard.InSyncState == CldApi.CF_IN_SYNC_STATE.CF_IN_SYNC_STATE_IN_SYNC)
                     {
                         state.HydratePlaceholder();
                     }

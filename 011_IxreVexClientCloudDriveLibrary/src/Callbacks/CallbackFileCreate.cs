@@ -7,7 +7,7 @@ using System.IO;
 using System.Threading;
 using Microsoft.Extensions.Logging;
 using IxreVex.Client.Common.Helpers;
-using IxreVex.Client.Common.Models.MSOfficePropertiesContainer;
+using static IxreVex.Client.Common.Models.MSOfficePropertiesContainer;
 
 namespace IxreVex.Client.CloudDriveLibrary.Callbacks;
 

@@ -261,7 +261,7 @@ namespace IxreVex.Client.CloudDriveLibrary.Callbacks
                 new ACKRENAME
                 {
                     Flags = CF_OPERATION_ACK_RENAME_FLAGS.CF_OPERATION_ACK_RENAME_FLAG_NONE,
-                    CompletionStatus = isSuccess ? NTStatus.STATUS_SUCCESS : NTStatus.STATUS_CLOUD_FILE_UNSUCCESSFUL,
+                    CompletionStatus = isSuccess ? NTStatus.STATUS_SUCCESS : new NTStatus((uint)Models.Enums.NtStatus.STATUS_CLOUD_FILE_UNSUCCESSFUL),
                 });
 
             try

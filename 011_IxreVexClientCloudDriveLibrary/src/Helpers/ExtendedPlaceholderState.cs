@@ -95,6 +95,22 @@ namespace IxreVex.Client.CloudDriveLibrary.Helpers
         #region Constructor
 
         /// <summary>
+        /// Reads the path's find data (a missing path leaves the defaults). FileId starts empty, so
+        /// a conversion gets an empty identity until UpdatePlaceholderIdentity sets the real one.
+        /// </summary>
+        public ExtendedPlaceholderState(string fullPath)
+        {
+            _fullpath = fullPath;
+            FileId = string.Empty;
+
+            using SafeSearchHandle sh = FindFirstFile(@"\\?\" + fullPath, out var findData);
+            if (!sh.IsInvalid)
+            {
+                SetValuesByFindData(findData);
+            }
+        }
+
+        /// <summary>
         /// Every Reload passes through here. It resets the standard-info cache so the next read
         /// fetches fresh data from the handle.
         /// </summary>
@@ -270,7 +286,7 @@ namespace IxreVex.Client.CloudDriveLibrary.Helpers
                 long usn = 0;
                 var result = Vanara.PInvoke.CldApi.CfUpdatePlaceholder(
                     hHandle,
-                    null, // No metadata update
+                    IntPtr.Zero, // No metadata update
                     fileIdentityPtr, // File identity
                     identityLength, // File identity length
                     null,

@@ -13,5 +13,7 @@ namespace IxreVex.Client.CloudDriveLibrary.Models
         Download,
         Move,
         PlaceholderUpdate,
+        HydratePin,
+        EndUpload,
     }
 }

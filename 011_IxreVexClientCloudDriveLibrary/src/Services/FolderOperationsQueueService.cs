@@ -27,7 +27,7 @@ namespace IxreVex.Client.CloudDriveLibrary.Services
             ILogger<FolderOperationsQueueService> logger,
             IQueueTaskHandler<CallbackFolderCreate> callbackFolderCreateHandler
             )
-            : base(logger, MaxWorkerTreads, processDuplicateTasks: false)
+            : base(logger, MaxWorkerTreads)
         {
             _logger = logger ?? throw new ArgumentNullException(nameof(logger));
             _callbackFolderCreateHandler = callbackFolderCreateHandler ?? throw new ArgumentNullException(nameof(callbackFolderCreateHandler));

@@ -7,6 +7,7 @@ using Vanara.PInvoke;
 using Windows.Storage;
 using Windows.Storage.Provider;
 using IxreVex.Client.CloudDriveLibrary.Interfaces;
+using FileAttributes = System.IO.FileAttributes;
 
 namespace IxreVex.Client.CloudDriveLibrary.Shell;
 

@@ -1,0 +1,13 @@
+namespace Windows.Win32.Foundation
+{
+    /// <summary>
+    /// A single ANSI character (win32 CHAR), the element type of __CHAR_129.
+    /// </summary>
+    public readonly struct CHAR
+    {
+        public readonly byte Value;
+        public CHAR(byte value) => Value = value;
+        public static implicit operator byte(CHAR value) => value.Value;
+        public static implicit operator CHAR(byte value) => new CHAR(value);
+    }
+}
