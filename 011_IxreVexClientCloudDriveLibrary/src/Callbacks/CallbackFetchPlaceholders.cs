@@ -15,11 +15,9 @@ using IxreVex.Client.CloudDriveLibrary.Models.Enums;
 using System.Runtime.InteropServices;
 using System.Security.Principal;
 using System.Text.RegularExpressions;
-using IxreVex.Client.CloudDriveLibrary.Models.Exceptions;
 using Vanara.PInvoke;
 using static Vanara.PInvoke.CldApi;
 using IxreVex.Client.Common.Helpers;
-using IxreVex.Client.CloudDriveLibrary.Handlers.NotificationEvents;
 
 namespace IxreVex.Client.CloudDriveLibrary.Callbacks
 {

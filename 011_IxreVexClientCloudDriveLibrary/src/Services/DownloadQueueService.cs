@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 namespace IxreVex.Client.CloudDriveLibrary.Services
 {
     /// <summary>
-    /// Queue worker for hydration. Only Download tasks are handled, and each failure is logged and
+    /// Queue worker for hydration. Only Download and HydratePin tasks are handled, and each failure is logged and
     /// requeued with its retry count raised by one.
     /// </summary>
     public class DownloadQueueService : BaseQueueService, IDownloadQueueService
@@ -35,10 +35,19 @@ namespace IxreVex.Client.CloudDriveLibrary.Services
             try
             {
                 // Other task types are silently dropped without being requeued.
-                if (task.Type != OperationType.Download)
+                if (task.Type != OperationType.Download && task.Type != OperationType.HydratePin)
                     return;
 
                 logProcessName = "File_Download";
+
+                // HydratePin (a share or file whose sync was started) pins the item first, so it
+                // stays hydrated, then hydrates it like a Download.
+                if (task.Type == OperationType.HydratePin)
+                {
+                    logProcessName = "File_HydratePin";
+                    using var state = new ExtendedPlaceholderState(task.FullPath);
+                    state.SetPinState(Vanara.PInvoke.CldApi.CF_PIN_STATE.CF_PIN_STATE_PINNED);
+                }
 
                 await HandleAsync(task);       // Use the common function
             }
@@ -56,7 +65,7 @@ namespace IxreVex.Client.CloudDriveLibrary.Services
 
         public override void OnTaskEnqueue(QueueTask task)
         {
-            if (task.Type == OperationType.Download)
+            if (task.Type == OperationType.Download || task.Type == OperationType.HydratePin)
                 _logger.LogInformation("Callback_Fetch_Data: Added process to queue. Path: \"" + task.FullPath + "\"");
         }
 

@@ -9,7 +9,7 @@ using IxreVex.Client.CloudDriveLibrary.Callbacks;
 namespace IxreVex.Client.CloudDriveLibrary.Services
 {
     /// <summary>
-    /// Queue for file create, file update and placeholder update tasks, with at most two workers.
+    /// Queue for file create, file update and placeholder update (and EndUpload) tasks, with at most two workers.
     /// </summary>
     public class FileOperationsQueueService : BaseQueueService, IFileOperationsQueueService
     {
@@ -55,7 +55,9 @@ namespace IxreVex.Client.CloudDriveLibrary.Services
                         await _callbackFileUpdateHandler.HandleAsync(task);      // Use the common function
                         break;
 
+                    // EndUpload retries the placeholder update that followed a server command.
                     case OperationType.PlaceholderUpdate:
+                    case OperationType.EndUpload:
                         logProcessName = "Placeholder_Update";
                         await _placeholderUpdateHandler.HandleAsync(task);      // Use the common function
                         break;
@@ -106,6 +108,7 @@ namespace IxreVex.Client.CloudDriveLibrary.Services
                     break;
 
                 case OperationType.PlaceholderUpdate:
+                case OperationType.EndUpload:
                     _logger.LogInformation("Callback_PlaceholderUpdate: Added process to queue. Path: \"" + task.FullPath + "\"");
                     break;
             }

@@ -1,6 +1,5 @@
 using Microsoft.Extensions.DependencyInjection;
 using IxreVex.Client.CloudDriveLibrary.Extensions;
-using IxreVex.Client.CloudDriveLibrary.Handlers.DowndloadRequestHandlers;
 using IxreVex.Client.CloudDriveLibrary.Helpers;
 using IxreVex.Client.CloudDriveLibrary.Interfaces;
 using IxreVex.Client.CloudDriveLibrary.Models;
@@ -9,7 +8,6 @@ using IxreVex.Client.Common.Enums;
 using IxreVex.Client.Common.Enums.Shares;
 using IxreVex.Client.Common.Helpers;
 using IxreVex.Client.Common.Interfaces;
-using IxreVex.Client.Common.Messaging;
 using IxreVex.Client.Common.Models.DTOs;
 using IxreVex.Client.Data.Entities;
 using System;
