@@ -1,4 +1,4 @@
-using Microsoft.Windows.Globalization;
+using Windows.Globalization;
 using IxreVex.Client.WinUI.Extensions;
 using IxreVex.Client.WinUI.Interfaces;
 

@@ -100,6 +100,8 @@ namespace IxreVex.Client.WinUI.ViewModels
             PublicLinkViewModel = publicLinkViewModel;
             FileConflictViewModel = fileConflictViewModel;
             _logger = logger;
+            // The left panel starts on storage; ProfileView switches it (LeftSideViewChangedEvent).
+            ActiveLeftViewModel = StorageViewModel;
             _eventAggregator = eventAggregator ?? throw new ArgumentNullException(nameof(eventAggregator));
             _notificationHandlerService = notificationHandlerService ?? throw new ArgumentNullException(nameof(notificationHandlerService));
 

@@ -85,7 +85,6 @@ public class PageViewModel : ObservableRecipient, INotifyPropertyChanged
 		}
 	}
 
-	public event PropertyChangedEventHandler PropertyChanged;
 	public Page Page { get; set; }
 	private const int COLOR_PALETE_DISTANCE = 12;
 
@@ -111,7 +110,7 @@ public class PageViewModel : ObservableRecipient, INotifyPropertyChanged
 
 	public void OnPropertyChanged(string properyName)
 	{
-		PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(properyName));
+		base.OnPropertyChanged(properyName);
 	}
 
 	protected void Reload(string forceSelectedTabName = null, bool isInitialLoad = false)

@@ -10,6 +10,7 @@ using IxreVex.Client.Core.Controls.Commands.Url;
 using IxreVex.Client.Core.Controls.Queries.Authorization;
 using IxreVex.Client.Core.Controls.Queries.DriveName;
 using IxreVex.Client.Common.Services;
+using IxreVex.Client.WinUI.Extensions;
 
 namespace IxreVex.Client.WinUI.ViewModels.LeftOrientedElements
 {
@@ -24,6 +25,7 @@ namespace IxreVex.Client.WinUI.ViewModels.LeftOrientedElements
         public IAsyncRelayCommand OpenFolderCommand { get; }
         public IAsyncRelayCommand OpenWebCommand { get; }
         public bool OpenBrowserIsVisible { get; }
+        public string OpenBrowserTitle { get; } = StringResourceExtension.ProvideValue("l_OpenInBrowser");
         public FooterViewModel(IMediator mediator, ILogger<FooterViewModel> logger)
         {
             _mediator = mediator;
