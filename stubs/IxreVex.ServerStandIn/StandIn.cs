@@ -1,3 +1,4 @@
+using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
@@ -27,7 +28,8 @@ public static class StandIn
         var app = builder.Build();
         var state = app.Services.GetRequiredService<ServerState>();
 
-        // Every request is logged; a domain marked down drops the connection, as an unreachable host would.
+        // Every request is logged. A domain marked down fails the way an unreachable host does for the
+        // client's HttpClient (in-process, the exception reaches the caller as thrown).
         app.Use(async (context, next) =>
         {
             var domain = DomainOf(context);
@@ -36,8 +38,7 @@ public static class StandIn
                 state.Requests.Add($"{context.Request.Method} {context.Request.Host}{context.Request.Path}{context.Request.QueryString}");
                 if (state.DownDomains.Contains(domain))
                 {
-                    context.Abort();
-                    return;
+                    throw new HttpRequestException($"{context.Request.Host} is unreachable", new SocketException((int)SocketError.HostUnreachable));
                 }
             }
             await next();
