@@ -243,6 +243,8 @@ public static class StandIn
                     {
                         file = sent;
                         file.InternalName = ServerState.NewId();
+                        // The client's journal entry says a folder by its attributes only.
+                        file.IsFile = sent.Attributes?.HasFlag(FileAttributes.Directory) != true;
                         file.FileLock ??= new FileLockDto();
                         file.SubShareIds ??= new();
                         state.Files[file.InternalName] = file;
@@ -284,18 +286,18 @@ public static class StandIn
                     case "Rename":
                         file.PublicName = sent.PublicName;
                         break;
-                    case "Move":
+                    case "Move" or "MoveFile":
                         file.ParrentId = sent.ParrentId;
                         break;
                     case "Delete":
                         file.Deleted = true;
                         break;
-                    case "LockFile" or "Lock" or "UnlockFile" or "Unlock":
+                    case "LockFile" or "Lock" or "FileLocked" or "UnlockFile" or "Unlock" or "FileUnlocked":
                         if (lockedByOther)
                         {
                             return Results.StatusCode(StatusCodes.Status403Forbidden);
                         }
-                        var locking = type.StartsWith("Lock");
+                        var locking = !type.Contains("nlock");
                         file.FileLock = new FileLockDto { IsLocked = locking, LockedBy = locking ? userId : null, LockTime = locking ? DateTime.UtcNow.Ticks : 0 };
                         break;
                     default:
