@@ -13,14 +13,19 @@ public class ApplicationDbContext : DbContext, IApplicationDbContext
 {
     public const string DatabaseFileName = "IxreVex.db";
 
+    private static readonly object _schemaLock = new();
     private static bool _schemaEnsured;
 
     public ApplicationDbContext(DbContextOptions<ApplicationDbContext> options) : base(options)
     {
-        if (!_schemaEnsured)
+        // Checked once per process; the repositories make a context for every call.
+        lock (_schemaLock)
         {
-            Database.EnsureCreated();
-            _schemaEnsured = true;
+            if (!_schemaEnsured)
+            {
+                Database.EnsureCreated();
+                _schemaEnsured = true;
+            }
         }
     }
 
