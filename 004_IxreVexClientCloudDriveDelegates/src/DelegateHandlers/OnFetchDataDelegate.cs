@@ -1,6 +1,5 @@
 using MediatR;
 using Microsoft.Extensions.Logging;
-using IxreVex.Client.CloudDriveDelegates.Attributes;
 using IxreVex.Client.CloudDriveDelegates.Interfaces;
 using IxreVex.Client.Common.Enums;
 using IxreVex.Client.Common.Helpers;

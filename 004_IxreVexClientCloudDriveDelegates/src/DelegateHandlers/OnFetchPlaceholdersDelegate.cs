@@ -1,11 +1,9 @@
 using AutoMapper;
 using MediatR;
 using Microsoft.Extensions.Logging;
-using IxreVex.Client.CloudDriveDelegates.Attributes;
 using IxreVex.Client.CloudDriveDelegates.Interfaces;
 using IxreVex.Client.CloudDriveLibrary.Models.DTOs;
 using IxreVex.Client.Common.Helpers;
-using IxreVex.Client.Core.Controls.Queries.VirtualFilesInfo;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

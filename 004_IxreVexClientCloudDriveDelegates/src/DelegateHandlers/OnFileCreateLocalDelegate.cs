@@ -9,7 +9,6 @@ using IxreVex.Client.Common.Helpers;
 using IxreVex.Client.Common.Models;
 using IxreVex.Client.Common.Models.DTOs;
 using IxreVex.Client.Common.Models.DTOs.Files;
-using IxreVex.Client.Common.Models.VirtualFile;
 using IxreVex.Client.Core.Controls.Commands.CommandRequests;
 using IxreVex.Client.Core.Controls.Commands.Files;
 using IxreVex.Client.Core.Controls.Commands.SessionEvents;
@@ -22,7 +21,6 @@ using System;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
-using static IxreVex.Client.CloudDriveLibrary.Constants.CloudDriveConstants;
 using VirtualFile = IxreVex.Client.Data.Entities.VirtualFile;
 
 namespace IxreVex.Client.CloudDriveDelegates.DelegateHandlers;

@@ -9,15 +9,12 @@ using IxreVex.Client.Common.Models.Toasts;
 using IxreVex.Client.Core.Controls.Commands.Files;
 using IxreVex.Client.Core.Controls.Queries.Files;
 using IxreVex.Client.Core.Controls.Queries.Shares;
-using IxreVex.Client.Core.Handlers.CommandHandlers.Files;
 using IxreVex.Client.CloudDriveLibrary.Interfaces;
 using IxreVex.Client.Core.Controls.Commands.CommandRequests;
 using IxreVex.Client.Core.Controls.Commands.SessionEvents;
-using IxreVex.Client.Core.Services.Interfaces;
 using IxreVex.Client.Infrastructure.Interfaces;
 using IxreVex.Client.Core.Controls.Commands.CloudDrive;
 using IxreVex.Client.Core.Controls.Commands.Notification;
-using IxreVex.Client.Core.Mapping.DTOs;
 using IxreVex.Client.Data.Entities;
 using IxreVex.Client.Domain.Interfaces;
 

@@ -4,7 +4,6 @@ using IxreVex.Client.CloudDriveDelegates.Interfaces;
 using IxreVex.Client.Common.Helpers;
 using IxreVex.Client.Core.Controls.Queries.Files;
 using IxreVex.Client.Core.Controls.Queries.Shares;
-using IxreVex.Client.Core.Services.Interfaces;
 using IxreVex.Client.CloudDriveLibrary.Interfaces;
 
 namespace IxreVex.Client.CloudDriveDelegates.DelegateHandlers

@@ -14,7 +14,6 @@ using IxreVex.Client.Core.Controls.Commands.SessionEvents;
 using IxreVex.Client.Core.Controls.Notifications;
 using IxreVex.Client.Core.Controls.Queries.Files;
 using IxreVex.Client.Core.Controls.Queries.Shares;
-using IxreVex.Client.Core.Mapping.DTOs;
 using IxreVex.Client.CloudDriveLibrary.Interfaces;
 using IxreVex.Client.Infrastructure.Interfaces;
 

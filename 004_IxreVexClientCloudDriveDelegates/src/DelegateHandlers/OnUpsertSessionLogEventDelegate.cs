@@ -30,7 +30,9 @@ public class OnUpsertSessionLogEventDelegate : IOnUpsertSessionLogEventDelegate
         switch (actionStatus)
         {
             case ActionStatus.Added:
-                // With forceUpdate set, an Added status rewrites the existing entry and the custom
+            case ActionStatus.InProgress:
+            case ActionStatus.Skipped:
+                // With forceUpdate set, a starting status (Added, InProgress, Skipped) rewrites the existing entry and the custom
                 // message is dropped.
                 if (forceUpdate)
                 {
@@ -60,6 +62,8 @@ public class OnUpsertSessionLogEventDelegate : IOnUpsertSessionLogEventDelegate
             case ActionStatus.Downloading:
             case ActionStatus.Complete:
             case ActionStatus.Error:
+            case ActionStatus.Success:
+            case ActionStatus.ErrorNoAction:
                 await _mediator.Send(
                     new UpdateLocalSessionEventCommand()
                     {
