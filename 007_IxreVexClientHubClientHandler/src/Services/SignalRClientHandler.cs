@@ -125,8 +125,6 @@ namespace IxreVex.Client.HubClientHandler.Services
             // remote name maps to the same local name.
             virtualFile.PublicName = virtualFile.PublicName.Normalize(NormalizationForm.FormC).TrimEnd();
 
-            var share = await _mediator.Send(new GetLocalShareByIdQuery() { Id = virtualFile.ShareId });
-
             //This is a move event 
             var virtualFileFromDb = await _mediator.Send(new GetLocalVirtualFileByIdQuery { Id = virtualFile.Id });
             if (virtualFileFromDb != null)
@@ -165,6 +163,8 @@ namespace IxreVex.Client.HubClientHandler.Services
                     }
                 }
             }
+
+            var share = await _mediator.Send(new GetLocalShareByIdQuery() { Id = virtualFile.ShareId });
 
             var rootFolder = _configService.CloudDriveContext.LocalRootFolder;
             var nestedPaths = await _mediator.Send(new GetVirtualFilePathsQuery { VirtualFileId = virtualFile.Id });
