@@ -88,7 +88,7 @@ public class OnFetchDataDelegate : IOnFetchDataDelegate
             await _mediator.Send(new UpdateLocalSessionEventCommand()
             {
                 ActionType = ActionType.Download,
-                ActionStatus = ActionStatus.Cancelled,
+                ActionStatus = ActionStatus.Canceled,
                 FullPath = fullPath
             });
             // A cancelled download reports zero file size and zero size on disk for the share, so
@@ -113,7 +113,7 @@ public class OnFetchDataDelegate : IOnFetchDataDelegate
                     await _mediator.Send(new UpdateLocalSessionEventCommand()
                     {
                         ActionType = ActionType.Download,
-                        ActionStatus = ActionStatus.Cancelled,
+                        ActionStatus = ActionStatus.Canceled,
                         FullPath = fullPath
                     });
                 }

@@ -29,10 +29,12 @@ public class OnUpsertSessionLogEventDelegate : IOnUpsertSessionLogEventDelegate
 
         switch (actionStatus)
         {
-            case ActionStatus.Added:
+            // The statuses that start an entry: Pending, InProgress (a dehydration starts) and
+            // Canceled (an upload skipped for an excluded file).
+            case ActionStatus.Pending:
             case ActionStatus.InProgress:
-            case ActionStatus.Skipped:
-                // With forceUpdate set, a starting status (Added, InProgress, Skipped) rewrites the existing entry and the custom
+            case ActionStatus.Canceled:
+                // With forceUpdate set, a starting status rewrites the existing entry and the custom
                 // message is dropped.
                 if (forceUpdate)
                 {
@@ -56,14 +58,10 @@ public class OnUpsertSessionLogEventDelegate : IOnUpsertSessionLogEventDelegate
                         });
                 }
                 break;
-            // Progress and final statuses always update the existing entry for the path and never
+            // Final statuses always update the existing entry for the path and never
             // create one.
-            case ActionStatus.Uploading:
-            case ActionStatus.Downloading:
             case ActionStatus.Complete:
-            case ActionStatus.Error:
-            case ActionStatus.Success:
-            case ActionStatus.ErrorNoAction:
+            case ActionStatus.Failed:
                 await _mediator.Send(
                     new UpdateLocalSessionEventCommand()
                     {

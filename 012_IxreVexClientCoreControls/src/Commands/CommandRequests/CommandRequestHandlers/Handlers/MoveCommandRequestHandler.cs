@@ -13,7 +13,6 @@ using IxreVex.Client.Core.Controls.Commands.CloudDrive;
 using IxreVex.Client.Core.Controls.Commands.SessionEvents;
 using IxreVex.Client.Core.Controls.Queries.Files;
 using IxreVex.Client.Core.Controls.Queries.Shares;
-using IxreVex.Client.Data.DataManager;
 using IxreVex.Client.Domain.Interfaces;
 using IxreVex.Client.Domain.Services;
 using IxreVex.Client.CloudDriveManage;
@@ -84,8 +83,8 @@ public class MoveCommandRequestHandler(
             return;
 
         var share = await mediator.Send(new GetLocalShareByIdQuery { Id = virtualFile.ShareId });
-        // Only default shares are mirrored into a parent. A null share also stops here.
-        if (share is not { ShareType: ShareType.Default })
+        // Only subshares are mirrored into a parent. A null share also stops here.
+        if (share is not { ShareType: ShareType.SubShare })
             return;
 
         if (string.IsNullOrEmpty(share?.ParentShareId))
