@@ -2,6 +2,7 @@ using System.Reflection;
 using IdentityModel.OidcClient;
 using IxreVex.Client.ApiClient.Interfaces;
 using IxreVex.Client.ApiClient.Services;
+using IxreVex.Client.Common.Interfaces;
 using IxreVex.Client.Common.Models.DTOs;
 using IxreVex.Client.Infrastructure.Interfaces;
 using IxreVex.Client.Infrastructure.Services;
@@ -41,8 +42,12 @@ public static class ServerHost
     {
         // CustomHttpClientFactory's HttpClients (gateway and file cache) go to the stand-in.
         services.ConfigureHttpClientDefaults(client => client.ConfigurePrimaryHttpMessageHandler(CreateHandler));
+        // App.AddSingletons registers it beside ClientGatewayService.
+        services.AddSingleton<IFileCacheService, FileCacheService>();
         // The Windows Credential Manager (advapi32) is not here: the refresh token is kept in memory.
         services.AddSingleton<IWindowsCredentialService, MemoryCredentialService>();
+        // The real monitor pings a public address; here the machine is online and the stand-in is the network.
+        services.AddSingleton<IInternetConnectionMonitorService, OnlineMonitor>();
     }
 
     /// <summary>Joins what the provider builds itself to the stand-in.</summary>
@@ -53,6 +58,14 @@ public static class ServerHost
         var authenticationService = provider.GetRequiredService<IAuthenticationService>();
         var oidcClient = (OidcClient)typeof(AuthenticationService).GetField("_oidcClient", BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(authenticationService)!;
         oidcClient.Options.HttpClientFactory = _ => new HttpClient(CreateHandler());
+    }
+
+    private class OnlineMonitor : IInternetConnectionMonitorService
+    {
+        public event Action<bool>? ConnectionStatusChanged;
+        public bool IsConnected => true;
+        public void Start() { }
+        public void Stop() { }
     }
 
     private class MemoryCredentialService : IWindowsCredentialService
