@@ -17,7 +17,6 @@ using IxreVex.Client.CloudDriveLibrary.Interfaces;
 using IxreVex.Client.CloudDriveLibrary.Models.DTOs;
 using IxreVex.Client.CloudDriveLibrary.Shell;
 using IxreVex.Client.Data.Entities;
-using IxreVex.Client.Data.DataManager;
 using IxreVex.Client.Domain.Interfaces;
 using IxreVex.Client.CloudDriveManage;
 
@@ -101,7 +100,7 @@ public class CreatePlaceholderCommandHandler : IRequestHandler<CreatePlaceholder
                 var customStateProvider = new CustomStateProvider();
 
                 // Set the item state according to the file's lock
-                await customStateProvider.SetItemStatesAsync(Path.Combine(_configService.CloudDriveContext.LocalRootFolder, path), request.VirtualFile.IsLocked);
+                await customStateProvider.SetItemStatesAsync(Path.Combine(_configService.CloudDriveContext.LocalRootFolder, path), request.VirtualFile.IsLocked, false);
             }
         }
         catch (Exception ex)

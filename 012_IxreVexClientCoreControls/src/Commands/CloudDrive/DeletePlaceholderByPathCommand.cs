@@ -2,7 +2,6 @@ using System.IO;
 using FluentValidation;
 using Microsoft.Extensions.Logging;
 using MediatR;
-using IxreVex.Client.Data.DataManager;
 using IxreVex.Client.Domain.Interfaces;
 using IxreVex.Client.CloudDriveManage;
 

@@ -4,7 +4,6 @@ using MediatR;
 using Microsoft.Extensions.Logging;
 using IxreVex.Client.CloudDriveLibrary.Models;
 using IxreVex.Client.CloudDriveLibrary.Interfaces;
-using IxreVex.Client.CloudDriveLibrary.Queue;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

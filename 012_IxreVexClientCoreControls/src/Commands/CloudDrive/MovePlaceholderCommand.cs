@@ -1,7 +1,6 @@
 using FluentValidation;
 using MediatR;
 using Microsoft.Extensions.Logging;
-using IxreVex.Client.Core.Models.AppConfiguration;
 using IxreVex.Client.CloudDriveLibrary.Helpers;
 using IxreVex.Client.CloudDriveLibrary.Interfaces;
 using IxreVex.Client.Domain.Interfaces;

@@ -3,7 +3,6 @@ using Microsoft.Extensions.Logging;
 using IxreVex.Client.CloudDriveLibrary.Helpers;
 using IxreVex.Client.CloudDriveLibrary.Interfaces;
 using IxreVex.Client.Common;
-using IxreVex.Client.Core.Models.AppConfiguration;
 using IxreVex.Client.Data;
 using IxreVex.Client.Data.Entities;
 using IxreVex.Client.Domain.Interfaces;

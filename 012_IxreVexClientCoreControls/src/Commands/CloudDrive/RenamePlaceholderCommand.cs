@@ -2,7 +2,6 @@ using FluentValidation;
 using MediatR;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
-using IxreVex.Client.Core.Models.AppConfiguration;
 using IxreVex.Client.Common;
 using IxreVex.Client.CloudDriveLibrary.Interfaces;
 using IxreVex.Client.CloudDriveLibrary.Helpers;

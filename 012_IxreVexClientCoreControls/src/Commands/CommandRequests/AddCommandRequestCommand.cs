@@ -3,7 +3,6 @@ using MediatR;
 using Microsoft.Extensions.Logging;
 using IxreVex.Client.Core.Controls.Commands.Files;
 using IxreVex.Client.Data.Entities;
-using IxreVex.Client.Data.Repositories;
 using IxreVex.Client.Domain.Interfaces;
 using System;
 using System.Threading;

@@ -2,7 +2,6 @@ using MediatR;
 using Microsoft.Extensions.Logging;
 using IxreVex.Client.CloudDriveLibrary.Helpers;
 using IxreVex.Client.CloudDriveLibrary.Interfaces;
-using IxreVex.Client.Data.Repositories;
 using IxreVex.Client.Domain.Interfaces;
 using System;
 using System.IO;

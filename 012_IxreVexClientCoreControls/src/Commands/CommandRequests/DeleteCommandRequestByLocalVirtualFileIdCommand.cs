@@ -1,7 +1,6 @@
 using FluentValidation;
 using MediatR;
 using Microsoft.Extensions.Logging;
-using IxreVex.Client.Data.Repositories;
 using IxreVex.Client.Domain.Interfaces;
 using System;
 using System.Threading;

@@ -3,7 +3,6 @@ using MediatR;
 using Microsoft.Extensions.Logging;
 using IxreVex.Client.CloudDriveLibrary.Interfaces;
 using IxreVex.Client.Common.Models.DTOs;
-using IxreVex.Client.Data.Repositories;
 using IxreVex.Client.Domain.Interfaces;
 using IxreVex.Client.Infrastructure.Interfaces;
 using System;

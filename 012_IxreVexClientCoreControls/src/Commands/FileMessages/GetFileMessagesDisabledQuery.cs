@@ -1,6 +1,5 @@
 using MediatR;
 using IxreVex.Client.CloudDriveLibrary.Interfaces;
-using IxreVex.Client.Data.Repositories;
 using IxreVex.Client.Domain.Interfaces;
 using IxreVex.Client.Infrastructure.Interfaces;
 using System.Threading;

@@ -34,7 +34,7 @@ public class AddLocalVirtualFileCommandHandler : IRequestHandler<AddLocalVirtual
         _logger = logger ?? throw new ArgumentNullException(nameof(logger));
     }
 
-    public Task<bool> Handle(AddLocalVirtualFileCommand request, CancellationToken cancellationToken)
+    public async Task<bool> Handle(AddLocalVirtualFileCommand request, CancellationToken cancellationToken)
     {
         // The id is read before the try block, so a null VirtualFile throws here rather than
         // returning false.
@@ -42,14 +42,14 @@ public class AddLocalVirtualFileCommandHandler : IRequestHandler<AddLocalVirtual
 
         try
         {
-            _virtualFileRepository.AddVirtualFile(request.VirtualFile);
+            await _virtualFileRepository.AddVirtualFile(request.VirtualFile);
             _logger.LogInformation($"AddLocalVirtualFileCommandHandler: Successfully added VirtualFile with ID '{request.VirtualFile.Id}'");
-            return Task.FromResult(true);
+            return true;
         }
         catch (Exception ex)
         {
             _logger.LogError($"AddLocalVirtualFileCommandHandler: Failed to add VirtualFile. {ex.Message}");
-            return Task.FromResult(false);
+            return false;
         }
     }
 }

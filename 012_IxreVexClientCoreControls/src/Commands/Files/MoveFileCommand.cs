@@ -1,6 +1,5 @@
 using MediatR;
 using IxreVex.Client.ApiClient.Interfaces;
-using IxreVex.Client.CloudDriveLibrary.Controls.Commands.VirtualFile;
 using IxreVex.Client.Common.Interfaces;
 using IxreVex.Client.Common.Models;
 using IxreVex.Client.Common.Models.DTOs.Files;

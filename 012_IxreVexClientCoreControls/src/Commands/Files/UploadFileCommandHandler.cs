@@ -15,7 +15,6 @@ using IxreVex.Client.Core.Controls.Commands.Notification;
 using IxreVex.Client.Core.Controls.Queries.Files;
 using IxreVex.Client.Data.Entities;
 using IxreVex.Client.Domain.Interfaces;
-using IxreVex.Client.Infrastructure.Providers;
 using System;
 using System.IO;
 using System.Linq;
@@ -90,7 +89,7 @@ namespace IxreVex.Client.Core.Controls.Commands.Files
             VirtualFile? parentVirtualFile = null;
             if (!string.IsNullOrEmpty(request.TempVirtualFileId))
             {
-                parentVirtualFile = await _virtualFileRepository.GetVirtualFileById(request.TempVirtualFileId, includeDeleted: false);
+                parentVirtualFile = await _virtualFileRepository.GetVirtualFileById(request.TempVirtualFileId);
             }
 
             if (!string.IsNullOrEmpty(oldFilePath))
@@ -103,7 +102,7 @@ namespace IxreVex.Client.Core.Controls.Commands.Files
                 {
                     request.Dto.RfVirtualFile.ParrentId = parentVirtualFile.ParentId;
                 }
-                else if ((await _virtualFileRepository.GetVirtualFileById(oldFilePath, includeDeleted: false)) == null)
+                else if ((await _virtualFileRepository.GetVirtualFileById(oldFilePath)) == null)
                 {
                     //If we can't find it with the parent Id, try to find with the localId
                     if ((await _virtualFileRepository.GetVirtualFileByLocalVirtualFileId(oldFilePath)) is VirtualFile actualParrentVirtualFile)
@@ -322,7 +321,7 @@ namespace IxreVex.Client.Core.Controls.Commands.Files
 
                     if (!string.IsNullOrEmpty(request.TempVirtualFileId))
                     {
-                        var virtualFileById = await _virtualFileRepository.GetVirtualFileById(request.TempVirtualFileId, includeDeleted: false);
+                        var virtualFileById = await _virtualFileRepository.GetVirtualFileById(request.TempVirtualFileId);
 
                         if (virtualFileById != null)
                         {
@@ -454,7 +453,7 @@ namespace IxreVex.Client.Core.Controls.Commands.Files
         {
             if (!string.IsNullOrEmpty(request.TempVirtualFileId))
             {
-                var virtualFileById = await _virtualFileRepository.GetVirtualFileById(request.TempVirtualFileId, includeDeleted: false);
+                var virtualFileById = await _virtualFileRepository.GetVirtualFileById(request.TempVirtualFileId);
 
                 if (virtualFileById != null)
                 {

@@ -91,7 +91,7 @@ namespace IxreVex.Client.Core.Controls.Commands.SessionEvents
 
                     // This runs before the null check below, so the shell state is set even when
                     // no stored event was updated.
-                    await provider.SetItemStatesAsync(request.FullPath, null == fileToBeUpdated ? false : fileToBeUpdated.IsLocked, isFileInSync: true);
+                    await provider.SetItemStatesAsync(request.FullPath, null == fileToBeUpdated ? false : fileToBeUpdated.IsLocked, isFailed: true);
                 }
 
 

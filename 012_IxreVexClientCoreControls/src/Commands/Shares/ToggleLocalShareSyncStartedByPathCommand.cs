@@ -2,7 +2,6 @@ using MediatR;
 using Microsoft.Extensions.Logging;
 using IxreVex.Client.Data;
 using IxreVex.Client.Domain.Interfaces;
-using IxreVex.Client.Infrastructure.Helper;
 using System;
 using System.Threading.Tasks;
 

@@ -1,4 +1,3 @@
-using IxreVex.Client.Controls.Commands;
 using FluentValidation;
 using MediatR;
 using System;

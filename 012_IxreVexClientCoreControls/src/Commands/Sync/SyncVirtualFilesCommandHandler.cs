@@ -478,7 +478,7 @@ public class SyncVirtualFilesCommandHandler : IRequestHandler<SyncVirtualFilesCo
 
                         await _fileAccessService.UpdateVirtualFileAccess(fullNewPath, virtualFile.IsLocked, Permissions, propagateFromPermissionsToPath);
 
-                        var failed = await _sessionEventRepository.CheckIfFailedByMessage(fullNewPath);
+                        var failed = await _sessionEventRepository.CheckIfFailedByMessage(Path.GetRelativePath(_localRootFolder, fullNewPath));
 
                         await new CustomStateProvider().SetItemStatesAsync(fullNewPath, virtualFile.IsLocked, failed);
                     }
@@ -534,7 +534,7 @@ public class SyncVirtualFilesCommandHandler : IRequestHandler<SyncVirtualFilesCo
             {
                 if (fullFinalpath is not null)
                 {
-                    var failed = await _sessionEventRepository.CheckIfFailedByMessage(fullFinalpath);
+                    var failed = await _sessionEventRepository.CheckIfFailedByMessage(Path.GetRelativePath(_localRootFolder, fullFinalpath));
 
                     await new CustomStateProvider().SetItemStatesAsync(fullFinalpath, virtualFile.IsLocked, failed);
 
@@ -668,7 +668,7 @@ public class SyncVirtualFilesCommandHandler : IRequestHandler<SyncVirtualFilesCo
                         {
                             if (fullPath is not null)
                             {
-                                var failed = await _sessionEventRepository.CheckIfFailedByMessage(fullPath);
+                                var failed = await _sessionEventRepository.CheckIfFailedByMessage(Path.GetRelativePath(_localRootFolder, fullPath));
 
                                 // The custom state is set only when there is something to show,
                                 // either a lock or a failure.

@@ -1,5 +1,4 @@
 using MediatR;
-using IxreVex.Client.ApiClient.Services.Interfaces;
 using IxreVex.Client.Common.Models;
 
 namespace IxreVex.Client.Core.Controls.Queries.Files

@@ -14,10 +14,9 @@ namespace IxreVex.Client.Core.Controls.Queries.Shares
         public string Id { get; set; }
     }
     /// <summary>
-    /// This validator targets GetLocalShareByIdQuery, so it applies its non-empty Id rule to that
-    /// request type.
+    /// The shared virtual file id must not be empty.
     /// </summary>
-    public class GetShareBySharedVirtualFileIdQueryValidator : AbstractValidator<GetLocalShareByIdQuery>
+    public class GetShareBySharedVirtualFileIdQueryValidator : AbstractValidator<GetShareBySharedVirtualFileIdQuery>
     {
         public GetShareBySharedVirtualFileIdQueryValidator()
         {

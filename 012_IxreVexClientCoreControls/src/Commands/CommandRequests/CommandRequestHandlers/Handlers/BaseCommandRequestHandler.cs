@@ -22,9 +22,9 @@ namespace IxreVex.Client.Core.Controls.Commands.CommandRequests.CommandRequestHa
 /// </summary>
 public abstract class BaseCommandRequestHandler<T> : ICommandRequestHandler
 {
-    private ILogger<BaseCommandRequestHandler<T>> _logger;
+    private ILogger _logger;
     private IFileOperationsQueueService _fileOperationsQueueService;
-    protected BaseCommandRequestHandler(ILogger<BaseCommandRequestHandler<T>> logger,
+    protected BaseCommandRequestHandler(ILogger logger,
         IFileOperationsQueueService fileOperationsQueueService)
     {
         _logger = logger;

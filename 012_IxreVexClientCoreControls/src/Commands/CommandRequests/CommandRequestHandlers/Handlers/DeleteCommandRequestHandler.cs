@@ -8,8 +8,7 @@ using IxreVex.Client.Common.Models;
 using IxreVex.Client.Common.Models.DTOs;
 using IxreVex.Client.Core.Controls.Commands.Files;
 using IxreVex.Client.Core.Controls.Commands.SessionEvents;
-using IxreVex.Client.Data.DataManager;
-using IxreVex.Client.Domain.Services;
+using IxreVex.Client.CloudDriveLibrary.Interfaces;
 using IxreVex.Client.CloudDriveManage;
 using IxreVex.Client.Infrastructure.Interfaces;
 using IxreVex.Client.ApiClient;
@@ -23,7 +22,8 @@ namespace IxreVex.Client.Core.Controls.Commands.CommandRequests.CommandRequestHa
 public class DeleteCommandRequestHandler(
     ILogger<DeleteCommandRequestHandler> logger,
     IMediator mediator,
-    IAuthenticationService authenticationService) : BaseCommandRequestHandler<DeleteFileCommand>
+    IAuthenticationService authenticationService,
+    IFileOperationsQueueService fileOperationsQueueService) : BaseCommandRequestHandler<DeleteFileCommand>(logger, fileOperationsQueueService)
 {
     protected override string GetCommandName() => "DeleteFileCommand";
     

@@ -13,9 +13,7 @@ using IxreVex.Client.Core.Controls.Commands.CloudDrive;
 using IxreVex.Client.Core.Controls.Commands.SessionEvents;
 using IxreVex.Client.Core.Controls.Queries.Files;
 using IxreVex.Client.Core.Controls.Queries.Shares;
-using IxreVex.Client.Data.DataManager;
 using IxreVex.Client.Domain.Interfaces;
-using IxreVex.Client.Domain.Services;
 using IxreVex.Client.CloudDriveManage;
 using IxreVex.Client.Infrastructure.Interfaces;
 using IxreVex.Client.ApiClient;
@@ -30,7 +28,8 @@ public class MoveCommandRequestHandler(
     ILogger<MoveCommandRequestHandler> logger,
     IMediator mediator,
     IAuthenticationService authenticationService,
-    IConfigService configService) : BaseCommandRequestHandler<MoveFileCommand>
+    IConfigService configService,
+    IFileOperationsQueueService fileOperationsQueueService) : BaseCommandRequestHandler<MoveFileCommand>(logger, fileOperationsQueueService)
 {
     protected override string GetCommandName() => "MoveFileCommand";
     

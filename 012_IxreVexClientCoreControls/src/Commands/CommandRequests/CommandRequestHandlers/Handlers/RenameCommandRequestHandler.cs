@@ -12,9 +12,8 @@ using IxreVex.Client.Core.Controls.Commands.Files;
 using IxreVex.Client.Core.Controls.Commands.SessionEvents;
 using IxreVex.Client.Core.Controls.Queries.Files;
 using IxreVex.Client.Core.Controls.Queries.Shares;
-using IxreVex.Client.Data.DataManager;
+using IxreVex.Client.CloudDriveLibrary.Interfaces;
 using IxreVex.Client.Domain.Interfaces;
-using IxreVex.Client.Domain.Services;
 using IxreVex.Client.CloudDriveManage;
 using IxreVex.Client.Infrastructure.Interfaces;
 using IxreVex.Client.ApiClient;
@@ -28,7 +27,8 @@ namespace IxreVex.Client.Core.Controls.Commands.CommandRequests.CommandRequestHa
 public class RenameCommandRequestHandler(
     ILogger<RenameCommandRequestHandler> logger,
     IMediator mediator,
-    IAuthenticationService authenticationService) : BaseCommandRequestHandler<RenameFileCommand>
+    IAuthenticationService authenticationService,
+    IFileOperationsQueueService fileOperationsQueueService) : BaseCommandRequestHandler<RenameFileCommand>(logger, fileOperationsQueueService)
 {
     protected override string GetCommandName() => "RenameFileCommand";
     

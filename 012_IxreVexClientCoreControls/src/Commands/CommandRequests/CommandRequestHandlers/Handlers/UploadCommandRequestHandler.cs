@@ -13,9 +13,8 @@ using IxreVex.Client.Core.Controls.Commands.SessionEvents;
 using IxreVex.Client.Core.Controls.Notifications;
 using IxreVex.Client.Core.Controls.Queries.Files;
 using IxreVex.Client.Core.Controls.Queries.Shares;
-using IxreVex.Client.Data.DataManager;
+using IxreVex.Client.CloudDriveLibrary.Interfaces;
 using IxreVex.Client.Domain.Interfaces;
-using IxreVex.Client.Domain.Services;
 using IxreVex.Client.CloudDriveManage;
 using IxreVex.Client.Infrastructure.Interfaces;
 using IxreVex.Client.ApiClient;
@@ -29,7 +28,8 @@ namespace IxreVex.Client.Core.Controls.Commands.CommandRequests.CommandRequestHa
 public class UploadCommandRequestHandler(
     ILogger<UploadCommandRequestHandler> logger,
     IMediator mediator,
-    IAuthenticationService authenticationService) : BaseCommandRequestHandler<UploadFileCommand>
+    IAuthenticationService authenticationService,
+    IFileOperationsQueueService fileOperationsQueueService) : BaseCommandRequestHandler<UploadFileCommand>(logger, fileOperationsQueueService)
 {
     protected override string GetCommandName() => "UploadFileCommand";
     

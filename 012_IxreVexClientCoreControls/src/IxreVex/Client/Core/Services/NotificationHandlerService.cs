@@ -22,7 +22,7 @@ namespace IxreVex.Client.Core.Services
         /// <summary>
         /// Event triggered when a public link notification is received.
         /// </summary>
-        public event EventHandler<(string domain,
+        public event EventHandler<(string Domain,
                                    bool shouldOpen,
                                    VirtualFileDto virtualFile,
                                    CompanyDto companySettings,

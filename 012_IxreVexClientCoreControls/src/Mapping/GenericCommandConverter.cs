@@ -7,7 +7,7 @@ using IxreVex.Client.Data.Entities;
 
 using System;
 
-namespace IxreVex.Client.WinUI.Converters
+namespace IxreVex.Client.Core.Mapping
 {
     /// <summary>
     /// AutoMapper converter that turns any file command into a CommandRequest, storing its type
