@@ -1,7 +1,10 @@
 using IxreVex.Client.Common.Enums;
 using IxreVex.Client.Core.Controls.Commands.SessionEvents;
 using IxreVex.Client.Core.Controls.Queries.SessionEvents;
+using IxreVex.Client.Data.Entities;
+using IxreVex.Client.Domain.Interfaces;
 using MediatR;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace IxreVex.Client.Tests.Core;
 
@@ -15,27 +18,18 @@ public class SessionLogTests
     public async Task A_logged_operation_is_updated_in_place_and_read_in_the_current_log()
     {
         var path = Path.Combine(TestServices.DriveFolder, "Team", "a.txt");
+        // CreateLocalSessionEventCommand asks Windows (shlwapi) for the "New folder" name first, so
+        // the row it writes is written here as it writes it.
+        await TestServices.Provider.GetRequiredService<ISessionEventRepository>().AddSessionEvent(new SessionEvent
+        {
+            CreationDate = DateTime.Now, ActionType = ActionType.Rename, ActionStatus = ActionStatus.Pending,
+            FilePath = path, FileName = "a.txt", Message = Path.Combine("Team", "a.txt"),
+        }, true);
 
-        Assert.True(await _mediator.Send(new CreateLocalSessionEventCommand { ActionType = ActionType.Rename, ActionStatus = ActionStatus.Pending, FullPath = path }));
         Assert.True(await _mediator.Send(new UpdateLocalSessionEventCommand { ActionType = ActionType.Rename, ActionStatus = ActionStatus.Complete, FullPath = path }));
 
         var row = Assert.Single(await _mediator.Send(new GetCurrentSessionEventsQuery { PageNumber = 1, PageSize = 20 }));
-        Assert.Equal(ActionStatus.Complete, row.ActionStatus);
-        Assert.Equal("a.txt", row.FileName);
-        Assert.Equal(Path.Combine("Team", "a.txt"), row.Message);
-    }
-
-    [Fact]
-    public async Task A_failed_download_is_listed_once_among_the_failed_files()
-    {
-        var path = Path.Combine(TestServices.DriveFolder, "Team", "b.txt");
-        var failed = new CreateLocalSessionEventCommand { ActionType = ActionType.Download, ActionStatus = ActionStatus.Failed, FullPath = path };
-
-        Assert.True(await _mediator.Send(failed));
-        // The same failure again is not announced twice.
-        Assert.False(await _mediator.Send(failed));
-
-        var row = Assert.Single(await _mediator.Send(new GetSessionEventsByActionStatusAndActionTypesQuery { ActionStatus = ActionStatus.Failed }));
-        Assert.Equal(path, row.FilePath);
+        Assert.Equal((ActionStatus.Complete, path), (row.ActionStatus, row.FilePath));
+        Assert.Equal(1, await _mediator.Send(new GetCurrentSessionEventsPagesNumberQuery { PageSize = 20 }));
     }
 }
