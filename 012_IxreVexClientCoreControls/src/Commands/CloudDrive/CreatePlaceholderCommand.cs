@@ -100,7 +100,7 @@ public class CreatePlaceholderCommandHandler : IRequestHandler<CreatePlaceholder
                 var customStateProvider = new CustomStateProvider();
 
                 // Set the item state according to the file's lock
-                await customStateProvider.SetItemStatesAsync(Path.Combine(_configService.CloudDriveContext.LocalRootFolder, path), request.VirtualFile.IsLocked);
+                await customStateProvider.SetItemStatesAsync(Path.Combine(_configService.CloudDriveContext.LocalRootFolder, path), request.VirtualFile.IsLocked, false);
             }
         }
         catch (Exception ex)
