@@ -5,6 +5,7 @@ using IxreVex.Client.ApiClient.Services;
 using IxreVex.Client.CloudDriveLibrary.Extensions;
 using IxreVex.Client.CloudDriveLibrary.Interfaces;
 using IxreVex.Client.CloudDriveLibrary.Models.DTOs;
+using IxreVex.Client.CloudDriveDelegates.Extensions;
 using IxreVex.Client.CloudDriveManage.Extensions;
 using IxreVex.Client.Common.Configuration;
 using IxreVex.Client.Common.Interfaces;
@@ -20,6 +21,8 @@ using IxreVex.Client.Domain.Interfaces;
 using IxreVex.Client.Domain.Repositories;
 using IxreVex.Client.HubClient.Interfaces;
 using IxreVex.Client.HubClient.Services;
+using IxreVex.Client.HubClientHandler.Interfaces;
+using IxreVex.Client.HubClientHandler.Services;
 using IxreVex.Client.Infrastructure.Helpers;
 using IxreVex.Client.Infrastructure.Interfaces;
 using IxreVex.Client.Infrastructure.Services;
@@ -86,6 +89,8 @@ public static class TestServices
         services.AddSingleton<IClientGatewayService, ClientGatewayService>();
         services.AddSingleton<IFileCacheService, FileCacheService>();
         services.AddSingleton<IHubClient, SignalRClient>();
+        services.AddSingleton<IHubClientHandler, SignalRClientHandler>();
+        services.AddSingleton<IHubConnectionMonitorService, HubConnectionMonitorService>();
         services.AddSingleton<IInternetConnectionMonitorService, InternetConnectionMonitorService>();
         services.AddSingleton<INotificationHandlerService, NotificationHandlerService>();
         services.AddSingleton<ILanguageLabelService, LanguageLabelService>();
@@ -115,20 +120,27 @@ public static class TestServices
         services.AddCoreServices();
         services.AddCloudDriveLibraryServices();
         services.AddCloudDriveManageServices();
+        services.AddCloudDriveDelegatesServices();
 
         var provider = services.BuildServiceProvider();
         Ioc.Default.ConfigureServices(provider);
 
         // CloudDriveManager gives the drive its context on Windows (its constructor registers the
-        // sync root id, which reads the Windows user's SID); here the context alone is set.
+        // sync root id, which reads the Windows user's SID); here the context alone is set. The root
+        // ends with a separator: the delegates cut the root off a path and trim a leading '\', which
+        // is what the trailing '/' does here.
         Directory.CreateDirectory(DriveFolder);
         try
         {
-            provider.GetRequiredService<IConfigService>().Initialize(new CloudDriveConfig { LocalDataPath = DriveFolder });
+            provider.GetRequiredService<IConfigService>().Initialize(new CloudDriveConfig { LocalDataPath = DriveFolder + Path.DirectorySeparatorChar });
         }
         catch (PlatformNotSupportedException)
         {
         }
+
+        // App's start: the drive's delegates mapped, the hub handler joined to the hub client.
+        provider.InitializeDelegateMapperService();
+        provider.GetRequiredService<IHubClientHandler>().Initialize();
 
         return provider;
     }
