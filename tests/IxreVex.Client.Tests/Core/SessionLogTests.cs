@@ -1,0 +1,35 @@
+using IxreVex.Client.Common.Enums;
+using IxreVex.Client.Core.Controls.Commands.SessionEvents;
+using IxreVex.Client.Core.Controls.Queries.SessionEvents;
+using IxreVex.Client.Data.Entities;
+using IxreVex.Client.Domain.Interfaces;
+using MediatR;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace IxreVex.Client.Tests.Core;
+
+public class SessionLogTests
+{
+    private readonly IMediator _mediator = TestServices.Mediator;
+
+    public SessionLogTests() => TestDatabase.Reset();
+
+    [Fact]
+    public async Task A_logged_operation_is_updated_in_place_and_read_in_the_current_log()
+    {
+        var path = Path.Combine(TestServices.DriveFolder, "Team", "a.txt");
+        // CreateLocalSessionEventCommand asks Windows (shlwapi) for the "New folder" name first, so
+        // the row it writes is written here as it writes it.
+        await TestServices.Provider.GetRequiredService<ISessionEventRepository>().AddSessionEvent(new SessionEvent
+        {
+            CreationDate = DateTime.Now, ActionType = ActionType.Rename, ActionStatus = ActionStatus.Pending,
+            FilePath = path, FileName = "a.txt", Message = Path.Combine("Team", "a.txt"),
+        }, true);
+
+        Assert.True(await _mediator.Send(new UpdateLocalSessionEventCommand { ActionType = ActionType.Rename, ActionStatus = ActionStatus.Complete, FullPath = path }));
+
+        var row = Assert.Single(await _mediator.Send(new GetCurrentSessionEventsQuery { PageNumber = 1, PageSize = 20 }));
+        Assert.Equal((ActionStatus.Complete, path), (row.ActionStatus, row.FilePath));
+        Assert.Equal(1, await _mediator.Send(new GetCurrentSessionEventsPagesNumberQuery { PageSize = 20 }));
+    }
+}
