@@ -35,6 +35,9 @@ public static class ServerHost
 
     public static ServerState State => _app.Value.Services.GetRequiredService<ServerState>();
 
+    /// <summary>What the connection monitor reports; a test that goes offline sets it back.</summary>
+    public static bool Online { get; set; } = true;
+
     public static HttpMessageHandler CreateHandler() => _app.Value.GetTestServer().CreateHandler();
 
     /// <summary>Registrations added to the provider as the program joins it.</summary>
@@ -63,7 +66,7 @@ public static class ServerHost
     private class OnlineMonitor : IInternetConnectionMonitorService
     {
         public event Action<bool>? ConnectionStatusChanged;
-        public bool IsConnected => true;
+        public bool IsConnected => Online;
         public void Start() { }
         public void Stop() { }
     }
