@@ -116,7 +116,9 @@ public static class TestServices
         services.AddCloudDriveLibraryServices();
         services.AddCloudDriveManageServices();
 
+        Server.ServerHost.AddTo(services);
         var provider = services.BuildServiceProvider();
+        Server.ServerHost.Join(provider);
         Ioc.Default.ConfigureServices(provider);
 
         // CloudDriveManager gives the drive its context on Windows (its constructor registers the

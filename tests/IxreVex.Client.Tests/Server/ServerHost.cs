@@ -1,7 +1,5 @@
 using System.Reflection;
 using IdentityModel.OidcClient;
-using IxreVex.Client.ApiClient.Interfaces;
-using IxreVex.Client.ApiClient.Services;
 using IxreVex.Client.Common.Interfaces;
 using IxreVex.Client.Common.Models.DTOs;
 using IxreVex.Client.Infrastructure.Interfaces;
@@ -45,8 +43,6 @@ public static class ServerHost
     {
         // CustomHttpClientFactory's HttpClients (gateway and file cache) go to the stand-in.
         services.ConfigureHttpClientDefaults(client => client.ConfigurePrimaryHttpMessageHandler(CreateHandler));
-        // App.AddSingletons registers it beside ClientGatewayService.
-        services.AddSingleton<IFileCacheService, FileCacheService>();
         // The Windows Credential Manager (advapi32) is not here: the refresh token is kept in memory.
         services.AddSingleton<IWindowsCredentialService, MemoryCredentialService>();
         // The real monitor pings a public address; here the machine is online and the stand-in is the network.
