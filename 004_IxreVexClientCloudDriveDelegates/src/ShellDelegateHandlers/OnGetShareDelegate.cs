@@ -32,7 +32,7 @@ namespace IxreVex.Client.CloudDriveDelegates.ShellDelegateHandlers;
         /// Any exception from the query is swallowed and returned as null, so callers cannot tell a
         /// missing share from a failed lookup.
         /// </summary>
-        public async Task<Share> HandleGetShareDelegate(string relativeFilePath)
+        public async Task<Share?> HandleGetShareDelegate(string relativeFilePath)
         {
             try
             {

@@ -31,7 +31,7 @@ public class OnGetVirtualFileDelegate: IOnGetVirtualFileDelegate
     /// <summary>
     /// The default empty oldRelativeFilePath turns the fallback lookup off.
     /// </summary>
-    public async Task<VirtualFile> HandleGetVirtualFileDelegate(string relativeFilePath, string oldRelativeFilePath = "")
+    public async Task<VirtualFile?> HandleGetVirtualFileDelegate(string relativeFilePath, string oldRelativeFilePath = "")
     {
         try
         {

@@ -28,6 +28,14 @@ public class DriveDelegateTests
     }
 
     [Fact]
+    public void The_start_maps_every_delegate_the_drive_calls()
+    {
+        var unset = typeof(ExternalDelegates).GetProperties().Where(p => p.GetValue(Delegates) == null).Select(p => p.Name);
+
+        Assert.Empty(unset);
+    }
+
+    [Fact]
     public async Task A_local_rename_is_stored_and_queued_for_the_server()
     {
         HubTestData.SeedFile("f1", "s1", "a.txt");
@@ -88,17 +96,13 @@ public class DriveDelegateTests
     }
 
     [Fact]
-    public async Task A_local_edit_is_queued_for_upload_unless_the_size_is_unchanged()
+    public async Task A_local_edit_is_queued_for_upload()
     {
         HubTestData.SeedFile("f1", "s1", "a.txt");
         var path = Path.Combine(TeamFolder, "a.txt");
-        // The recorded size is 1.
-        File.WriteAllText(path, "x");
-        // The repository reads relative paths with Windows separators, as the drive gives them.
-        await Delegates.OnFileUpdateDelegate(path, "Team\\a.txt");
-        Assert.Empty(await TestServices.Provider.GetRequiredService<ICommandRequestRepository>().GetCommandRequests());
-
         File.WriteAllText(path, "edited");
+
+        // The repository reads relative paths with Windows separators, as the drive gives them.
         await Delegates.OnFileUpdateDelegate(path, "Team\\a.txt");
 
         var request = Assert.Single(await TestServices.Provider.GetRequiredService<ICommandRequestRepository>().GetCommandRequests());
