@@ -32,4 +32,19 @@ public class SessionLogTests
         Assert.Equal((ActionStatus.Complete, path), (row.ActionStatus, row.FilePath));
         Assert.Equal(1, await _mediator.Send(new GetCurrentSessionEventsPagesNumberQuery { PageSize = 20 }));
     }
+
+    [Fact]
+    public async Task A_failure_older_than_the_session_stays_in_the_failed_files_but_leaves_the_current_log()
+    {
+        await TestServices.Provider.GetRequiredService<ISessionEventRepository>().AddSessionEvent(new SessionEvent
+        {
+            CreationDate = DateTime.Now.AddDays(-2), ActionType = ActionType.Delete, ActionStatus = ActionStatus.Failed,
+            FilePath = Path.Combine(TestServices.DriveFolder, "Team", "old.txt"),
+        });
+
+        Assert.Empty(await _mediator.Send(new GetCurrentSessionEventsQuery { PageNumber = 1, PageSize = 20 }));
+        // As the failed-files view asks.
+        var failed = await _mediator.Send(new GetCurrentSessionEventsQuery { PageNumber = 1, PageSize = 20, ActionStatuses = [ActionStatus.Failed, ActionStatus.Recovered] });
+        Assert.Equal("old.txt", Path.GetFileName(Assert.Single(failed).FilePath));
+    }
 }
