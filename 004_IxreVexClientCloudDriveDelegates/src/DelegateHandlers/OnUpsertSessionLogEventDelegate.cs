@@ -29,8 +29,12 @@ public class OnUpsertSessionLogEventDelegate : IOnUpsertSessionLogEventDelegate
 
         switch (actionStatus)
         {
+            // The statuses that start an entry: Pending, InProgress (a dehydration starts) and
+            // Canceled (an upload skipped for an excluded file).
             case ActionStatus.Pending:
-                // With forceUpdate set, a Pending status rewrites the existing entry and the custom
+            case ActionStatus.InProgress:
+            case ActionStatus.Canceled:
+                // With forceUpdate set, a starting status rewrites the existing entry and the custom
                 // message is dropped.
                 if (forceUpdate)
                 {
@@ -54,9 +58,8 @@ public class OnUpsertSessionLogEventDelegate : IOnUpsertSessionLogEventDelegate
                         });
                 }
                 break;
-            // Progress and final statuses always update the existing entry for the path and never
+            // Final statuses always update the existing entry for the path and never
             // create one.
-            case ActionStatus.InProgress:
             case ActionStatus.Complete:
             case ActionStatus.Failed:
                 await _mediator.Send(
