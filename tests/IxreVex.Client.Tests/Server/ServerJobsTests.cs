@@ -11,6 +11,7 @@ using IxreVex.Client.Common.Models.DTOs.Shares;
 using IxreVex.Client.Core.Controls.Commands.CommandRequests;
 using IxreVex.Client.Core.Controls.Commands.Files;
 using IxreVex.Client.Core.Controls.Queries.Authorization;
+using IxreVex.Client.Core.Controls.Queries.CommandRequests;
 using IxreVex.Client.Core.Controls.Queries.Devices;
 using IxreVex.Client.Core.Controls.Queries.Files;
 using IxreVex.Client.Core.Controls.Queries.Users;
@@ -123,8 +124,8 @@ public class ServerJobsTests
         Assert.Empty(await gateway.GetUserSharesAsync(UserId, false, _domain));
     }
 
-    [Fact]
-    public async Task A_queued_upload_is_replayed_to_the_server_which_then_has_the_file_with_its_content()
+    /// <summary>A new file in a synced folder, queued for upload as the drive's create callback queues it.</summary>
+    private async Task<string> QueueUploadAsync()
     {
         var shareDto = _server.AddShare(_domain, "Team");
         var folder = _server.AddFile(shareDto.Id, shareDto.Id, "Docs", null);
@@ -144,13 +145,32 @@ public class ServerJobsTests
                 Dto = ClientJournalEventUtility.PrepareDataForUpload(null, share.Id, folder.InternalName!, "device-1", new FileInfo(path)),
             },
         });
+        return path;
+    }
+
+    [Fact]
+    public async Task A_queued_upload_is_replayed_to_the_server_which_then_has_the_file_with_its_content()
+    {
+        await QueueUploadAsync();
 
         // The replay ends by turning the file into an in-sync placeholder, a Cloud Files call (Windows).
         await _mediator.Send(new ExecCommandRequestCommand());
 
         var uploaded = _server.Files.Values.Single(f => f.PublicName == "report.txt");
-        Assert.Equal(("report.txt", "quarterly numbers"), (uploaded.PublicName, System.Text.Encoding.UTF8.GetString(_server.Contents[uploaded.UploadName!])));
+        Assert.Equal("quarterly numbers", System.Text.Encoding.UTF8.GetString(_server.Contents[uploaded.UploadName!]));
         Assert.Equal(uploaded.UploadName, (await Provider.GetRequiredService<IVirtualFileRepository>().GetVirtualFileById(uploaded.InternalName!))?.VersionId);
+    }
+
+    [Fact]
+    public async Task A_queued_upload_to_a_blocked_domain_sends_nothing_and_stays_queued()
+    {
+        var path = await QueueUploadAsync();
+        Provider.GetRequiredService<DomainBlocklist>().Block(_domain);
+
+        await _mediator.Send(new ExecCommandRequestCommand());
+
+        Assert.DoesNotContain(_server.Requests, r => r.Contains("filecache01."));
+        Assert.True(await _mediator.Send(new HasAnyCommandRequestsQuery { FullPath = path }));
     }
 
     [Fact]
