@@ -2,6 +2,7 @@ using AutoMapper;
 using IxreVex.Client.Common.Enums;
 using IxreVex.Client.Common.Models.DTOs;
 using IxreVex.Client.Common.Models.DTOs.Shares;
+using IxreVex.Client.Core.Controls.Commands.CommandRequests;
 using IxreVex.Client.Core.Controls.Commands.Companies;
 using IxreVex.Client.Core.Controls.Commands.Files;
 using IxreVex.Client.Core.Controls.Commands.Settings;
@@ -66,6 +67,21 @@ public class LocalDataTests
 
         Assert.True(Directory.Exists(Path.Combine(TestServices.DriveFolder, "Team 2")));
         Assert.Equal("s1", (await _mediator.Send(new GetLocalShareByPathQuery { Path = "Team 2" })).Id);
+    }
+
+    [Fact]
+    public async Task Signing_in_as_another_user_clears_the_drive_folders_and_the_local_database()
+    {
+        await AddShareFromServer();
+        var file = Path.Combine(TestServices.DriveFolder, "Team", "Docs", "a.txt");
+        Directory.CreateDirectory(Path.GetDirectoryName(file)!);
+        File.WriteAllText(file, "a");
+        File.SetAttributes(file, FileAttributes.ReadOnly);
+
+        await _mediator.Send(new ClearDbAndSyncRootCommand());
+
+        Assert.False(Directory.Exists(Path.Combine(TestServices.DriveFolder, "Team")));
+        Assert.Empty(await _mediator.Send(new GetLocalSharesQuery()));
     }
 
     [Fact]

@@ -47,4 +47,22 @@ public class SessionLogTests
         var failed = await _mediator.Send(new GetCurrentSessionEventsQuery { PageNumber = 1, PageSize = 20, ActionStatuses = [ActionStatus.Failed, ActionStatus.Recovered] });
         Assert.Equal("old.txt", Path.GetFileName(Assert.Single(failed).FilePath));
     }
+
+    [Fact]
+    public async Task The_monitor_shows_the_waiting_uploads_and_the_latest_change_from_the_server()
+    {
+        await TestServices.Provider.GetRequiredService<ISessionEventRepository>().AddSessionEvent(new SessionEvent
+        {
+            CreationDate = DateTime.Now, ActionType = ActionType.Create, ActionStatus = ActionStatus.Pending,
+            FilePath = Path.Combine(TestServices.DriveFolder, "Team", "new.txt"), FileName = "new.txt",
+        });
+        // Each change the hub reports replaces the one before in the log.
+        Assert.True(await _mediator.Send(new UpsertLocalSessionEventSignalRCommand { FullPath = "", FileName = "a.txt", CustomMessage = "Added: a.txt bob@example.test" }));
+        Assert.True(await _mediator.Send(new UpsertLocalSessionEventSignalRCommand { FullPath = "", FileName = "b.txt", CustomMessage = "Added: b.txt ann@example.test" }));
+
+        var monitor = await _mediator.Send(new GetSessionLogForMonitorTabQuery());
+
+        Assert.Equal(1, monitor.FilesWaitingForUploadCount);
+        Assert.Equal(("Added: b.txt", "ann@example.test"), (monitor.LastIncomingChangeFromSignalRFileName, monitor.LastIncomingChangeFromSignalREmailUser));
+    }
 }
