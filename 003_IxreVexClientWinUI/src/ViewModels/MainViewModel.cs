@@ -36,10 +36,10 @@ namespace IxreVex.Client.WinUI.ViewModels
         private readonly IEventAggregator _eventAggregator;
         private readonly INotificationHandlerService _notificationHandlerService;
         /// <summary>
-        /// This stays null until OnLoad runs. Every dialog method enqueues on it, so notifications
-        /// that arrive before OnLoad would hit a null queue.
+        /// The UI thread's queue, which every dialog method enqueues on; taken from the root window
+        /// so that notifications arriving before OnLoad find it too.
         /// </summary>
-        private DispatcherQueue _dispatcherQueue = null;
+        private DispatcherQueue _dispatcherQueue = App.RootWindow.DispatcherQueue;
         private readonly ILogger<MainViewModel> _logger;
 
 

@@ -55,7 +55,7 @@ public partial class SettingsViewModel : PageViewModel
                 _localizationService.SetLanguage(value.Key);
               
                 OnPropertyChanged();
- Reload("Settings", reload);
+ Reload("l_SettingsHeader", reload);
 
                 _logger.LogInformation($"Language changed to {value}");
             }

@@ -414,8 +414,7 @@ namespace IxreVex.Client.WinUI.ViewModels.RightOrientedElements
 
             _dispatcherQueue.TryEnqueue(() =>
             {
-                _shares = emptyShares;
-                Shares = _shares;
+                Shares = emptyShares;
             });
         }
 
