@@ -61,7 +61,7 @@ public static class ServerHost
 
     private class OnlineMonitor : IInternetConnectionMonitorService
     {
-        public event Action<bool>? ConnectionStatusChanged;
+        public event Action<bool>? ConnectionStatusChanged { add { } remove { } }
         public bool IsConnected => Online;
         public void Start() { }
         public void Stop() { }
