@@ -74,7 +74,7 @@ public class UploadCommandRequestHandler(
     
     protected override async Task UpdateSessionLog(ActionStatus status)
     {
-        // No temp id means the file was added locally; a temp id marks an add from the server.
+        // No temp id means an edit of a known file; a temp id marks a new file, as the local create logged it.
         var actionType = string.IsNullOrEmpty(JsonRequest?.TempVirtualFileId) ? ActionType.Update : ActionType.Create;
         await mediator.Send(new UpdateLocalSessionEventCommand
         {
