@@ -102,7 +102,7 @@ public class OnLockOrUnlockFileDelegate : IOnLockOrUnlockFileDelegate
         Permissions permissions = null;
         // Without a company id the permission check and server call are skipped, the lock is
         // toggled only locally, and permissions stay null when the access update is sent.
-        if (!string.IsNullOrEmpty(share.Company.Id))
+        if (!string.IsNullOrEmpty(share.Company?.Id))
         {
             // check if the local user has permission for this request
             var userId = await _authenticationService.GetUserId();

@@ -1,5 +1,6 @@
 using System.Net.NetworkInformation;
 using System.Timers;
+using Microsoft.Extensions.Configuration;
 using Timer = System.Timers.Timer;
 using IxreVex.Client.Common.Interfaces;
 
@@ -15,11 +16,14 @@ public class InternetConnectionMonitorService : IInternetConnectionMonitorServic
 
     private readonly Timer _timer;
 
+    private readonly string _pingAddress;
+
     private bool _isConnected;
     public bool IsConnected => _isConnected;
 
-    public InternetConnectionMonitorService(double checkInterval = 5000)
+    public InternetConnectionMonitorService(IConfiguration configuration, double checkInterval = 5000)
     {
+        _pingAddress = configuration["InternetConnection:PingAddress"];
         // The first state is taken synchronously, so construction blocks for up to the 3 second
         // ping timeout.
         _isConnected = IsInternetAvailable();
@@ -73,7 +77,7 @@ public class InternetConnectionMonitorService : IInternetConnectionMonitorServic
             using var ping = new Ping();
             // Connectivity means a successful ping within 3000 ms; networks that block ICMP read
             // as offline.
-            var reply = ping.Send("8.8.8.8", 3000);
+            var reply = ping.Send(_pingAddress, 3000);
             return reply?.Status == IPStatus.Success;
         }
         catch

@@ -234,14 +234,14 @@ public class SessionEventRepository : BaseRepository, ISessionEventRepository
     }
 
     /// <summary>
-    /// Keeps at most one SignalR row by updating the first one found. ActionStatus and CreationDate
-    /// of an existing row are left unchanged.
+    /// Keeps at most one row per action type (the SignalR row, the download-count row) by updating
+    /// the first one found. ActionStatus and CreationDate of an existing row are left unchanged.
     /// </summary>
     public async Task UpsetSignalRSessionEvent(SessionEvent sessionEvent)
     {
         using var scope = _scopeFactory.CreateScope();
         var _applicationDbContext = GetDbContext(scope);
-        var SessionEventFromDB = await _applicationDbContext.SessionEvents.Where(x => x.ActionType == Common.Enums.ActionType.SignalR).FirstOrDefaultAsync();
+        var SessionEventFromDB = await _applicationDbContext.SessionEvents.Where(x => x.ActionType == sessionEvent.ActionType).FirstOrDefaultAsync();
 
         if (SessionEventFromDB != null)
         {

@@ -90,6 +90,20 @@ public class RepositoryTests
     }
 
     [Fact]
+    public async Task The_hub_change_row_and_the_download_count_row_are_each_kept_once()
+    {
+        var events = new SessionEventRepository(Scopes);
+        await events.UpsetSignalRSessionEvent(new SessionEvent { CreationDate = DateTime.Now, ActionType = ActionType.SignalR, Message = "hub 1" });
+        await events.UpsetSignalRSessionEvent(new SessionEvent { CreationDate = DateTime.Now, ActionType = ActionType.DownloadTotalCount, Message = "3 files" });
+        await events.UpsetSignalRSessionEvent(new SessionEvent { CreationDate = DateTime.Now, ActionType = ActionType.SignalR, Message = "hub 2" });
+
+        var rows = await events.GetCurrentSessionEvents(1, 20, null, new List<ActionType> { ActionType.SignalR, ActionType.DownloadTotalCount });
+        Assert.Equal(2, rows!.Count);
+        Assert.Equal("hub 2", rows.Single(r => r.ActionType == ActionType.SignalR).Message);
+        Assert.Equal("3 files", rows.Single(r => r.ActionType == ActionType.DownloadTotalCount).Message);
+    }
+
+    [Fact]
     public async Task Command_requests_come_back_in_order_in_batches_and_keep_their_retry_count()
     {
         var requests = new CommandRequestRepository(Scopes);
