@@ -459,9 +459,6 @@ namespace Vanara.PInvoke
         public static extern HRESULT CfOpenFileWithOplock(string FilePath, CF_OPEN_FILE_FLAGS Flags, out SafeHCFFILE ProtectedHandle);
 
         [DllImport(Lib, ExactSpelling = true)]
-        public static extern HFILE CfGetWin32HandleFromProtectedHandle(SafeHCFFILE ProtectedHandle);
-
-        [DllImport(Lib, ExactSpelling = true)]
         public static extern void CfCloseHandle(IntPtr FileHandle);
     }
 }

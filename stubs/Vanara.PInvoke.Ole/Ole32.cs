@@ -32,7 +32,7 @@ namespace Vanara.PInvoke
         [ComImport, Guid("00000001-0000-0000-C000-000000000046"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
         public interface IClassFactory
         {
-            [PreserveSig] HRESULT CreateInstance([In, MarshalAs(UnmanagedType.IUnknown)] object pUnkOuter, in Guid riid, [MarshalAs(UnmanagedType.IUnknown)] out object ppvObject);
+            [PreserveSig] HRESULT CreateInstance([In, MarshalAs(UnmanagedType.IUnknown)] object pUnkOuter, in Guid riid, [MarshalAs(UnmanagedType.IUnknown, IidParameterIndex = 1)] out object ppvObject);
             [PreserveSig] HRESULT LockServer([MarshalAs(UnmanagedType.Bool)] bool fLock);
         }
 
@@ -40,7 +40,7 @@ namespace Vanara.PInvoke
         public interface IObjectWithSite
         {
             [PreserveSig] HRESULT SetSite([In, MarshalAs(UnmanagedType.IUnknown)] object pUnkSite);
-            [PreserveSig] HRESULT GetSite(in Guid riid, [MarshalAs(UnmanagedType.IUnknown)] out object ppvSite);
+            [PreserveSig] HRESULT GetSite(in Guid riid, [MarshalAs(UnmanagedType.IUnknown, IidParameterIndex = 0)] out object ppvSite);
         }
 
         /// <summary>Registers a class object with OLE so other applications (Explorer) can connect to it.</summary>

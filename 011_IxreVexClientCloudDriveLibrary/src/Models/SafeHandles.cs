@@ -25,7 +25,8 @@ namespace IxreVex.Client.CloudDriveLibrary.Models
 
     /// <summary>
     /// A file opened with CfOpenFileWithOplock. A failed open does not throw: IsInvalid tells.
-    /// Converts to the Win32 handle that the Cf* calls take.
+    /// Converts to the protected handle itself, which the Cf* calls take (a Win32 handle from
+    /// CfGetWin32HandleFromProtectedHandle would need CfReferenceProtectedHandle first).
     /// </summary>
     public class SafeOpenFileWithOplock : IDisposable
     {
@@ -44,7 +45,7 @@ namespace IxreVex.Client.CloudDriveLibrary.Models
         public bool IsInvalid => _protectedHandle == null || _protectedHandle.IsInvalid;
 
         public static implicit operator HFILE(SafeOpenFileWithOplock file) =>
-            file.IsInvalid ? HFILE.NULL : CfGetWin32HandleFromProtectedHandle(file._protectedHandle);
+            file.IsInvalid ? HFILE.NULL : file._protectedHandle.DangerousGetHandle();
 
         public override string ToString() => IsInvalid ? "invalid" : _protectedHandle.DangerousGetHandle().ToString();
 
