@@ -531,7 +531,7 @@ public class MonitorViewModel : PageViewModel, IDisposable
                     if (_state.CurrentDownloadingFileName == file)
                     {
                         // The file being downloaded has failed, so the next download still in
-                        // Processing becomes current. If there is none, the current download is
+                        // InProgress becomes current. If there is none, the current download is
                         // cleared.
                         var rows = await _mediator.Send(new GetSessionEventsByActionStatusAndActionTypesQuery
                         {
@@ -550,7 +550,7 @@ public class MonitorViewModel : PageViewModel, IDisposable
                 _state.TotalFailedFilesCount = Math.Max(0, _state.TotalFailedFilesCount - 1);
                 if (_state.LastFailedFileName == file)
                 {
-                    // The newest shown failure was resolved, so another failed New or Change row
+                    // The newest shown failure was resolved, so another failed Create or Update row
                     // takes its place. If there is none, the name is cleared and the time is set
                     // to MinValue, which HasLastFailedDateTime treats as no date.
                     var rows = await _mediator.Send(new GetSessionEventsByActionStatusAndActionTypesQuery
@@ -573,7 +573,7 @@ public class MonitorViewModel : PageViewModel, IDisposable
                 break;
 
             case ActionStatus.Pending:
-                // Folders are not counted in the upload queue. The Processing case below applies
+                // Folders are not counted in the upload queue. The InProgress case below applies
                 // the same test, so increments and decrements stay paired.
                 if ((type is ActionType.Update or ActionType.Create) && !isFolder)
                     _state.FilesWaitingForUploadCount++;
@@ -622,7 +622,7 @@ public class MonitorViewModel : PageViewModel, IDisposable
                         _state.FilesWaitingForDownloadCount = Math.Max(0, _state.FilesWaitingForDownloadCount - 1);
 
                         // When a download succeeds, the current download moves to the first one
-                        // still in Processing, or is cleared if none remains.
+                        // still in InProgress, or is cleared if none remains.
                         var rows = await _mediator.Send(new GetSessionEventsByActionStatusAndActionTypesQuery
                         {
                             ActionStatus = ActionStatus.InProgress,

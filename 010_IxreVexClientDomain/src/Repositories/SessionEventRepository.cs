@@ -81,7 +81,7 @@ public class SessionEventRepository : BaseRepository, ISessionEventRepository
             if (SessionEventFromDB != null)
             {
                 SessionEventFromDB.ActionStatus = sessionEvent.ActionStatus;
-                // Skipped and Conflicted are not given an end time here, unlike in
+                // Canceled and Conflicted are not given an end time here, unlike in
                 // UpdateSessionEventStatus.
                 switch (sessionEvent.ActionStatus)
                 {
@@ -148,7 +148,7 @@ public class SessionEventRepository : BaseRepository, ISessionEventRepository
                     break;
                 case ActionStatus.Failed:
                 case ActionStatus.Complete:
-                // Each terminal status stamps EndTime. StartTime keeps whatever Running set.
+                // Each terminal status stamps EndTime. StartTime keeps whatever InProgress set.
                 case ActionStatus.Canceled:
                 case ActionStatus.Conflicted:
                     SessionEventFromDB.EndTime = DateTime.Now;

@@ -128,9 +128,9 @@ namespace IxreVex.Client.CloudDriveLibrary.Callbacks
 								break;
 							}
 
-							// The dehydrate is logged as in progress and then as success before it
+							// The dehydrate is logged as in progress and then as complete before it
 							// is actually attempted. The outcome is reported afterwards as
-							// complete or as an error with no action.
+							// complete or as failed.
 							await _externalDelegatesService.ExternalDelegates.OnUpsertSessionLogEventDelegate.Invoke(ActionType.ClearLocalCache, ActionStatus.InProgress, e.FullPath);
 							await _externalDelegatesService.ExternalDelegates.OnUpsertSessionLogEventDelegate.Invoke(ActionType.ClearLocalCache, ActionStatus.Complete, e.FullPath);
 
@@ -268,8 +268,7 @@ namespace IxreVex.Client.CloudDriveLibrary.Callbacks
 			catch (Exception ex)
 			{
 				// The reported status depends on where the failure happened. If conversion
-				// succeeded, it is error with no action. If conversion failed, it is complete when
-				// the upload had already finished and success otherwise. The exception is then
+				// succeeded, it is failed. If conversion failed, it is complete. The exception is then
 				// rethrown so the queue can retry.
 				await _externalDelegatesService.ExternalDelegates.OnUpsertSessionLogEventDelegate.Invoke(ActionType.Update, isConvertedToPlacehodler ? ActionStatus.Failed : task.ServerInSync ? ActionStatus.Complete : ActionStatus.Complete,
                     task.FullPath);

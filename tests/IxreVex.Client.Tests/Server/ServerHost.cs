@@ -45,7 +45,7 @@ public static class ServerHost
         services.ConfigureHttpClientDefaults(client => client.ConfigurePrimaryHttpMessageHandler(CreateHandler));
         // The Windows Credential Manager (advapi32) is not here: the refresh token is kept in memory.
         services.AddSingleton<IWindowsCredentialService, MemoryCredentialService>();
-        // The real monitor pings a public address; here the machine is online and the stand-in is the network.
+        // The real monitor pings the configured address; here the machine is online and the stand-in is the network.
         services.AddSingleton<IInternetConnectionMonitorService, OnlineMonitor>();
     }
 

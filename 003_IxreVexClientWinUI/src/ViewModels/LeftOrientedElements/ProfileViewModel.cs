@@ -82,7 +82,7 @@ namespace IxreVex.Client.WinUI.ViewModels.LeftOrientedElements
             _eventAggregator = eventAggregator;
             _logger = logger ?? throw new ArgumentNullException(nameof(logger));
 
-            // Logout is always called with the NotAuthenticated state and the flag set to true.
+            // Logout is always called with the Failed state and the flag set to true.
             LogoutCommand = new AsyncRelayCommand(()=>Logout(AuthenticationState.Failed, true));
             SwitchLeftSideViewCommand = new RelayCommand<string>(SwitchLeftSideView);
         }

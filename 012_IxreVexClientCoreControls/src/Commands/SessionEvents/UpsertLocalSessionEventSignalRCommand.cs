@@ -17,7 +17,7 @@ namespace IxreVex.Client.Core.Controls.Commands.SessionEvents
     #region Command/Query
 
     /// <summary>
-    /// A server notice that is written to the log as a successful ProccessingError entry.
+    /// A server notice that is written to the log as a complete SignalR entry.
     /// </summary>
     public class UpsertLocalSessionEventSignalRCommand : IRequest<bool>
     {

@@ -16,7 +16,7 @@ namespace IxreVex.Client.Core.Controls.Commands.SessionEvents
 {
     #region Command/Query
     /// <summary>
-    /// Records a folder download summary, always as a successful FolderDownload entry marked as a
+    /// Records a folder download summary, always as a complete DownloadTotalCount entry marked as a
     /// folder.
     /// </summary>
     public class UspertLocalSessionEventDownloadCountCommand : IRequest<bool>

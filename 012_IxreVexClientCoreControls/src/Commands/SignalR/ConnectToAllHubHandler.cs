@@ -44,7 +44,7 @@ public class ConnectToAllHubHandler : IRequestHandler<ConnectToAllHubCommand>
                 var userId = await _authenticationService.GetUserId();
                 var profile = await _clientGatewayService.GetFullProfileAsync(domain.Domain);
                 _logger.LogInformation($"ConnectToAllHubHandler: Retrieved full profile for domain '{domain.Domain}'.");
-                // Smart shares subscribe under their parent share id, while all other share types
+                // Subshares subscribe under their parent share id, while all other share types
                 // use their own id.
                 var sharedIds = profile.ManagedShares.Select(s => s.ShareType == Common.Enums.Shares.ShareType.SubShare ? s.ParentShareId : s.ShareId).ToList();
                 var groupIds = profile.Groups.Select(g => g.GroupId).ToList();

@@ -53,7 +53,7 @@ public class ConnectToHubCommandHandler : IRequestHandler<ConnectToHubComand>
             var userId = await _authenticationService.GetUserId();
             var profile = await _clientGatewayService.GetFullProfileAsync(request.Domain);
             _logger.LogInformation($"Retrieved full profile for domain '{request.Domain}'.");
-            // A smart share is keyed by its parent share id, matching the all-domains handler.
+            // A subshare is keyed by its parent share id, matching the all-domains handler.
             var sharedIds = profile.ManagedShares.Select(s => s.ShareType == ShareType.SubShare ? s.ParentShareId : s.ShareId).ToList();
             var groupIds = profile.Groups.Select(g => g.GroupId).ToList();
 

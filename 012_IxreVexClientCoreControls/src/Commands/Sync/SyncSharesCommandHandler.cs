@@ -227,8 +227,8 @@ public class SyncSharesCommandHandler : IRequestHandler<SyncSharesCommand>
         {
             foreach(var item in shareWithChange)
             {
-                // Any association other than Reader counts as write access. Attributes are
-                // rewritten only when the share moves between Reader and a non-Reader type.
+                // Any association other than Read counts as write access. Attributes are
+                // rewritten only when the share moves between Read and a non-Read type.
                 bool oldCanModigy = item.local.ShareAssociationType != ShareAssociationType.Read;
                 bool newCanModify = item.sync.ShareAssociationType != ShareAssociationType.Read;
                 if (oldCanModigy != newCanModify)
@@ -358,8 +358,8 @@ public class SyncSharesCommandHandler : IRequestHandler<SyncSharesCommand>
                 {
                     if (userShare.ShareType == ShareType.SubShare)
                     {
-                        // A user share is skipped when its parent is also in the list and the
-                        // parent has any association above None, or an association at least equal
+                        // A subshare is skipped when its parent is also in the list and the
+                        // parent has any association above Read, or an association at least equal
                         // to the child's.
                         var perentShare = userShares.FirstOrDefault(s => s.Id ==  userShare.ParentShareId);
                         if (perentShare != null && (perentShare.ShareAssociationType > ShareAssociationType.Read 
@@ -581,7 +581,7 @@ public class SyncSharesCommandHandler : IRequestHandler<SyncSharesCommand>
                     await _shareRepository.UpdateShare(share);
 
                 // Files are re-synced when the server tick differs from the last applied tick, for
-                // Disk shares always, or when forced.
+                // subshares always, or when forced.
                 if ((shareFromDb.LastAppliedTick != share.Tick || share.ShareType == ShareType.SubShare) || forceSyncVirtualFile)
                     await _mediator.Send(new SyncVirtualFilesCommand() 
                     { ShareId = share.Id, SyncLocalVirtualFiles = forceSyncVirtualFile},

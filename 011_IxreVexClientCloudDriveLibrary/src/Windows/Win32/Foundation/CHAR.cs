@@ -6,8 +6,5 @@ namespace Windows.Win32.Foundation
     public readonly struct CHAR
     {
         public readonly byte Value;
-        public CHAR(byte value) => Value = value;
-        public static implicit operator byte(CHAR value) => value.Value;
-        public static implicit operator CHAR(byte value) => new CHAR(value);
     }
 }
