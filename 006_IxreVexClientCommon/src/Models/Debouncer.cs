@@ -21,7 +21,7 @@ public class Debouncer
         _timer = new Timer(_ => OnTimerTick());
     }
 
-    public void Debounce(Action<object> action, object parameter)
+    public void Debounce(Action<object> action, object parameter = null)
     {
         _actionToDebounce = () => action.Invoke(parameter);
         _lastParameter = parameter;
