@@ -41,7 +41,7 @@ public class OnGetShareAndCompanyAssociationDelegate: IOnGetShareAndCompanyAssoc
         {
             Path = relativeFilePath
         });
-        // When the share is null, both properties take their Default value. The company value is
+        // When the share is null, they are Read and External. The company value is
         // read from the share's Company.
         return new ShareAndCompanyAssociation()
         {
