@@ -40,11 +40,6 @@ namespace IxreVex.Client.ApiClient.Helpers
             return Report(await _inner.ReadAsync(buffer, cancellationToken));
         }
 
-        public override async Task<int> ReadAsync(byte[] buffer, int offset, int count, CancellationToken cancellationToken)
-        {
-            return Report(await _inner.ReadAsync(buffer.AsMemory(offset, count), cancellationToken));
-        }
-
         private int Report(int read)
         {
             _bytesRead += read;

@@ -77,9 +77,7 @@ namespace IxreVex.Client.CloudDriveLibrary.Services
             {
                 IncludeSubdirectories = true,
                 NotifyFilter = filters,
-                InternalBufferSize = 64 * 1024,
             };
-            watcher.Error += (_, e) => _logger.LogError(e.GetException(), "Watcher error on " + root);
             _watchers.Add(watcher);
             return watcher;
         }
