@@ -58,6 +58,7 @@ public static class TestServices
             ["AssemblyInfo:Version"] = "1.0.0.0",
             ["LocalState:Path"] = TestEnvironment.AppFolder,
             ["AppSettingsFile:ParentDirectory"] = "Settings",
+            ["LogFilesFolder:ParentFolder"] = "Logs",
         }).Build();
 
         var services = new ServiceCollection();
@@ -66,6 +67,7 @@ public static class TestServices
         services.AddHttpClient();
         services.Configure<LocalState>(configuration.GetSection("LocalState"));
         services.Configure<AppSettingsFile>(configuration.GetSection("AppSettingsFile"));
+        services.Configure<LogFilesFolder>(configuration.GetSection("LogFilesFolder"));
 
         // App.AddSingletons, the services that are not WinUI's.
         services.AddSingleton<IEventAggregator, EventAggregator>();

@@ -1,4 +1,4 @@
-using Windows.Globalization;
+using Microsoft.Windows.Globalization;
 using IxreVex.Client.WinUI.Extensions;
 using IxreVex.Client.WinUI.Interfaces;
 

@@ -43,13 +43,9 @@ public class ApplicationDbContext : DbContext, IApplicationDbContext
         {
             var folder = FilePaths.GetLocalUserApplicatonFolderPath();
             Directory.CreateDirectory(folder);
-            optionsBuilder.UseSqlite($"Data Source={Path.Combine(folder, DatabaseFileName)}");
+            // The links (Share.Company, Share.ParentShare, VirtualFile.Share) are not enforced: the sync
+            // stores a share whose company or parent share is not stored, or not stored yet.
+            optionsBuilder.UseSqlite($"Data Source={Path.Combine(folder, DatabaseFileName)};Foreign Keys=False");
         }
-    }
-
-    protected override void OnModelCreating(ModelBuilder modelBuilder)
-    {
-        // A parent share can be removed while its sub-shares stay: they lose the link.
-        modelBuilder.Entity<Share>().HasOne(s => s.ParentShare).WithMany().HasForeignKey(s => s.ParentShareId).OnDelete(DeleteBehavior.SetNull);
     }
 }

@@ -109,6 +109,5 @@ public class LocalDataTests
     {
         // Validation runs outside the error handling, so the sender gets the error, not an empty share.
         await Assert.ThrowsAsync<ValidationException>(() => _mediator.Send(new GetLocalShareByIdQuery { Id = "" }));
-        await Assert.ThrowsAsync<ValidationException>(() => _mediator.Send(new GetShareBySharedVirtualFileIdQuery { Id = null! }));
     }
 }

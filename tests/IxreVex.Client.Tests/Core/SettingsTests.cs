@@ -1,10 +1,14 @@
+using IxreVex.Client.Common.Helpers;
 using IxreVex.Client.Core.Controls.Commands.DriveName;
 using IxreVex.Client.Core.Controls.Commands.FileMessages;
+using IxreVex.Client.Core.Controls.Commands.LogFilesCompression;
 using IxreVex.Client.Core.Controls.Queries.DriveName;
 using IxreVex.Client.Infrastructure.Services;
 using IxreVex.Client.WinUI.Services;
 using MediatR;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using System.IO.Compression;
 
 namespace IxreVex.Client.Tests.Core;
 
@@ -32,5 +36,22 @@ public class SettingsTests
         await driveName.InitializeDriveNameAsync();
         await keepPeriod.InitializeKeepPeriodAsync();
         Assert.Equal(("Work drive", "5"), (driveName.DriveName, keepPeriod.KeepPeriodAsString));
+    }
+
+    [Fact]
+    public async Task Export_logs_zips_the_file_the_log_sink_writes()
+    {
+        // The sink's file as App.AddLoggerService places it: appsettings.json's path under the app folder's Logs.
+        var appSettings = new ConfigurationBuilder().AddJsonFile(Path.Combine(AppContext.BaseDirectory, "appsettings.json")).Build();
+        var logFile = Path.Combine(FilePaths.GetLocalUserApplicatonFolderPath(), "Logs",
+            appSettings["Serilog:WriteTo:0:Args:configureLogger:WriteTo:0:Args:path"]!.Replace("-.log", "-20261213.log"));
+        Directory.CreateDirectory(Path.GetDirectoryName(logFile)!);
+        File.WriteAllText(logFile, "a log line");
+        var target = Directory.CreateDirectory(Path.Combine(TestEnvironment.AppFolder, "export-" + Guid.NewGuid().ToString("N"))).FullName;
+
+        Assert.Equal(target, await _mediator.Send(new CreateZipFileFromLogsCommand { CompressedFilePath = target }));
+
+        using var zip = ZipFile.OpenRead(Assert.Single(Directory.GetFiles(target, "*.zip")));
+        Assert.Equal("a log line", new StreamReader(Assert.Single(zip.Entries, e => e.Name == Path.GetFileName(logFile)).Open()).ReadToEnd());
     }
 }

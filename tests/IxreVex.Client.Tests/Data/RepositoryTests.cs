@@ -17,7 +17,7 @@ public class RepositoryTests
     public RepositoryTests() => TestDatabase.Reset();
 
     [Fact]
-    public async Task Shares_keep_their_company_and_parent_links_and_a_removed_parent_frees_its_children()
+    public async Task Shares_keep_their_company_and_parent_links()
     {
         var shares = new ShareRepository(Scopes);
         await new CompanyRepository(Scopes).UpsertCompany(new Company { Id = "c1", Name = "Acme", AssociationType = AssociationType.Internal });
@@ -32,9 +32,17 @@ public class RepositoryTests
         Assert.Equal("Acme", child!.Company!.Name);
         Assert.Equal("child", Assert.Single(await shares.GetSharesByParentId("parent")).Id);
         Assert.Equal("parent", (await shares.GetShareByPath("Team"))!.Id);
+    }
 
-        await shares.DeleteShare((await shares.GetShareById("parent"))!);
-        Assert.Null((await shares.GetShareById("child"))!.ParentShareId);
+    [Fact]
+    public async Task A_share_whose_company_and_parent_are_not_stored_is_stored_as_the_sync_adds_it()
+    {
+        var shares = new ShareRepository(Scopes);
+        await shares.AddShare(new Share { Id = "s1", Name = "Plans", CompanyId = "unknown", ParentShareId = "not-yet" });
+
+        var stored = (await shares.GetShareById("s1"))!;
+        Assert.Equal(("Plans", "unknown", "not-yet"), (stored.Name, stored.CompanyId, stored.ParentShareId));
+        Assert.Null(stored.Company);
     }
 
     [Fact]

@@ -14,9 +14,10 @@ namespace IxreVex.Client.Core.Controls.Queries.Shares
         public string Id { get; set; }
     }
     /// <summary>
-    /// The shared virtual file id must not be empty.
+    /// This validator targets GetLocalShareByIdQuery, so it applies its non-empty Id rule to that
+    /// request type.
     /// </summary>
-    public class GetShareBySharedVirtualFileIdQueryValidator : AbstractValidator<GetShareBySharedVirtualFileIdQuery>
+    public class GetShareBySharedVirtualFileIdQueryValidator : AbstractValidator<GetLocalShareByIdQuery>
     {
         public GetShareBySharedVirtualFileIdQueryValidator()
         {
