@@ -1,3 +1,4 @@
+using IxreVex.Client.Common.Enums;
 using IxreVex.Client.Common.Models.DTOs;
 using IxreVex.Client.Common.Models.DTOs.Shares;
 
@@ -51,7 +52,11 @@ public class ServerState
 
     public ShareDto AddShare(string domain, string name)
     {
-        var share = new ShareDto { Id = NewId(), Name = name, Domain = domain, VirtualFileId = NewId(), AclToken = NewId(), ShareIds = new() };
+        var share = new ShareDto
+        {
+            Id = NewId(), Name = name, Domain = domain, VirtualFileId = NewId(), AclToken = NewId(), AclType = ACLType.Owner, ShareIds = new(),
+            TimeStamps = new TimeStampsDto { CreateTime = DateTime.UtcNow.Ticks },
+        };
         lock (Sync) Shares[share.Id] = share;
         return share;
     }

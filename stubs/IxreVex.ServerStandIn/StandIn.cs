@@ -175,7 +175,11 @@ public static class StandIn
             lock (state.Sync)
             {
                 var managed = state.Shares.Values.Where(s => s.Domain == DomainOf(context))
-                    .Select(s => new ManagedShare { ShareId = s.Id, ShareName = s.Name, CompanyName = s.CompanyName, ShareType = s.ShareType, ParentShareId = s.ParentShareId })
+                    .Select(s => new ManagedShare
+                    {
+                        ShareId = s.Id, ShareName = s.Name, CompanyName = s.CompanyName, ShareType = s.ShareType, ParentShareId = s.ParentShareId,
+                        ShareAcl = new ShareAcl { ShareId = s.Id!, AclToken = s.AclToken, AclType = s.AclType.GetValueOrDefault() },
+                    })
                     .ToList();
                 return Results.Ok(Wrap(new ClientLoginDto { Cookie = "cookie-" + context.Items["userId"], ManagedShares = managed, Groups = new() }));
             }

@@ -113,10 +113,13 @@ public class ServerJobsTests
 
         var shares = await gateway.GetUserSharesAsync(UserId, false, _domain);
         var profile = await gateway.GetFullProfileAsync(_domain);
-        var firstPage = await gateway.CatchupAsync(shares.Single().AclToken, share.Id, 0, 1, 0, _domain);
-        var nextPage = await gateway.CatchupAsync(shares.Single().AclToken, share.Id, firstPage.LargestTick, 1, firstPage.LargestTick, _domain);
+        // As SyncSharesCommandHandler takes them: duplicate names resolved, the catch-up token from the full profile.
+        await Provider.GetRequiredService<IShareRepository>().RenameDuplicates(shares);
+        var token = profile!.ManagedShares!.Single(m => m.ShareId == share.Id).ShareAcl!.AclToken;
+        var firstPage = await gateway.CatchupAsync(token, share.Id, 0, 1, 0, _domain);
+        var nextPage = await gateway.CatchupAsync(token, share.Id, firstPage.LargestTick, 1, firstPage.LargestTick, _domain);
 
-        Assert.Equal(share.Id, profile!.ManagedShares!.Single().ShareId);
+        Assert.Equal("Team", shares.Single().Name);
         Assert.Equal((folder.InternalName, 1L, 2L), (firstPage.RfVirtualFiles.Single().InternalName, firstPage.LargestTick, firstPage.ShareTick));
         Assert.Equal((file.InternalName, 2L), (nextPage.RfVirtualFiles.Single().InternalName, nextPage.LargestTick));
 
