@@ -73,14 +73,8 @@ public class Credential
         }
     }
 
-    public bool Delete()
-    {
-        if (!CredDelete(Target, CredTypeGeneric, 0))
-        {
-            throw new Win32Exception(Marshal.GetLastWin32Error());
-        }
-        return true;
-    }
+    /// <summary>False when nothing was deleted (ERROR_NOT_FOUND when nothing is stored), as Load reports a miss.</summary>
+    public bool Delete() => CredDelete(Target, CredTypeGeneric, 0);
 
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
     private struct NativeCredential
