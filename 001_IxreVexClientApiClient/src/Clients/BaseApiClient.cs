@@ -191,15 +191,24 @@ namespace IxreVex.Client.ApiClient.Clients
             });
 
             // The body is read and deserialized whatever the status, so on a final failure Content
-            // holds whatever the error body parses to.
+            // holds whatever the error body parses to, or the default when it is not JSON.
             string responseContent = await response.Content.ReadAsStringAsync();
             _logger.LogInformation($"Received response status: {response.StatusCode}");
 
+            T content = default;
+            try
+            {
+                content = JsonConvert.DeserializeObject<T>(responseContent);
+            }
+            catch (JsonException ex) when (!response.IsSuccessStatusCode)
+            {
+                _logger.LogWarning($"Could not parse error response body: {ex.Message}");
+            }
 
             return new ApiResponse<T>()
             {
                 StatusCode = response.StatusCode,
-                Content = JsonConvert.DeserializeObject<T>(responseContent),
+                Content = content,
             };
         }
         /// <summary>
@@ -222,10 +231,19 @@ namespace IxreVex.Client.ApiClient.Clients
                 {
                     var responseContent = await response.Content.ReadAsStringAsync();
                     _logger.LogInformation($"Received response status code: {response.StatusCode} for GET {requestUrl}");
+                    T content = default;
+                    try
+                    {
+                        content = JsonConvert.DeserializeObject<T>(responseContent);
+                    }
+                    catch (JsonException ex) when (!response.IsSuccessStatusCode)
+                    {
+                        _logger.LogWarning($"Could not parse error response body: {ex.Message}");
+                    }
                     return new ApiResponse<T>()
                     {
                         StatusCode = response.StatusCode,
-                        Content = JsonConvert.DeserializeObject<T>(responseContent)
+                        Content = content
                     };
                 }
                 else
