@@ -25,9 +25,9 @@ public class ShareAccessService : IShareAccessService
         {
             var worldAcc = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
 
-            // Only the folder's own attributes change; any right other than read or write makes it
+            // Only the folder's own attributes change; any right other than write or owner makes it
             // read-only, and the worldAcc SID is not applied.
-            var folderAttributes = shareAssociationType == ShareAssociationType.Write || shareAssociationType == ShareAssociationType.Read ? FileAttributes.Normal : FileAttributes.ReadOnly;
+            var folderAttributes = shareAssociationType == ShareAssociationType.Write || shareAssociationType == ShareAssociationType.Owner ? FileAttributes.Normal : FileAttributes.ReadOnly;
 
             folderInfo.Attributes = folderAttributes;
         }
