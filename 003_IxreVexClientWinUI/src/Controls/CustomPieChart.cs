@@ -316,7 +316,7 @@ public sealed class CustomPieChart : Control
 
         // Example: progress 0.25 sweeps 90 degrees, so on a 100 px chart the arc ends at (100,
         // 50), the 3 o'clock point.
-        var angle = 360 * progress;
+        var angle = Math.Min(360 * progress, 359.99);
         var endAngle = startAngle + angle;
         var endX = x + radius * Math.Cos((endAngle * Math.PI) / 180);
         var endY = y + radius * Math.Sin((endAngle * Math.PI) / 180);
