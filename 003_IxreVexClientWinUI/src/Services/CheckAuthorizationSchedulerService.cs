@@ -19,9 +19,9 @@ public class CheckAuthorizationSchedulerService : ICheckAuthorizationSchedulerSe
     public CheckAuthorizationSchedulerService(IMediator mediator)
     {
         _timer = new System.Timers.Timer(_interval);
-        // The async handler runs unobserved, so an exception thrown by the query is not caught
-        // here.
-        _timer.Elapsed += async (_, _) => { await CheckAuthorization(); };
+        // The async handler runs unobserved, so an exception thrown by the query is caught
+        // here and the check runs again on the next tick.
+        _timer.Elapsed += async (_, _) => { try { await CheckAuthorization(); } catch (Exception) { } };
         _mediator = mediator;
     }
 
