@@ -31,12 +31,18 @@ internal class NavigationService : INavigationService
                 // Lazily taken from the window content, so it stays null if that content is not a
                 // Frame yet.
                 _frame = App.RootWindow.Content as Frame;
+                RegisterFrameEvents();
             }
 
             return _frame;
         }
 
-        set => _frame = value;
+        set
+        {
+            UnregisterFrameEvents();
+            _frame = value;
+            RegisterFrameEvents();
+        }
     }
 
     public PageViewModel.LogoutPayload LogoutPayload { get; set; }
@@ -48,7 +54,7 @@ internal class NavigationService : INavigationService
     }
 
     /// <summary>
-    /// Nothing shown calls these, so OnNavigated only runs if they are hooked up elsewhere.
+    /// Called from the Frame property whenever the frame is taken or replaced.
     /// </summary>
     private void RegisterFrameEvents()
     {
