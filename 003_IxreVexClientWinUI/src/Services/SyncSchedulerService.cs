@@ -76,7 +76,14 @@ public class SyncSchedulerService : ISyncSchedulerService
     /// </summary>
     private async Task Sync()
     {
-        // Check if the user is authorized
-        await _mediator.Send(new CheckAuthorizationQuery());
+        try
+        {
+            // Check if the user is authorized
+            await _mediator.Send(new CheckAuthorizationQuery());
+        }
+        catch (Exception ex)
+        {
+            _logger.LogError(ex, "Scheduled authorization check failed");
+        }
     }
 }
