@@ -606,12 +606,7 @@ public class MonitorViewModel : PageViewModel, IDisposable
                         if (!isFolder)
                         {
                             _state.CurrentUploadingFileName = string.Empty;
-                            // The upload count drops on success only when both the pending state
-                            // and the displayed value are 1.
-                            if (_state.FilesWaitingForUploadCount == 1 && FilesWaitingForUploadCount == 1)
-                            {
-                                _state.FilesWaitingForUploadCount = Math.Max(0, _state.FilesWaitingForUploadCount - 1);
-                            }
+                            // The upload count already dropped when the file entered InProgress.
                         }
 
                         break;
