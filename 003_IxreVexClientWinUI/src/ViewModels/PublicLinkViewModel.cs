@@ -723,6 +723,11 @@ public class PublicLinkViewModel : PageViewModel
     {
         try
         {
+            if (SelectedExpirationOption == null)
+            {
+                return CompanySettings?.CompanyDefault.PublicLinkExpireDefault ?? -1;
+            }
+
             if(SelectedExpirationOption!.Value == -2 && _selectedExpirationDate.HasValue)
             {
                 var today = DateTime.Today;
