@@ -322,12 +322,20 @@ public class SessionLogViewModel : PageViewModel
             return;
         }
 
-        var result = await _mediator.Send(new GetCurrentSessionEventsPagesNumberQuery()
+        try
         {
-            PageSize = DefaultPageSize,
-        });
+            var result = await _mediator.Send(new GetCurrentSessionEventsPagesNumberQuery()
+            {
+                PageSize = DefaultPageSize,
+            });
 
-        _totalPages = result;
+            _totalPages = result;
+        }
+        catch (Exception ex)
+        {
+            _logger.LogError(ex, "Error while counting session log pages: {Message}", ex.Message);
+            return;
+        }
 
         dispatcherQueue.TryEnqueue(() =>
         {
