@@ -40,6 +40,8 @@ public class SplashViewModel : PageViewModel
     private readonly ILocalScanningForUploadFilesAndFoldersBackgroundService _localScanningForUploadFilesAndFoldersBackgroundService;
     private readonly ICleanupSchedulerService _cleanupSchedulerService;
     private readonly DomainBlocklist _domainBlocklist;
+    private bool _syncSucceeded;
+    private bool _userMissing;
 
     public SplashViewModel(IMediator mediator,
         INavigationService navigationService,
@@ -215,14 +217,22 @@ public class SplashViewModel : PageViewModel
             _logger.LogInformation("Successfully logged in. Start Cloud. Sync shares. Sync Virtual files...");
             // Sync runs first so the drive, user and companies are in place before the hubs
             // connect. The second share sync then marks every share for scan, and only after that
-            // do the background services start.
+            // do the background services start. A missing user has already navigated to Failed;
+            // a drive that did not start leaves the hubs and background services stopped.
             await Sync();
-            await _mediator.Send(new ConnectToAllHubCommand());
-            await _mediator.Send(new SyncSharesCommand { MarkAllSharesForScan = true });
+            if (_userMissing)
+            {
+                return;
+            }
+            if (_syncSucceeded)
+            {
+                await _mediator.Send(new ConnectToAllHubCommand());
+                await _mediator.Send(new SyncSharesCommand { MarkAllSharesForScan = true });
 
-            _executeCommandRequestSchedulerService.Start();
-            _localScanningForUploadFilesAndFoldersBackgroundService.Start();
-            _cleanupSchedulerService.Start();
+                _executeCommandRequestSchedulerService.Start();
+                _localScanningForUploadFilesAndFoldersBackgroundService.Start();
+                _cleanupSchedulerService.Start();
+            }
         }
 
 
@@ -234,6 +244,8 @@ public class SplashViewModel : PageViewModel
 
     private async Task Sync(bool showLoader = true)
     {
+        _syncSucceeded = false;
+        _userMissing = false;
         // When the drive fails to start, nothing about the user is synced; only a program error
         // notification is shown.
         if (await _mediator.Send(new StartCloudDriveCommand()))
@@ -243,6 +255,7 @@ public class SplashViewModel : PageViewModel
             {
                 // A null user sends navigation to this login-failed state and stops the sync.
                 _navigationService.HandleLoginResult(AuthenticationState.Failed);
+                _userMissing = true;
                 return;
             }
 
@@ -309,6 +322,7 @@ public class SplashViewModel : PageViewModel
             {
                 Notification = new Success("l_syncronizing", message2)
             });
+            _syncSucceeded = true;
         }
         else
         {
