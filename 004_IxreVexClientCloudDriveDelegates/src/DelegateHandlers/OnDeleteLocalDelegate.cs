@@ -103,7 +103,7 @@ public class OnDeleteLocalDelegate : IOnDeleteLocalDelegate
         {
             var isDirectoryHasLockedDescendant = await _mediator.Send(new CheckIsDirectoryHasLockedDescendantQuery 
             {
-                ParentId = virtualFileId,
+                ParentId = virtualFile.Id,
                 UserId = userId
             });
             if (isDirectoryHasLockedDescendant)
@@ -130,6 +130,7 @@ public class OnDeleteLocalDelegate : IOnDeleteLocalDelegate
 
         // Captured before the local records are removed so the size can still be read afterwards.
         var info = new FileInfo(fullPath);
+        info.Refresh();
 
         // Only shares of type Normal have a placeholder to delete, and only when the resolved
         // path exists on disk.
