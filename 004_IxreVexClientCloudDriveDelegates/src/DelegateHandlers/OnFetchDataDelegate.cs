@@ -68,8 +68,8 @@ public class OnFetchDataDelegate : IOnFetchDataDelegate
             var (response, errorType) = await _mediator
                   .Send(new GetFileContentQuery { ShareId = virtualFile.ShareId, VersionId = virtualFile.VersionId, Domain = virtualFile.Share.Domain, UpdatePercentageHandler = (int percentage) => UpdatePercentageHandler(percentage, progressCallback) }, cancellationToken);
     
-            // An error type is only logged as a failed event; the response is still returned to
-            // the caller and the success message is still written.
+            // An error type is recorded as a failed event and an empty path is returned, which the
+            // caller treats as no file to serve; no success message is written.
             if (errorType != null)
             {
                 await _mediator.Send(new UpdateLocalSessionEventCommand()
@@ -78,6 +78,7 @@ public class OnFetchDataDelegate : IOnFetchDataDelegate
                     ActionStatus = ActionStatus.Failed,
                     FullPath = fullPath
                 });
+                return string.Empty;
             }
 
             _logger.LogInformation($"Successfully fetched data for FileId: {virtulaFileId}");
