@@ -62,8 +62,8 @@ namespace IxreVex.Client.HubClient.Services
                 ConnectionId = Guid.NewGuid().ToString(),
                 TransportConnectTimeout = TimeSpan.FromSeconds(5)
             };
-            // The connection stays in the list even if Start fails below, so a later Connect for
-            // this domain returns early.
+            // The connection is added before Start and removed again below if Start fails, so a
+            // later Connect for this domain can try again.
             HubConnections.Add(hubConnection);
 
             var hubProxy = hubConnection.CreateHubProxy(HUB_NAME);
@@ -87,6 +87,9 @@ namespace IxreVex.Client.HubClient.Services
             catch (Exception ex)
             {
                 _logger.LogError("SignalRHUb failed to connect: " + ex.Message, ex);
+                HubConnections.Remove(hubConnection);
+                _hubProxys.Remove(hubConnection.Url);
+                hubConnection.Dispose();
                 // A failed start is not thrown to the caller; the user gets an error toast
                 // instead.
                 _notificationService.HandleNotification(new Error("Error", "l_syncronizing", "l_Failed", true, NotificationSeverity.Critical));
