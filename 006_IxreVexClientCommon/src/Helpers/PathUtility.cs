@@ -39,7 +39,9 @@ public static class PathUtility
             return string.Empty;
         }
 
-        return fullpath.StartsWith(rootPath, StringComparison.CurrentCultureIgnoreCase) == true ?
-               parent[rootPath.Length..].TrimStart('\\') : string.Empty;
+        var root = rootPath.TrimEnd('\\', '/');
+        return fullpath.StartsWith(root, StringComparison.CurrentCultureIgnoreCase) == true
+               && fullpath.Length > root.Length && (fullpath[root.Length] == '\\' || fullpath[root.Length] == '/') ?
+               parent[root.Length..].TrimStart('\\', '/') : string.Empty;
     }
 }
