@@ -29,7 +29,17 @@ namespace IxreVex.Client.HubClientHandler.Services
             _hubClient = hubClient;
             // Interval is 10 × 60,000 ms = 600,000 ms, ten minutes.
             _timer = new System.Timers.Timer(10 * 60_000);
-            _timer.Elapsed += async (_, _) => await CheckConnectionAsync();
+            _timer.Elapsed += async (_, _) =>
+            {
+                try
+                {
+                    await CheckConnectionAsync();
+                }
+                catch (Exception)
+                {
+                    // A failed check is tried again on the next tick.
+                }
+            };
         }
 
         private async Task CheckConnectionAsync()
