@@ -53,10 +53,11 @@ public class SessionEventRepository : BaseRepository, ISessionEventRepository
         var applicationDbContext = GetDbContext(scope);
 
         var sessionStartDate = DateTime.Now.AddHours(-SessionLengthInHours);
-        // Unlike the paged query, the 12-hour window always applies here, even when Failed is
-        // requested, so the page count can be lower than the pages the list query can return.
+        // As in the paged query, the 12-hour window is dropped when Failed is requested, so the
+        // page count matches the pages the list query can return.
         var totalRecords = await applicationDbContext.SessionEvents
-            .Where(s => s.CreationDate >= sessionStartDate && (actionStatuses == null || actionStatuses.Contains(s.ActionStatus)) &&
+            .Where(s => ((actionStatuses != null && actionStatuses.Contains(ActionStatus.Failed)) ? true : s.CreationDate >= sessionStartDate) &&
+                (actionStatuses == null || actionStatuses.Contains(s.ActionStatus)) &&
                 (actionTypes == null ? s.ActionType != Common.Enums.ActionType.SignalR && s.ActionType != Common.Enums.ActionType.BulkFilesMove ? true : false : actionTypes.Contains(s.ActionType)))
             .CountAsync();
 
