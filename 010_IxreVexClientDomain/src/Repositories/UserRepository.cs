@@ -39,8 +39,8 @@ namespace IxreVex.Client.Domain.Repositories
 
             if (user == null)
             {
-                // With a null user the staged removal is never saved, so the stored users stay in
-                // place.
+                // With a null user the staged removal is saved on its own, so no user stays stored.
+                await applicationDbContext.SaveChangesAsync();
                 return;
             }
 
