@@ -58,7 +58,7 @@ namespace IxreVex.Client.Domain.Repositories
             return virtualFiles
                 .Where(v =>
                     !(v.Share?.SyncStarted ?? false) && 
-                    (!parents.TryGetValue(v.ParentId, out var parent) || !(parent?.SyncStarted ?? false))
+                    (v.ParentId == null || !parents.TryGetValue(v.ParentId, out var parent) || !(parent?.SyncStarted ?? false))
                 ).ToList();
         }
 
@@ -70,7 +70,9 @@ namespace IxreVex.Client.Domain.Repositories
             // Reconciles the local children of one parent with the server list: new ids are added,
             // ids the server no longer lists are removed, and the rest are updated in place.
             var localVirtualFiles = _applicationDbContext.VirtualFiles.Where(v => v.ParentId == parentId).ToList();
-            var virtualFilesToAdd = virtualFiles.Where(s => !localVirtualFiles.Any(ls => ls.Id == s.Id)).ToList();
+            var serverIds = virtualFiles.Select(s => s.Id).ToList();
+            var existingIds = _applicationDbContext.VirtualFiles.Where(v => serverIds.Contains(v.Id)).Select(v => v.Id).ToList();
+            var virtualFilesToAdd = virtualFiles.Where(s => !existingIds.Contains(s.Id)).ToList();
             
             if (virtualFilesToAdd.Count() > 0)
             {
