@@ -26,14 +26,17 @@ public class CallbackDelete : BaseCallback, ICallbackDelete
     }
 
     /// <summary>
-    /// Acknowledges a delete request from the Cloud Files API; Windows is answered either by an
-    /// early success or by the host delegate's result.
+    /// Acknowledges a delete request from the Cloud Files API; Windows is answered by an early
+    /// success, by the host delegate's result, or by a failure when an exception occurs.
     /// </summary>
     public void Handle(in CF_CALLBACK_INFO CallbackInfo, in CF_CALLBACK_PARAMETERS CallbackParameters)
     {
+        CF_OPERATION_INFO opInfo = default;
+        bool opInfoCreated = false;
         try
         {
-            CF_OPERATION_INFO opInfo = CloudDriveHelper.CreateOperationInfo(in CallbackInfo, CF_OPERATION_TYPE.CF_OPERATION_TYPE_ACK_DELETE);
+            opInfo = CloudDriveHelper.CreateOperationInfo(in CallbackInfo, CF_OPERATION_TYPE.CF_OPERATION_TYPE_ACK_DELETE);
+            opInfoCreated = true;
             var localPath = PathHelper.GetLocalFullPath(_configService.CloudDriveContext, CallbackInfo);
             var relativePath = PathHelper.GetRelativePath(_configService.CloudDriveContext, localPath);
 
@@ -73,8 +76,8 @@ public class CallbackDelete : BaseCallback, ICallbackDelete
                 }
             }
 
-            // Without this delegate the exception below is only logged, and no acknowledgement is
-            // sent for the request.
+            // Without this delegate the exception below is logged and the request is acknowledged
+            // as failed.
             if(_externalDelegatesService.ExternalDelegates.OnDeleteLocalDelegate == null)
             {
                 throw new Exception($"Callback_Delete: OnDeleteLocalDelegate is not defined. Path: \"{localPath}\"");
@@ -87,9 +90,12 @@ public class CallbackDelete : BaseCallback, ICallbackDelete
         }
         catch (Exception ex)
         {
-            // Any failure in this method ends here without calling CompleteOperation, so Windows
-            // gets no reply from this path.
+            // Any failure in this method ends here and the request is acknowledged as failed.
             _logger.LogError($"Callback_Delete: Exception caught: {ex.Message}", ex);
+            if (opInfoCreated)
+            {
+                CompleteOperation(opInfo, false);
+            }
         }
     }
 
