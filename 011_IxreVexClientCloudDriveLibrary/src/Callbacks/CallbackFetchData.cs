@@ -234,9 +234,12 @@ namespace IxreVex.Client.CloudDriveLibrary.Callbacks
                     _notificationService.HandleNotification(new FileOperationError("l_download", fileName, true, NotificationSeverity.Normal));
                     // A path is queued for a later retry only when dehydration fails now, and is
                     // never added twice; the retry runs when the connection comes back.
-                    if (!_pathsToDehydrate.Contains(fullPath) && !state.DehydratePlaceholder())
+                    lock (_pathsToDehydrate)
                     {
-                        _pathsToDehydrate.Add(fullPath);
+                        if (!_pathsToDehydrate.Contains(fullPath) && !state.DehydratePlaceholder())
+                        {
+                            _pathsToDehydrate.Add(fullPath);
+                        }
                     }
 
                     CompleteOperation(opInfo, NtStatus.STATUS_CLOUD_FILE_REQUEST_CANCELED);
@@ -264,9 +267,12 @@ namespace IxreVex.Client.CloudDriveLibrary.Callbacks
                         _windowsProcessHandlerService.KillActiveOfficeProcessWithOpenedFilePath(fullPath);
                     }
 
-                    if (!_pathsToDehydrate.Contains(fullPath) && !state.DehydratePlaceholder())
+                    lock (_pathsToDehydrate)
                     {
-                        _pathsToDehydrate.Add(fullPath);
+                        if (!_pathsToDehydrate.Contains(fullPath) && !state.DehydratePlaceholder())
+                        {
+                            _pathsToDehydrate.Add(fullPath);
+                        }
                     }
 
                     CompleteOperation(opInfo, NtStatus.STATUS_CLOUD_FILE_REQUEST_CANCELED);
@@ -371,6 +377,10 @@ namespace IxreVex.Client.CloudDriveLibrary.Callbacks
                     CancelationOperation(virtualFileId, relativePath, fullPath);
                     CompleteOperation(opInfo, NtStatus.STATUS_CLOUD_FILE_REQUEST_CANCELED);
                 }
+                else
+                {
+                    CompleteOperation(opInfo, NtStatus.STATUS_CLOUD_FILE_REQUEST_CANCELED);
+                }
 
                 _logger.LogError($"CallbackFetchData Exception caught: {ex.Message}");
             }
@@ -383,7 +393,7 @@ namespace IxreVex.Client.CloudDriveLibrary.Callbacks
             _externalDelegatesService.ExternalDelegates.OnFetchDataCancalationDelegate.Invoke(
                     virtualFileId, relativePath, 0, 0, fullPath)
                 .GetAwaiter();
-            _pathsToDehydrate.Add(fullPath);
+            lock (_pathsToDehydrate) { _pathsToDehydrate.Add(fullPath); }
 
             DehydrateAll();
         }
@@ -422,7 +432,8 @@ namespace IxreVex.Client.CloudDriveLibrary.Callbacks
             // passes, so this can block for a long time.
             while (_pathsToDehydrate.Count > 0)
             {
-                var paths = _pathsToDehydrate.ToList();
+                List<string> paths;
+                lock (_pathsToDehydrate) { paths = _pathsToDehydrate.ToList(); }
                 foreach (var path in paths)
                 {
                     using var state = new ExtendedPlaceholderState(path);
@@ -432,12 +443,12 @@ namespace IxreVex.Client.CloudDriveLibrary.Callbacks
                     if (ExtendedPlaceholderState.HasContent(path))
                     {
                         state.HydratePlaceholder();
-                        _pathsToDehydrate.Remove(path);
+                        lock (_pathsToDehydrate) { _pathsToDehydrate.Remove(path); }
                         continue;
                     }
                     if (state.DehydratePlaceholder())
                     {
-                        _pathsToDehydrate.Remove(path);
+                        lock (_pathsToDehydrate) { _pathsToDehydrate.Remove(path); }
                     }
                 }
 
