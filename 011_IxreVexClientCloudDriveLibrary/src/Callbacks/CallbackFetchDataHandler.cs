@@ -49,9 +49,13 @@ namespace IxreVex.Client.CloudDriveLibrary.Callbacks
                         // before the downloads do and their failures are not observed here.
                         if (fileState.IsPlaceholder && fileState.PlaceholderInfoStandard.InSyncState == CldApi.CF_IN_SYNC_STATE.CF_IN_SYNC_STATE_IN_SYNC)
                         {
-                            // fileState is disposed when the loop iteration ends, which can happen
-                            // before the started task runs HydratePlaceholder on it.
-                            _ = Task.Run(fileState.HydratePlaceholder);
+                            // The started task opens its own state for the file, because fileState
+                            // is disposed when the loop iteration ends.
+                            _ = Task.Run(() =>
+                            {
+                                using var hydrateState = new ExtendedPlaceholderState(filePath);
+                                hydrateState.HydratePlaceholder();
+                            });
                         }
                     }
                 }
