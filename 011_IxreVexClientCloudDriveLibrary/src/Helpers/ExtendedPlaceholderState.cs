@@ -492,15 +492,16 @@ namespace IxreVex.Client.CloudDriveLibrary.Helpers
             // Conversion needs to be done in a loop in order for it to be successful.
             bool conversionSuccess = true;
 
-            // Retries until ConvertToPlaceholder returns true. The method therefore blocks while
-            // conversion keeps failing, and its result is always true.
+            // Retries until ConvertToPlaceholder returns true or the attempts run out, and
+            // returns the result of the last attempt.
+            int attemptsLeft = 3;
             do
             {
                 conversionSuccess = ConvertToPlaceholder(markInSync, logger);
             }
-            while (conversionSuccess == false);
+            while (conversionSuccess == false && --attemptsLeft > 0);
 
-            return true;
+            return conversionSuccess;
         }
 
         public void Dispose()
