@@ -208,9 +208,10 @@ namespace IxreVex.Client.CloudDriveLibrary.Shell
                     {
                         // These lookups fill the lock state, the association types and
                         // _virtualFile, which SetExplorerCommands reads.
-                        GetHasUserWriteRights(path);
-                        GetVirtualFile(path);
+                        Task.Run(() => GetHasUserWriteRights(path)).GetAwaiter().GetResult();
+                        Task.Run(() => GetVirtualFile(path)).GetAwaiter().GetResult();
 
+                        _isShare = false;
                         if (att.HasFlag(SFGAO.SFGAO_FOLDER))
                         {
                             _isFolder = true;
@@ -218,7 +219,7 @@ namespace IxreVex.Client.CloudDriveLibrary.Shell
                             if (IsRootShare(path))
                             {
                                 // A share root is a folder whose parent directory is named "s".
-                                GetShare(path);
+                                Task.Run(() => GetShare(path)).GetAwaiter().GetResult();
                                 _isShare = true;
                                 return Vanara.PInvoke.HRESULT.S_OK;
                             }
