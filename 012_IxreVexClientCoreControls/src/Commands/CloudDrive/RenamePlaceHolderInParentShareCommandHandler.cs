@@ -38,7 +38,7 @@ namespace IxreVex.Client.Core.Controls.Commands.CloudDrive
             var oldFullPath = Path.Combine(_configService.CloudDriveContext.LocalRootFolder, path);
             // Both names are put into Unicode composed form with trailing whitespace removed, so
             // that a decomposed or space-padded name resolves to the same entry on disk.
-            var oldName = request.OldName.Normalize(NormalizationForm.FormC).TrimEnd();
+            var oldName = request.OldName?.Normalize(NormalizationForm.FormC).TrimEnd();
             var newName = request.VirtualFile.PublicName.Normalize(NormalizationForm.FormC).TrimEnd();
 
             // Both names must be a single path segment, so that neither the source nor the target
