@@ -33,8 +33,9 @@ public abstract class BaseFileCommandHandler<TCommand> where TCommand : BaseFile
     /// ovo treba konvertovati u server i zbog ProcessFileEvents i ApiClientGatewayService
     /// </summary>
     /// <param name="request"></param>
+    /// <param name="keepRequestParent">true where the caller has already set the server id of a new parent</param>
     /// <returns></returns>
-    protected async Task UpdateVirtualFileIdIfExists(BaseFileCommand request)
+    protected async Task UpdateVirtualFileIdIfExists(BaseFileCommand request, bool keepRequestParent = false)
     {
         string virtualFileId = request.Dto.RfVirtualFile.InternalName;
         var virtualFile = await _virtualFileRepository.GetVirtualFileById(virtualFileId);
@@ -44,7 +45,8 @@ public abstract class BaseFileCommandHandler<TCommand> where TCommand : BaseFile
             if (virtualFile != null)
             {
                 request.Dto.RfVirtualFile.InternalName = virtualFile.Id; // assigne server file id
-                request.Dto.RfVirtualFile.ParrentId = virtualFile.ParentId; // asign server parrentId
+                if (!keepRequestParent)
+                    request.Dto.RfVirtualFile.ParrentId = virtualFile.ParentId; // asign server parrentId
 
             }
         }

@@ -93,7 +93,7 @@ namespace IxreVex.Client.Core.Controls.Commands.Files
 
                 // This comes after parent resolution, so both the parent and the file IDs sent are
                 // server IDs.
-                await UpdateVirtualFileIdIfExists(request);
+                await UpdateVirtualFileIdIfExists(request, keepRequestParent: true);
                 var response = await _fileCacheService.MoveFileAsync(request.Dto, request.Share.Domain);
                 // A BadRequest is treated as success if the server already returns the file, for
                 // example when the move was applied earlier.
