@@ -111,8 +111,7 @@ namespace IxreVex.Client.Core.Controls.Commands.SessionEvents
 
             bool isFolder = System.IO.Directory.Exists(request?.FullPath);
 
-            // FileInfo.Length throws for a missing file, and the catch in Handle then returns
-            // false without storing anything.
+            // FileInfo.Length throws for a missing file, so a missing file is stored with size 0.
             System.IO.FileInfo fileInfo = new System.IO.FileInfo(request?.FullPath);
             string fileName = fileInfo.Name;
 
@@ -123,7 +122,7 @@ namespace IxreVex.Client.Core.Controls.Commands.SessionEvents
                 ActionStatus = Common.Enums.ActionStatus.Complete,
                 ActionType = Common.Enums.ActionType.SignalR,
                 StartTime = DateTime.Now,
-                Size = isFolder ? 0 : fileInfo.Length,
+                Size = isFolder || !fileInfo.Exists ? 0 : fileInfo.Length,
                 Message = request.CustomMessage,
                 FileName = fileName,
                 FilePath = request.FullPath,
