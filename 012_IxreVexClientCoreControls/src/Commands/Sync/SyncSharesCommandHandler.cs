@@ -237,10 +237,10 @@ public class SyncSharesCommandHandler : IRequestHandler<SyncSharesCommand>
                     // change readonly attribute for each file/folder in directory
                     if (!TryGetSharePath(item.sync.Name, out var rootPath))
                         continue;
-                    // A missing folder ends the whole check, so shares later in the list are not
-                    // processed in this run.
+                    // A missing folder skips only this share, so shares later in the list are
+                    // still processed in this run.
                     if (!System.IO.Directory.Exists(rootPath))
-                        return;
+                        continue;
 
                     List<string> lockedPaths = new List<string>();
                     // Locked paths are gathered only when write access is granted. Files locked by
@@ -555,8 +555,8 @@ public class SyncSharesCommandHandler : IRequestHandler<SyncSharesCommand>
                 var newPathValid = TryGetSharePath(share.Name, out var newPath);
 
                 // On a name change the row is updated only after the folder move succeeds. If the
-                // old folder is missing, the stored name stays old and the rename is tried again
-                // on the next sync.
+                // old folder is missing, the row takes a new name that resolves inside the root
+                // without moving a folder.
                 if (shareFromDb.Name != share.Name)
                 {
                     if (oldPathValid && newPathValid && Directory.Exists(oldPath))
@@ -575,6 +575,11 @@ public class SyncSharesCommandHandler : IRequestHandler<SyncSharesCommand>
                                 Notification = new Error("Error", "l_Rename", "l_ShareView")
                             }, cancellationToken);
                         }
+                    }
+                    else if (newPathValid && (!oldPathValid || !Directory.Exists(oldPath)))
+                    {
+                        await _shareRepository.UpdateShare(share);
+                        await _mediator.Publish(new ShareDiskUsageUpdatedNotification() { ShareId = share.Id, Action = ShareActionType.Rename, NewName = share.Name });
                     }
                 }
                 else
