@@ -177,6 +177,11 @@ public class VirtualFilesHelperResolver
         // top-level share.
         while (currentFile.ParentId != topLevelShareId)
         {
+            if (currentFile.ParentId == null)
+            {
+                return null;
+            }
+
             if (!virtualFilesDict.TryGetValue(currentFile.ParentId, out currentFile))
             {
                 // When a parent is not a known file, its id is looked up as a share and the walk
