@@ -28,7 +28,7 @@ namespace IxreVex.Client.Core
             {
                 return await next();
             }
-            catch (System.Threading.Tasks.TaskCanceledException)
+            catch (System.OperationCanceledException)
             {
                 throw;
             }
