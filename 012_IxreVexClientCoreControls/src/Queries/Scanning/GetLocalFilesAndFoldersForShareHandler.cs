@@ -159,7 +159,7 @@ namespace IxreVex.Client.Core.Controls.Queries.Scanning
 
                 // ToDictionary throws on duplicate ids. The outer catch then returns only what has
                 // been collected so far, and the placeholder pass is skipped.
-                var virtualFilesDict = request.VirtualFiles.ToDictionary(v => v.Id);
+                var virtualFilesDict = request.VirtualFiles.Where(v => v.Id != null).ToDictionary(v => v.Id);
                 var sharesDict = request.Shares.ToDictionary(s => s.Id);
 
                 foreach (var virtualFile in request.VirtualFiles)
@@ -247,7 +247,7 @@ namespace IxreVex.Client.Core.Controls.Queries.Scanning
             {
                 if(current == null) return null;
 
-                if (sharedVirtualFileToShareMap.TryGetValue(current.Id, out var nextShare))
+                if (current.Id != null && sharedVirtualFileToShareMap.TryGetValue(current.Id, out var nextShare))
                 {
                     // jump to other share ID
                     if (!virtualFileMap.TryGetValue(nextShare.Id, out var nextMap))
@@ -280,9 +280,15 @@ namespace IxreVex.Client.Core.Controls.Queries.Scanning
         {
             var allFilePaths = new ConcurrentBag<string>();
 
-            // This listing is not inside the try block. An inaccessible subfolder anywhere under
-            // the root throws out of the method.
-            var directories = Directory.EnumerateDirectories(rootFolder, "*", SearchOption.AllDirectories)
+            // This listing is not inside the try block. Inaccessible subfolders anywhere under
+            // the root are skipped.
+            var directories = Directory.EnumerateDirectories(rootFolder, "*", new EnumerationOptions
+                                       {
+                                           RecurseSubdirectories = true,
+                                           IgnoreInaccessible = true,
+                                           AttributesToSkip = 0,
+                                           MatchType = MatchType.Win32
+                                       })
                                        .ToList();
 
             // The root goes in first so that files lying directly in it are collected too.
