@@ -73,6 +73,7 @@ namespace IxreVex.Client.Core.Controls.Queries.Scanning
 
                 // 1) ParentId -> (NormalizedName -> VirtualFile)
                 var vfByParent_ByName = request.VirtualFiles
+                    .Where(v => v.ParentId != null)
                     .GroupBy(v => v.ParentId)
                     .ToDictionary(
                         g => g.Key,
