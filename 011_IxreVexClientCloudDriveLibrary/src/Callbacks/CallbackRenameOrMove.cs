@@ -65,6 +65,9 @@ namespace IxreVex.Client.CloudDriveLibrary.Callbacks
         /// <param name="CallbackParameters">Callback parameters.</param>
         public void Handle(in CF_CALLBACK_INFO CallbackInfo, in CF_CALLBACK_PARAMETERS CallbackParameters)
         {
+            // A single ACK_RENAME operation info is built up front, so every exit, including
+            // the early returns and the catch, acknowledges this same request.
+            var operationInfo = CloudDriveHelper.CreateOperationInfo(CallbackInfo, CF_OPERATION_TYPE.CF_OPERATION_TYPE_ACK_RENAME);
             try
             {
                 // The old path comes from the callback's own file info. The new path comes from
@@ -74,10 +77,6 @@ namespace IxreVex.Client.CloudDriveLibrary.Callbacks
 
                 var newFullPath = PathHelper.GetLocalFullPathFromNormalizedPath(_configService.CloudDriveContext, CallbackParameters.Rename.TargetPath);
                 var newRelativePath = PathHelper.GetRelativePath(_configService.CloudDriveContext, newFullPath);
-                
-                // A single ACK_RENAME operation info is built up front, so every exit, including
-                // the early returns, acknowledges this same request.
-                var operationInfo = CloudDriveHelper.CreateOperationInfo(CallbackInfo, CF_OPERATION_TYPE.CF_OPERATION_TYPE_ACK_RENAME);
 
                 // Moves into the Recycle Bin are acknowledged as successful. No remote call is
                 // made and no work is queued.
@@ -147,8 +146,8 @@ namespace IxreVex.Client.CloudDriveLibrary.Callbacks
                 // rename. A move that also changes the name takes the move branch.
                 if (Path.GetDirectoryName(oldFullPath) != Path.GetDirectoryName(newFullPath))
                 {
-                    // A missing delegate throws, and the catch below rethrows, so no
-                    // acknowledgement is sent for this request.
+                    // A missing delegate throws, and the catch below acknowledges the request
+                    // as failed.
                     if (_externalDelegatesService.ExternalDelegates.OnMoveLocalDelegate == null)
                     {
                         throw new Exception($"Callback_RenameOrMove: OnMoveLocalDelegate is not defined. Path: \"{newFullPath}\"");
@@ -207,9 +206,10 @@ namespace IxreVex.Client.CloudDriveLibrary.Callbacks
             }
             catch (Exception ex)
             {
-                // The exception is logged and rethrown to the native caller.
+                // The exception is logged and the request is acknowledged as failed; it is not
+                // rethrown into the native caller.
                 _logger.LogError($"Callback_RenameOrMove: Exception caught: " + ex.Message, ex);
-                throw;
+                CompleteOperation(operationInfo, false);
             }
         }
 
