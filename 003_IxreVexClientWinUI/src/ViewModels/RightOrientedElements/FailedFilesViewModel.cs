@@ -362,14 +362,22 @@ namespace IxreVex.Client.WinUI.ViewModels.RightOrientedElements
 			{
 				return;
 			}
-			int totalPages = await _mediator.Send(new GetCurrentSessionEventsPagesNumberQuery
-				{
-					PageSize = DefaultPageSize,
-					ActionStatuses = [Common.Enums.ActionStatus.Failed, Common.Enums.ActionStatus.Recovered], 
-					ActionTypes = [Common.Enums.ActionType.Delete, Common.Enums.ActionType.Share]
-				}
-			);
-			_totalPages = totalPages;
+			try
+			{
+				int totalPages = await _mediator.Send(new GetCurrentSessionEventsPagesNumberQuery
+					{
+						PageSize = DefaultPageSize,
+						ActionStatuses = [Common.Enums.ActionStatus.Failed, Common.Enums.ActionStatus.Recovered], 
+						ActionTypes = [Common.Enums.ActionType.Delete, Common.Enums.ActionType.Share]
+					}
+				);
+				_totalPages = totalPages;
+			}
+			catch (Exception ex)
+			{
+				_logger.LogError($"Error while counting failed files pages: {ex.Message}", ex);
+				return;
+			}
 			dispatcherQueue.TryEnqueue(() =>
 			{
 				try
