@@ -74,7 +74,16 @@ public class SplashViewModel : PageViewModel
         {
             if (isConnected)
             {
-                AuthenticationState state = await _mediator.Send(new CheckAuthorizationQuery());
+                AuthenticationState state;
+                try
+                {
+                    state = await _mediator.Send(new CheckAuthorizationQuery());
+                }
+                catch (Exception ex)
+                {
+                    _logger.LogError(ex, "Authorization check after reconnecting failed");
+                    return;
+                }
                 if (state == AuthenticationState.Authenticated)
                 {
                     _executeCommandRequestSchedulerService.Start();

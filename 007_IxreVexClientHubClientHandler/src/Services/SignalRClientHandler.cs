@@ -82,8 +82,15 @@ namespace IxreVex.Client.HubClientHandler.Services
                 {
                     // All hubs are dropped before reconnecting so stale connections from before
                     // the outage are not kept.
-                    await _mediator.Send(new DisconnectFromAllHubComand());
-                    await _mediator.Send(new ConnectToAllHubCommand());
+                    try
+                    {
+                        await _mediator.Send(new DisconnectFromAllHubComand());
+                        await _mediator.Send(new ConnectToAllHubCommand());
+                    }
+                    catch (Exception ex)
+                    {
+                        _logger.LogError(ex, "Reconnecting the hubs after the connection came back failed");
+                    }
                 }
             };
 
