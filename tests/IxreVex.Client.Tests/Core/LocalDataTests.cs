@@ -110,4 +110,26 @@ public class LocalDataTests
         // Validation runs outside the error handling, so the sender gets the error, not an empty share.
         await Assert.ThrowsAsync<ValidationException>(() => _mediator.Send(new GetLocalShareByIdQuery { Id = "" }));
     }
+
+    [Fact]
+    public async Task The_scan_lists_a_new_local_file_when_a_stored_record_has_no_parent_id()
+    {
+        var shareName = "Scan" + Guid.NewGuid().ToString("N");
+        var path = Path.Combine(TestServices.DriveFolder, shareName, "new.txt");
+        Directory.CreateDirectory(Path.GetDirectoryName(path)!);
+        File.WriteAllText(path, "hello");
+        var share = new Share { Id = "s1", Name = shareName, ShareType = IxreVex.Client.Common.Enums.Shares.ShareType.Normal };
+        var handler = new IxreVex.Client.Core.Controls.Queries.Scanning.GetLocalFilesAndFoldersForShareHandler(
+            TestServices.Provider.GetRequiredService<IxreVex.Client.CloudDriveLibrary.Interfaces.IConfigService>(),
+            Microsoft.Extensions.Logging.Abstractions.NullLogger<IxreVex.Client.Core.Controls.Queries.Scanning.GetLocalFilesAndFoldersForShareHandler>.Instance,
+            null!, _mapper, TestServices.Provider.GetRequiredService<IVirtualFileRepository>());
+
+        var found = await handler.Handle(new IxreVex.Client.Core.Controls.Queries.Scanning.GetLocalFilesAndFoldersForShareQuery
+        {
+            ShareId = "s1", Shares = [share], IsFirstRun = false,
+            VirtualFiles = [new VirtualFile { Id = "old", ShareId = "s1", ParentId = null, PublicName = "old.txt", IsFile = true }],
+        }, CancellationToken.None);
+
+        Assert.Contains(found, f => f.FullPath == path && !f.ExistInLocalDB);
+    }
 }

@@ -166,4 +166,31 @@ public class RepositoryTests
         Assert.Null(await new UserRepository(Scopes).GetCurrentUserAsync());
         Assert.NotNull(await new SettingsRepository(Scopes).GetSettings());
     }
+
+    [Fact]
+    public async Task Files_not_in_sync_started_state_include_a_file_without_a_parent()
+    {
+        var files = new VirtualFileRepository(Scopes);
+        await new ShareRepository(Scopes).AddShare(new Share { Id = "s1", Name = "Team" });
+        await files.AddVirtualFile(new VirtualFile { Id = "a", ShareId = "s1", ParentId = null, PublicName = "a.txt", IsFile = true });
+
+        Assert.Equal("a", Assert.Single(await files.GetAllFilesNotInSyncStartedState()).Id);
+    }
+
+    [Fact]
+    public async Task A_file_the_server_lists_under_another_folder_is_moved_there()
+    {
+        var files = new VirtualFileRepository(Scopes);
+        await new ShareRepository(Scopes).AddShare(new Share { Id = "s1", Name = "Team" });
+        await files.AddVirtualFiles(new List<VirtualFile?>
+        {
+            new() { Id = "d1", ShareId = "s1", ParentId = "s1", PublicName = "Docs" },
+            new() { Id = "d2", ShareId = "s1", ParentId = "s1", PublicName = "Plans" },
+            new() { Id = "a", ShareId = "s1", ParentId = "d1", PublicName = "a.txt", IsFile = true },
+        });
+
+        await files.SyncVirtualFilesByParentId(new[] { new VirtualFile { Id = "a", ShareId = "s1", ParentId = "d2", PublicName = "a.txt", IsFile = true } }, "d2");
+
+        Assert.Equal("d2", (await files.GetVirtualFileById("a"))!.ParentId);
+    }
 }

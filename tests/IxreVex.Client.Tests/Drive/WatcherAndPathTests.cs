@@ -4,6 +4,7 @@ using IxreVex.Client.CloudDriveLibrary.Interfaces.Callbacks;
 using IxreVex.Client.CloudDriveLibrary.Models;
 using IxreVex.Client.CloudDriveLibrary.Models.DTOs;
 using IxreVex.Client.CloudDriveLibrary.Services;
+using IxreVex.Client.Common.Helpers;
 using Microsoft.Extensions.Logging.Abstractions;
 
 namespace IxreVex.Client.Tests.Drive;
@@ -71,5 +72,15 @@ public class WatcherAndPathTests
         // Cloud Files callbacks report the path without the drive letter.
         var normalized = context.LocalRootFolderNormalized + "/Share/Docs/a.txt";
         Assert.Equal(full, PathHelper.GetLocalFullPathFromNormalizedPath(context, normalized));
+    }
+
+    [Fact]
+    public void The_parent_folder_is_relative_to_the_sync_root_and_empty_outside_it()
+    {
+        var root = Path.Combine(TestEnvironment.AppFolder, "s");
+
+        Assert.Equal("Team", PathUtility.GetParentDirectory(Path.Combine(root, "Team", "a.txt"), root + Path.DirectorySeparatorChar));
+        Assert.Equal(string.Empty, PathUtility.GetParentDirectory(Path.Combine(root, "a.txt"), root + Path.DirectorySeparatorChar));
+        Assert.Equal(string.Empty, PathUtility.GetParentDirectory(Path.Combine(root + "2", "Team", "a.txt"), root));
     }
 }

@@ -7,6 +7,7 @@ using IxreVex.Client.Infrastructure.Services;
 using IxreVex.ServerStandIn;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
@@ -26,6 +27,7 @@ public static class ServerHost
         {
             builder.WebHost.UseTestServer();
             builder.Logging.ClearProviders();
+            builder.Services.AddSingleton<IStartupFilter, PlainTextErrorFilter>();
         });
         app.StartAsync().GetAwaiter().GetResult();
         return app;
@@ -35,6 +37,9 @@ public static class ServerHost
 
     /// <summary>What the connection monitor reports; a test that goes offline sets it back.</summary>
     public static bool Online { get; set; } = true;
+
+    /// <summary>While set, /api calls to the domain get the status with a plain-text body, as from a proxy in front of the server.</summary>
+    public static (string Domain, int Status)? PlainTextError { get; set; }
 
     public static HttpMessageHandler CreateHandler() => _app.Value.GetTestServer().CreateHandler();
 
@@ -57,6 +62,25 @@ public static class ServerHost
         var authenticationService = provider.GetRequiredService<IAuthenticationService>();
         var oidcClient = (OidcClient)typeof(AuthenticationService).GetField("_oidcClient", BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(authenticationService)!;
         oidcClient.Options.HttpClientFactory = _ => new HttpClient(CreateHandler());
+    }
+
+    private class PlainTextErrorFilter : IStartupFilter
+    {
+        public Action<IApplicationBuilder> Configure(Action<IApplicationBuilder> next) => app =>
+        {
+            app.Use(async (context, nextMiddleware) =>
+            {
+                if (PlainTextError is { } error && context.Request.Path.StartsWithSegments("/api") && context.Request.Host.Host.EndsWith("." + error.Domain))
+                {
+                    context.Response.StatusCode = error.Status;
+                    context.Response.ContentType = "text/plain";
+                    await context.Response.WriteAsync("Access denied");
+                    return;
+                }
+                await nextMiddleware();
+            });
+            next(app);
+        };
     }
 
     private class OnlineMonitor : IInternetConnectionMonitorService

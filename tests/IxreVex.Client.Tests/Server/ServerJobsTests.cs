@@ -230,6 +230,46 @@ public class ServerJobsTests
     }
 
     [Fact]
+    public async Task A_move_queued_while_the_file_had_its_local_id_reaches_the_server_with_the_new_parent()
+    {
+        var shareDto = _server.AddShare(_domain, "Team");
+        var folder = _server.AddFile(shareDto.Id, shareDto.Id, "Docs", null);
+        var file = _server.AddFile(shareDto.Id, shareDto.Id, "a.txt", "hello"u8.ToArray());
+        // The finished upload stored the file under its server id, its local id beside it, and its old parent.
+        var stored = new VirtualFileDto { InternalName = file.InternalName, LocalVirtualFileId = "local-a", ShareId = shareDto.Id, ParrentId = shareDto.Id, PublicName = "a.txt", IsFile = true };
+        var share = await StoreLocallyAsync(shareDto, folder, stored);
+        await SignInAsync();
+        var team = Path.Combine(TestServices.DriveFolder, "Team");
+        var moved = new VirtualFileDto { InternalName = "local-a", ShareId = share.Id, ParrentId = folder.InternalName, PublicName = "a.txt", Path = Path.Combine(team, "a.txt"), NewPath = Path.Combine(team, "Docs", "a.txt") };
+
+        var (success, _) = await _mediator.Send(new MoveFileCommand { Share = share, Dto = Journal(ClientJournalEventType.Move, moved) });
+
+        Assert.True(success);
+        Assert.Equal(folder.InternalName, file.ParrentId);
+    }
+
+    [Fact]
+    public async Task A_rename_queued_under_local_ids_is_sent_with_the_server_ids_of_the_file_and_its_folder()
+    {
+        var shareDto = _server.AddShare(_domain, "Team");
+        var folder = _server.AddFile(shareDto.Id, shareDto.Id, "Docs", null);
+        var file = _server.AddFile(shareDto.Id, folder.InternalName!, "a.txt", "hello"u8.ToArray());
+        var storedFolder = new VirtualFileDto { InternalName = folder.InternalName, LocalVirtualFileId = "local-docs", ShareId = shareDto.Id, ParrentId = shareDto.Id, PublicName = "Docs" };
+        var storedFile = new VirtualFileDto { InternalName = file.InternalName, LocalVirtualFileId = "local-a", ShareId = shareDto.Id, ParrentId = folder.InternalName, PublicName = "a.txt", IsFile = true };
+        var share = await StoreLocallyAsync(shareDto, storedFolder, storedFile);
+        await SignInAsync();
+        var docs = Path.Combine(TestServices.DriveFolder, "Team", "Docs");
+        var renamed = new VirtualFileDto { InternalName = "local-a", ShareId = share.Id, ParrentId = "local-docs", PublicName = "b.txt", Path = Path.Combine(docs, "a.txt"), NewPath = Path.Combine(docs, "b.txt") };
+        var journal = Journal(ClientJournalEventType.Rename, renamed);
+
+        var (success, _) = await _mediator.Send(new RenameFileCommand { Share = share, Dto = journal });
+
+        Assert.True(success);
+        Assert.Equal("b.txt", file.PublicName);
+        Assert.Equal((file.InternalName, folder.InternalName), (journal.RfVirtualFile.InternalName, journal.RfVirtualFile.ParrentId));
+    }
+
+    [Fact]
     public async Task A_file_is_locked_and_unlocked_on_the_server()
     {
         var shareDto = _server.AddShare(_domain, "Team");
@@ -256,6 +296,29 @@ public class ServerJobsTests
 
         Assert.StartsWith($"https://share.{_domain}/l/", link!.FullLink);
         Assert.Equal(file.InternalName, _server.Links.Single().InternalName);
+    }
+
+    [Fact]
+    public async Task A_plain_text_error_body_comes_back_as_a_refusal_and_blocks_no_domain()
+    {
+        var share = _server.AddShare(_domain, "Team");
+        var file = _server.AddFile(share.Id, share.Id, "a.txt", "hello"u8.ToArray());
+        await SignInAsync();
+        var gateway = Provider.GetRequiredService<IClientGatewayService>();
+        ServerHost.PlainTextError = (_domain, 403);
+        try
+        {
+            var link = await gateway.CreatePublicLinkAsync(new CreatePublicLinkDto { ShareId = share.Id, InternalName = file.InternalName, DaysToExpire = 7 }, _domain);
+            var user = await gateway.GetUserAsync(UserId, _domain);
+
+            Assert.Empty(link!.FullLink);
+            Assert.Null(user.Id);
+        }
+        finally
+        {
+            ServerHost.PlainTextError = null;
+        }
+        Assert.DoesNotContain(_domain, Provider.GetRequiredService<DomainBlocklist>().GetBlockedDomains());
     }
 
     [Fact]
