@@ -1,14 +1,14 @@
 using MediatR;
 using IxreVex.Client.Data.Entities;
 
-namespace IxreVex.Client.Core.Controls.Queries.CommandRequests
+namespace IxreVex.Client.Core.Controls.Queries.CommandRequests;
+
+/// <summary>
+/// Query for the command request tied to a file, looked up by its local id first and by its virtual
+/// file id second.
+/// </summary>
+public record GetCommandRequestByLocalVirtualFileIdQuery : IRequest<CommandRequest?>
 {
-    /// <summary>
-    /// Carries both ids; this class shows no rule on which one must be set.
-    /// </summary>
-    public class GetCommandRequestByLocalVirtualFileIdQuery : IRequest<CommandRequest>
-    {
-        public string LocalVirtualFileId { get; set; } 
-        public string VirtualFileId { get; set; } 
-    }
+    public string LocalVirtualFileId { get; set; }
+    public string VirtualFileId { get; set; }
 }
