@@ -14,9 +14,9 @@ public interface ICommandRequestRepository
     Task UpsertCommandRequest(CommandRequest commandRequest);
     Task<CommandRequest?> GetCommandRequestByLocalVirtualFileId(string localVirtualFileId);
     /// <summary>
-    /// The second argument is named v as it stands; results depend on all three values together.
+    /// Results depend on all three values together.
     /// </summary>
-    Task<CommandRequest?> GetCommandRequestByLocalVirtualFileIdAndCommandName(string tempVirtualFileId, string v, string fullPath);
+    Task<CommandRequest?> GetCommandRequestByLocalVirtualFileIdAndCommandName(string tempVirtualFileId, string commandName, string fullPath);
     Task DeleteCommandRequests(List<CommandRequest> batch);
     Task<bool> HasAnyCommandRequests(string fullPath);
 

@@ -69,7 +69,7 @@ namespace IxreVex.Client.WinUI.ViewModels.RightOrientedElements
             // to AddOrRemoveShare. Every other action is a size change and goes through the
             // debounced UpdateShare path. AddOrRemoveShare is not awaited, so any exception it
             // throws is not observed here.
-            _notificationHandlerService.ShareDiskUsageUpdatedNotificationReceived += (object? sender, (string ShareId, long SizeOnDisk, ShareActionType Action, string NewName, bool IgnoreDebounce, long FileSize, bool isNeedRecalulation)
+            _notificationHandlerService.ShareDiskUsageUpdatedNotificationReceived += (object? sender, (string ShareId, long FileSize, ShareActionType Action, string NewName, bool IgnoreDebounce, long SizeOnDisk, bool isNeedRecalulation)
                 options) =>
             {
                 if (options.Action == ShareActionType.Add || options.Action == ShareActionType.Remove || options.Action == ShareActionType.Rename)
@@ -78,7 +78,7 @@ namespace IxreVex.Client.WinUI.ViewModels.RightOrientedElements
                 }
                 else
                 {
-                    UpdateShare(options.ShareId, options.IgnoreDebounce, options.SizeOnDisk, options.FileSize, options.isNeedRecalulation);
+                    UpdateShare(options.ShareId, options.IgnoreDebounce, options.FileSize, options.SizeOnDisk, options.isNeedRecalulation);
                 }
             };
 
