@@ -373,27 +373,27 @@ namespace IxreVex.Client.WinUI.ViewModels.RightOrientedElements
                 });
             }
         }
-        public void OnOpenCloseRenameClicked(ShareViewModelDto share, bool flag = false)
+        public void OnOpenCloseRenameClicked(ShareViewModelDto share, bool open = false)
         {
             var shareInList = _shares.FirstOrDefault(s => s.Id == share.Id);
             if (shareInList is not null)
             {
                 // Opening rename mode starts the edit box from the current name.
-                if (flag)
+                if (open)
                 {
                     shareInList.NewShareName = shareInList.Name;
                 }
                 // Only one row may be in rename mode at a time. Opening one closes any other that
-                // is open. Closing (flag false) touches only this row.
-                var renaming = flag ? _shares.ToList().FirstOrDefault(s => s.IsRename) : null;
+                // is open. Closing (open false) touches only this row.
+                var renaming = open ? _shares.ToList().FirstOrDefault(s => s.IsRename) : null;
                 var renamingIndex = -1;
-                if (renaming is not null && flag)
+                if (renaming is not null && open)
                 {
                     renamingIndex = _shares.IndexOf(renaming);
                     renaming.IsRename = false;
                 }
                 var index = _shares.IndexOf(shareInList);
-                shareInList.IsRename = flag;
+                shareInList.IsRename = open;
                 _dispatcherQueue.TryEnqueue(() =>
                 {
                     // Both rows are reassigned so each raises its own Replace and re-renders.
