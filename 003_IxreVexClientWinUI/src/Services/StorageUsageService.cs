@@ -120,7 +120,7 @@ public class StorageUsageService : IStorageUsageService
             }
             
             // Example: 250 used of 1000 total gives 250*100/1000 = 25; zero total gives 0.
-            share.UsedSpacePercentage = (int)(share.TotalSpaceInBytes != 0 ? (long)(share.UsedSpaceInBytes * 100) / share.TotalSpaceInBytes : 0);
+            share.UsedSpacePercentage = (int)(share.TotalSpaceInBytes != 0 ? share.UsedSpaceInBytes * 100 / share.TotalSpaceInBytes : 0);
         }
 
         return share;

@@ -120,8 +120,7 @@ namespace IxreVex.Client.CloudDriveLibrary.Helpers
             Attributes = findData.dwFileAttributes;
             LastWriteTime = findData.ftLastWriteTime.ToDateTime(DateTimeKind.Local);
             _placeholderInfoStandard = null;
-            var localFindData = findData;
-            FileSize = localFindData.FileSize;
+            FileSize = findData.FileSize;
             ETag = GenerateETag(LastWriteTime, FileSize);
         }
 

@@ -36,7 +36,7 @@ namespace IxreVex.Client.CloudDriveLibrary.Services
         /// Workers start inside this base constructor, so the overrides can be called before a
         /// derived constructor has finished.
         /// </summary>
-        public BaseQueueService(ILogger logger, int maxWorkerThreads = 5, bool waitOnRetry = false)
+        public BaseQueueService(ILogger logger, int maxWorkerThreads = DefaultMaxThreads, bool waitOnRetry = false)
         {
             _logger = logger;
             _maxWorkerThreads = maxWorkerThreads;

@@ -21,7 +21,7 @@ public class ClassFactory<T> : IClassFactoryOf, Ole32.IClassFactory
     {
         if (pUnkOuter != null)
         {
-            ppvObject = (object) null;
+            ppvObject = null;
             // Aggregation is refused, so a non-null outer unknown always yields no object and
             // CLASS_E_NOAGGREGATION.
             return HRESULT.CLASS_E_NOAGGREGATION;
@@ -30,12 +30,12 @@ public class ClassFactory<T> : IClassFactoryOf, Ole32.IClassFactory
         // E_NOINTERFACE and a null object.
         if (riid != Ole32.IID_IUnknown)
         {
-            ppvObject = (object) null;
+            ppvObject = null;
             return HRESULT.E_NOINTERFACE;
         }
         // Each call makes a fresh object through the supplied generator, so no instance is shared
         // between callers.
-        ppvObject = (object) this.m_gen();
+        ppvObject = this.m_gen();
         return HRESULT.S_OK;
     }
 

@@ -317,11 +317,10 @@ namespace IxreVex.Client.WinUI.ViewModels.RightOrientedElements
                     // This is the same instance, not a copy, so the name changes on the row
                     // itself. Reassigning the index afterwards only forces the Replace
                     // notification.
-                    var newShare = s;
-                    newShare.Name = newName;
+                    s.Name = newName;
                     _dispatcherQueue.TryEnqueue(() =>
                     {
-                        _shares[index] = newShare;
+                        _shares[index] = s;
                         Shares = _shares;
                     });
                 }

@@ -246,9 +246,8 @@ namespace IxreVex.Client.Core.Controls.Commands.Files
                         await UpdateVirtualFilesWithIdFromServer(request, returnedVirtualFile);
 
                         //Set te InternalName property to the actual VirtualFile Id for the Create Request
-                        var tempRequest = request;
-                        tempRequest.Dto.RfVirtualFile.InternalName = returnedVirtualFile.Id;
-                        var mappedCommandRequest = _mapper.Map<CommandRequest>(tempRequest);
+                        request.Dto.RfVirtualFile.InternalName = returnedVirtualFile.Id;
+                        var mappedCommandRequest = _mapper.Map<CommandRequest>(request);
                         commandRequest.RequestJson = mappedCommandRequest.RequestJson;
                         await _commandRequestRepository.UpsertCommandRequest(commandRequest);
 
