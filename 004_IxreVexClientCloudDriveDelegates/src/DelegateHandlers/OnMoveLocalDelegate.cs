@@ -110,8 +110,8 @@ namespace IxreVex.Client.CloudDriveDelegates.DelegateHandlers
             }
             var oldInfo = new FileInfo(oldPath);
             var newInfo = new FileInfo(newPath);
-            // This check runs after the move, so a file at the new path is either the moved file
-            // or the target it replaced; both cases set the replace flag.
+            // This runs before the move (NOTIFY_RENAME), so a file already at the new path is the
+            // target the move replaces.
             var isReplace = File.Exists(newPath);
 
             // Moves between shares are skipped here and leave the local record unchanged.
