@@ -1,4 +1,4 @@
-// Stand-in for the WinUIEx package (no registry here serves it): only the members 003 calls
+// Stand-in for the WinUIEx package (no registry here serves it): only the members the WinUI app calls
 // (WindowManager.Get, MinWidth, MinHeight, Window.Hide), done over the Windows App SDK's AppWindow.
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;

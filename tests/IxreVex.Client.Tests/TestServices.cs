@@ -35,7 +35,7 @@ using Prism.Events;
 namespace IxreVex.Client.Tests;
 
 /// <summary>
-/// The service provider as the program joins it (App.BuildServiceCollection): 012's registration
+/// The service provider as the program joins it (App.BuildServiceCollection): Core's registration
 /// extension, the library sets and App's registrations of the services that run off Windows. Built
 /// once per test run; Ioc.Default is configured with it.
 /// </summary>

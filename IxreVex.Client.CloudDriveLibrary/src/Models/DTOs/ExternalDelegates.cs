@@ -16,7 +16,7 @@ namespace IxreVex.Client.CloudDriveLibrary.Models.DTOs
 
     /// <summary>
     /// The calls the library makes into the application (server and database). The application
-    /// fills them in (004 DelegatesMapperService); the names are the ones producer and consumers use.
+    /// fills them in (CloudDriveDelegates' DelegatesMapperService); the names are the ones producer and consumers use.
     /// </summary>
     public class ExternalDelegates
     {
