@@ -370,17 +370,14 @@ namespace IxreVex.Client.CloudDriveLibrary.Callbacks
             {
                 // Cancellation wrapped by .Result arrives here as an AggregateException, so it is
                 // recognised by its message text and handled like a direct cancel; every exception
-                // is logged either way.
+                // completes the request and is logged either way.
                 if (ex.Message.Contains("The operation was canceled") || ex.Message.Contains("A task was canceled."))
                 {
                     _logger.LogError($"CallbackFetchData Exception caught: {ex.Message}");
                     CancelationOperation(virtualFileId, relativePath, fullPath);
-                    CompleteOperation(opInfo, NtStatus.STATUS_CLOUD_FILE_REQUEST_CANCELED);
                 }
-                else
-                {
-                    CompleteOperation(opInfo, NtStatus.STATUS_CLOUD_FILE_REQUEST_CANCELED);
-                }
+
+                CompleteOperation(opInfo, NtStatus.STATUS_CLOUD_FILE_REQUEST_CANCELED);
 
                 _logger.LogError($"CallbackFetchData Exception caught: {ex.Message}");
             }
