@@ -195,21 +195,29 @@ namespace IxreVex.Client.ApiClient.Clients
             string responseContent = await response.Content.ReadAsStringAsync();
             _logger.LogInformation($"Received response status: {response.StatusCode}");
 
-            T content = default;
-            try
-            {
-                content = JsonConvert.DeserializeObject<T>(responseContent);
-            }
-            catch (JsonException ex) when (!response.IsSuccessStatusCode)
-            {
-                _logger.LogWarning($"Could not parse error response body: {ex.Message}");
-            }
 
             return new ApiResponse<T>()
             {
                 StatusCode = response.StatusCode,
-                Content = content,
+                Content = DeserializeResponseContent<T>(response, responseContent),
             };
+        }
+
+        /// <summary>
+        /// A failed response whose body is not JSON (an error page, say) gives the default
+        /// content instead of throwing, so the caller still sees the status.
+        /// </summary>
+        private T DeserializeResponseContent<T>(HttpResponseMessage response, string responseContent)
+        {
+            try
+            {
+                return JsonConvert.DeserializeObject<T>(responseContent);
+            }
+            catch (JsonException ex) when (!response.IsSuccessStatusCode)
+            {
+                _logger.LogWarning($"Could not parse error response body: {ex.Message}");
+                return default;
+            }
         }
         /// <summary>
         /// Returns null when an exception is thrown, so callers must check for null as well as for
@@ -231,19 +239,10 @@ namespace IxreVex.Client.ApiClient.Clients
                 {
                     var responseContent = await response.Content.ReadAsStringAsync();
                     _logger.LogInformation($"Received response status code: {response.StatusCode} for GET {requestUrl}");
-                    T content = default;
-                    try
-                    {
-                        content = JsonConvert.DeserializeObject<T>(responseContent);
-                    }
-                    catch (JsonException ex) when (!response.IsSuccessStatusCode)
-                    {
-                        _logger.LogWarning($"Could not parse error response body: {ex.Message}");
-                    }
                     return new ApiResponse<T>()
                     {
                         StatusCode = response.StatusCode,
-                        Content = content
+                        Content = DeserializeResponseContent<T>(response, responseContent)
                     };
                 }
                 else
