@@ -31,12 +31,9 @@ public class CallbackDelete : BaseCallback, ICallbackDelete
     /// </summary>
     public void Handle(in CF_CALLBACK_INFO CallbackInfo, in CF_CALLBACK_PARAMETERS CallbackParameters)
     {
-        CF_OPERATION_INFO opInfo = default;
-        bool opInfoCreated = false;
+        CF_OPERATION_INFO opInfo = CloudDriveHelper.CreateOperationInfo(in CallbackInfo, CF_OPERATION_TYPE.CF_OPERATION_TYPE_ACK_DELETE);
         try
         {
-            opInfo = CloudDriveHelper.CreateOperationInfo(in CallbackInfo, CF_OPERATION_TYPE.CF_OPERATION_TYPE_ACK_DELETE);
-            opInfoCreated = true;
             var localPath = PathHelper.GetLocalFullPath(_configService.CloudDriveContext, CallbackInfo);
             var relativePath = PathHelper.GetRelativePath(_configService.CloudDriveContext, localPath);
 
@@ -92,10 +89,7 @@ public class CallbackDelete : BaseCallback, ICallbackDelete
         {
             // Any failure in this method ends here and the request is acknowledged as failed.
             _logger.LogError($"Callback_Delete: Exception caught: {ex.Message}", ex);
-            if (opInfoCreated)
-            {
-                CompleteOperation(opInfo, false);
-            }
+            CompleteOperation(opInfo, false);
         }
     }
 
