@@ -234,13 +234,7 @@ namespace IxreVex.Client.CloudDriveLibrary.Callbacks
                     _notificationService.HandleNotification(new FileOperationError("l_download", fileName, true, NotificationSeverity.Normal));
                     // A path is queued for a later retry only when dehydration fails now, and is
                     // never added twice; the retry runs when the connection comes back.
-                    lock (_pathsToDehydrate)
-                    {
-                        if (!_pathsToDehydrate.Contains(fullPath) && !state.DehydratePlaceholder())
-                        {
-                            _pathsToDehydrate.Add(fullPath);
-                        }
-                    }
+                    DehydrateOrQueueForRetry(fullPath, state);
 
                     CompleteOperation(opInfo, NtStatus.STATUS_CLOUD_FILE_REQUEST_CANCELED);
 
@@ -267,13 +261,7 @@ namespace IxreVex.Client.CloudDriveLibrary.Callbacks
                         _windowsProcessHandlerService.KillActiveOfficeProcessWithOpenedFilePath(fullPath);
                     }
 
-                    lock (_pathsToDehydrate)
-                    {
-                        if (!_pathsToDehydrate.Contains(fullPath) && !state.DehydratePlaceholder())
-                        {
-                            _pathsToDehydrate.Add(fullPath);
-                        }
-                    }
+                    DehydrateOrQueueForRetry(fullPath, state);
 
                     CompleteOperation(opInfo, NtStatus.STATUS_CLOUD_FILE_REQUEST_CANCELED);
 
@@ -380,6 +368,21 @@ namespace IxreVex.Client.CloudDriveLibrary.Callbacks
                 CompleteOperation(opInfo, NtStatus.STATUS_CLOUD_FILE_REQUEST_CANCELED);
 
                 _logger.LogError($"CallbackFetchData Exception caught: {ex.Message}");
+            }
+        }
+
+        /// <summary>
+        /// The list is shared with other callbacks and the connectivity event, so it is checked
+        /// and changed under its lock.
+        /// </summary>
+        private void DehydrateOrQueueForRetry(string fullPath, ExtendedPlaceholderState state)
+        {
+            lock (_pathsToDehydrate)
+            {
+                if (!_pathsToDehydrate.Contains(fullPath) && !state.DehydratePlaceholder())
+                {
+                    _pathsToDehydrate.Add(fullPath);
+                }
             }
         }
 
