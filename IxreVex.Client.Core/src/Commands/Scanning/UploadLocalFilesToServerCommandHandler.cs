@@ -137,14 +137,15 @@ public class UploadLocalFilesToServerCommandHandler(IMediator mediator,
 
                 // Directories get an end of file of 0; files take their current length, which also
                 // feeds the disk usage update below.
+                var isDirectory = Directory.Exists(fullPath);
                 var virtualFile = new Data.Entities.VirtualFile
                 {
                     Id = Guid.NewGuid().ToString("N"),
                     ShareId = share.Id,
                     PublicName = _fileInfo.Name.Normalize(),
-                    IsFile = !Directory.Exists(fullPath),
+                    IsFile = !isDirectory,
                     ParentId = parentId,
-                    EndOfFile = Directory.Exists(fullPath) ? 0 : _fileInfo.Length,
+                    EndOfFile = isDirectory ? 0 : _fileInfo.Length,
                     CreationTime = DateTime.Now,
                     LastAccessTime = DateTime.Now,
                     LastWriteTime = DateTime.Now,
