@@ -130,13 +130,15 @@ namespace IxreVex.Client.CloudDriveLibrary.Services
                 return;
             }
 
-            // Replacing drops any pending retry for the key. The new task still goes through the
-            // add path below.
+            // Replacing drops any pending retry for the key. A task still waiting in the queue
+            // takes the new task's place there (the worker runs the latest one); otherwise the new
+            // task goes through the add path below.
             if (TaskAlreadyExists(task))
             {
                 _logger.LogDebug($"Replacing existing task: {task.Type} for {task.FullPath}");
                 _pendingRetries.TryRemove(key, out _);
-                _queuedTasks[key] = task;
+                if (_queuedTasks.TryGetValue(key, out var queued) && _queuedTasks.TryUpdate(key, task, queued))
+                    return;
             }
 
             // Retried tasks are delayed only when _waitOnRetry is set. Otherwise they are queued
@@ -194,8 +196,9 @@ namespace IxreVex.Client.CloudDriveLibrary.Services
                     {
                         var key = GetTaskKey(task);
                         // The key is cleared before the task runs, so the same task can be queued
-                        // again while it executes.
-                        _queuedTasks.TryRemove(key, out _);
+                        // again while it executes. The entry holds the latest task for the key.
+                        if (_queuedTasks.TryRemove(key, out var latest))
+                            task = latest;
 
                         _logger.LogInformation($"Processing task: {task.Type} for {task.FullPath}");
                         await InvokeTaskMethodAsync(task);

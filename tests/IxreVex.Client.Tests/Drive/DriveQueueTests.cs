@@ -61,7 +61,7 @@ public class DriveQueueTests : IDisposable
     }
 
     [Fact]
-    public void Replacing_a_queued_task_queues_the_new_task_through_the_add_path()
+    public void Replacing_a_queued_task_runs_it_once_with_the_latest_payload()
     {
         var folders = _provider.GetRequiredService<IFolderOperationsQueueService>();
         _folderCreate.Gate.Reset(); // the queue's one worker waits on the first task
@@ -76,7 +76,8 @@ public class DriveQueueTests : IDisposable
         folders.EnqueueTask(second);
         _folderCreate.Gate.Set();
 
-        Assert.True(Wait.Until(() => _folderCreate.Handled.Count >= 3));
-        Assert.Equal(new[] { "busy", "old", "new" }, _folderCreate.Handled.Select(h => h.RelativePath));
+        Assert.True(Wait.Until(() => _folderCreate.Handled.Count >= 2));
+        Thread.Sleep(1500);
+        Assert.Equal(new[] { "busy", "new" }, _folderCreate.Handled.Select(h => h.RelativePath));
     }
 }
