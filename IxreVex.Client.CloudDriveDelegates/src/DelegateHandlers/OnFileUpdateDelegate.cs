@@ -88,9 +88,9 @@ namespace IxreVex.Client.CloudDriveDelegates.DelegateHandlers
             if (fileInfo != null)
             {
                 long fileSize = fileInfo.Length;
-                // A size equal to the recorded end of file is treated as no change, so an edit
-                // that keeps the length the same is never uploaded.
-                if (virtualFile.EndOfFile == fileInfo.Length)
+                // As in the local scan, a file with the recorded size and write time is treated
+                // as unchanged; an edit that keeps the length still has a new write time.
+                if (virtualFile.EndOfFile == fileInfo.Length && virtualFile.LastWriteTime.Ticks == fileInfo.LastWriteTimeUtc.Ticks)
                 {
                     return;
                 }

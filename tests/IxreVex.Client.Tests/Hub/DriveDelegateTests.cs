@@ -111,6 +111,18 @@ public class DriveDelegateTests
     }
 
     [Fact]
+    public async Task A_local_edit_that_keeps_the_length_is_queued_for_upload()
+    {
+        HubTestData.SeedFile("f1", "s1", "a.txt");
+        var path = Path.Combine(TeamFolder, "a.txt");
+        File.WriteAllText(path, "y"); // the stored file is one byte long too
+
+        await Delegates.OnFileUpdateDelegate(path, "Team\\a.txt");
+
+        Assert.Equal("UploadFileCommand", Assert.Single(await TestServices.Provider.GetRequiredService<ICommandRequestRepository>().GetCommandRequests()).CommandName);
+    }
+
+    [Fact]
     public async Task A_session_log_status_the_drive_sends_updates_its_entry()
     {
         var path = Path.Combine(TeamFolder, "a.txt");
