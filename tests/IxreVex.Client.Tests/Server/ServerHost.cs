@@ -38,8 +38,8 @@ public static class ServerHost
     /// <summary>What the connection monitor reports; a test that goes offline sets it back.</summary>
     public static bool Online { get; set; } = true;
 
-    /// <summary>While set, /api calls to the domain get the status with a plain-text body, as from a proxy in front of the server.</summary>
-    public static (string Domain, int Status)? PlainTextError { get; set; }
+    /// <summary>While set, /api calls to the domain (with the method, when one is given) get the status with a plain-text body, as from a proxy in front of the server.</summary>
+    public static (string Domain, int Status, string? Method)? PlainTextError { get; set; }
 
     public static HttpMessageHandler CreateHandler() => _app.Value.GetTestServer().CreateHandler();
 
@@ -70,7 +70,7 @@ public static class ServerHost
         {
             app.Use(async (context, nextMiddleware) =>
             {
-                if (PlainTextError is { } error && context.Request.Path.StartsWithSegments("/api") && context.Request.Host.Host.EndsWith("." + error.Domain))
+                if (PlainTextError is { } error && context.Request.Path.StartsWithSegments("/api") && context.Request.Host.Host.EndsWith("." + error.Domain) && (error.Method == null || context.Request.Method == error.Method))
                 {
                     context.Response.StatusCode = error.Status;
                     context.Response.ContentType = "text/plain";

@@ -249,6 +249,27 @@ public class ServerJobsTests
     }
 
     [Fact]
+    public async Task A_move_the_server_refuses_fails_while_the_server_keeps_the_file_in_its_old_folder()
+    {
+        var shareDto = _server.AddShare(_domain, "Team");
+        var file = _server.AddFile(shareDto.Id, shareDto.Id, "a.txt", "hello"u8.ToArray());
+        var share = await StoreLocallyAsync(shareDto, file);
+        await SignInAsync();
+        var moved = new VirtualFileDto { InternalName = file.InternalName, ShareId = share.Id, ParrentId = "docs", PublicName = "a.txt" };
+        ServerHost.PlainTextError = (_domain, 400, "PUT");
+        try
+        {
+            var (success, _) = await _mediator.Send(new MoveFileCommand { Share = share, Dto = Journal(ClientJournalEventType.Move, moved) });
+
+            Assert.False(success);
+        }
+        finally
+        {
+            ServerHost.PlainTextError = null;
+        }
+    }
+
+    [Fact]
     public async Task A_rename_queued_under_local_ids_is_sent_with_the_server_ids_of_the_file_and_its_folder()
     {
         var shareDto = _server.AddShare(_domain, "Team");
@@ -305,7 +326,7 @@ public class ServerJobsTests
         var file = _server.AddFile(share.Id, share.Id, "a.txt", "hello"u8.ToArray());
         await SignInAsync();
         var gateway = Provider.GetRequiredService<IClientGatewayService>();
-        ServerHost.PlainTextError = (_domain, 403);
+        ServerHost.PlainTextError = (_domain, 403, null);
         try
         {
             var link = await gateway.CreatePublicLinkAsync(new CreatePublicLinkDto { ShareId = share.Id, InternalName = file.InternalName, DaysToExpire = 7 }, _domain);

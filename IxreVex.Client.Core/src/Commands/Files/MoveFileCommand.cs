@@ -95,12 +95,12 @@ namespace IxreVex.Client.Core.Controls.Commands.Files
                 // server IDs.
                 await UpdateVirtualFileIdIfExists(request, keepRequestParent: true);
                 var response = await _fileCacheService.MoveFileAsync(request.Dto, request.Share.Domain);
-                // A BadRequest is treated as success if the server already returns the file, for
-                // example when the move was applied earlier.
+                // A BadRequest is treated as success if the server already lists the file under
+                // the new parent, for example when the move was applied earlier.
                 if (response is { StatusCode: HttpStatusCode.BadRequest })
                 {
                     var parentId = await _clientGatewayService.GetVirtualFileAsync(request.Share.Domain, request.Share.Id, request.Dto.RfVirtualFile.InternalName);
-                    if (parentId != null)
+                    if (parentId != null && parentId.ParrentId == request.Dto.RfVirtualFile.ParrentId)
                     {
                         return (true, null);
                     }
