@@ -235,7 +235,7 @@ namespace IxreVex.Client.HubClientHandler.Services
                     {
                         try
                         {
-                            fileInfo.Attributes = FileAttributes.Normal; // normalize to writable
+                            fileInfo.IsReadOnly = false; // normalize to writable
                         }
                         catch (Exception ex)
                         {
@@ -361,7 +361,7 @@ namespace IxreVex.Client.HubClientHandler.Services
                     var shouldMarkReadOnly = (wasReadOnly && message.ClientJournalEventType != ClientJournalEventType.UnlockFile) || share.ShareAssociationType == ShareAssociationType.Read;
                     try
                     {
-                        finalInfo.Attributes = shouldMarkReadOnly ? FileAttributes.ReadOnly : FileAttributes.Normal;
+                        finalInfo.IsReadOnly = shouldMarkReadOnly;
                     }
                     catch (Exception ex)
                     {
