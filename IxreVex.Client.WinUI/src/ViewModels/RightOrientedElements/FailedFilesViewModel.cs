@@ -289,7 +289,8 @@ namespace IxreVex.Client.WinUI.ViewModels.RightOrientedElements
 				{
 					try
 					{
-						_sessionEventFailedFiles![index] = sessionEventDto;
+						// Looked up again here: a row inserted by an earlier queued add moves it.
+						_sessionEventFailedFiles![_sessionEventFailedFiles.IndexOf(current!)] = sessionEventDto;
 						SessionEventFailedFiles = _sessionEventFailedFiles;
 					}
 					catch (Exception ex)
@@ -469,7 +470,7 @@ namespace IxreVex.Client.WinUI.ViewModels.RightOrientedElements
 		}
 
 		private async Task<bool> CopyDirectoryIncludingRoot(string sourceDir, string destinationRoot) {
-			if(CheckDestinationPath(destinationRoot)) {
+			if(Directory.Exists(sourceDir) && CheckDestinationPath(destinationRoot)) {
 				// Trimming the trailing separator keeps GetFileName from returning an empty name,
 				// so "C:\x\Docs\" still copies into "<dest>\Docs".
 				string folderName = Path.GetFileName(sourceDir.TrimEnd(Path.DirectorySeparatorChar));
@@ -481,8 +482,8 @@ namespace IxreVex.Client.WinUI.ViewModels.RightOrientedElements
 		}
 
 		private async Task CopyDirectoryAsync(string sourceDirectory, string targetDirectory, bool copySubDirectories = true, System.Threading.CancellationToken ct = default) {
-			// A missing source folder copies nothing, but the caller still receives true from
-			// CopyDirectoryIncludingRoot.
+			// A missing source folder copies nothing; CopyDirectoryIncludingRoot returns false for
+			// a missing root before calling this.
 			if (!Directory.Exists(sourceDirectory))
 			{
 				return;
@@ -578,17 +579,25 @@ namespace IxreVex.Client.WinUI.ViewModels.RightOrientedElements
 				//is folder type
 				if (item.IsFolder)
 				{
-					// Copying stops with false when the destination lies inside the synced drive
-					// root, and then nothing is deleted or marked recovered.
-					bool isCopied = await CopyDirectoryIncludingRoot(item.FilePath, recoveryFolderPath);
-					if (isCopied) {
-						if (item.ActionType == Common.Enums.ActionType.Delete) {
-							// The source folder is deleted only for failed deletes, and only after
-							// the whole tree was copied; a failed share keeps its folder in the
-							// drive.
-							Directory.Delete(item.FilePath, true);
+					try
+					{
+						// Copying stops with false when the destination lies inside the synced drive
+						// root or the folder is gone, and then nothing is deleted or marked recovered.
+						bool isCopied = await CopyDirectoryIncludingRoot(item.FilePath, recoveryFolderPath);
+						if (isCopied) {
+							if (item.ActionType == Common.Enums.ActionType.Delete) {
+								// The source folder is deleted only for failed deletes, and only after
+								// the whole tree was copied; a failed share keeps its folder in the
+								// drive.
+								Directory.Delete(item.FilePath, true);
+							}
+						} else {
+							return false;
 						}
-                    } else {
+					}
+					catch (Exception ex)
+					{
+						_logger.LogError("Could not copy folder for recovery " + item.FilePath + ". " + ex.Message);
 						return false;
 					}
 				}
@@ -618,7 +627,9 @@ namespace IxreVex.Client.WinUI.ViewModels.RightOrientedElements
 
 								string path = PathHelper.GetRelativePath(_configService.CloudDriveContext, item.FilePath);
 								VirtualFile? virtualFile = await _mediator.Send(new GetLocalVirtualFileByPathQuery { Path = path });
-								if (virtualFile is not null)
+								// A failed share keeps its record, which rebuilds the placeholder
+								// below.
+								if (virtualFile is not null && item.ActionType == Common.Enums.ActionType.Delete)
 								{
 									await _mediator.Send(new DeletePermanentlyLocalVirtualFileCommand { Id = virtualFile.Id });
 								}
