@@ -280,10 +280,15 @@ public class SessionLogViewModel : PageViewModel
             return;
         }
 
-        // The index is worked out before the queued action runs, so it points to the position at
-        // the time of lookup.
+        // The index is looked up again when the queued action runs, since a row inserted by an
+        // add queued before it moves the event down (or off the page).
         dispatcherQueue.TryEnqueue(() =>
         {
+            index = _sessionEventFiles.IndexOf(existingItem);
+            if (index < 0)
+            {
+                return;
+            }
             _sessionEventFiles[index] = sessionEventDto;
 
             //force UI redraw
