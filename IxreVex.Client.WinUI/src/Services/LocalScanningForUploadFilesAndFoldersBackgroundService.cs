@@ -211,39 +211,49 @@ public class LocalScanningForUploadFilesAndFoldersBackgroundService : ILocalScan
             if (!UploadInFlightTracker.TryReserve(filePath))
                 continue;
 
-            if (await _mediator.Send(new HasAnyCommandRequestsQuery
+            try
             {
-                FullPath = filePath
-            }, token))
-            {
-                UploadInFlightTracker.Release(filePath);
-                continue;
-            }
-
-            // Relative to the configured local root; a path outside the root comes back with ".."
-            // segments.
-            string relativePath = Path.GetRelativePath(_configService.CloudDriveContext.LocalRootFolder, filePath);
-
-            // 🔹 Handle updated files
-            if (file.IsUpdated)
-            {
-                EnqueueFile(OperationType.FileUpdate, filePath, relativePath);
-                continue;
-            }
-
-            // 🔹 Handle folders
-            if ((File.GetAttributes(filePath) & FileAttributes.Directory) == FileAttributes.Directory)
-            {
-                _folderOperationsQueueService.EnqueueTask(new QueueTask
+                if (await _mediator.Send(new HasAnyCommandRequestsQuery
                 {
-                    Type = OperationType.FolderCreate,
-                    FullPath = filePath,
-                    RelativePath = relativePath,
-                });
+                    FullPath = filePath
+                }, token))
+                {
+                    UploadInFlightTracker.Release(filePath);
+                    continue;
+                }
+
+                // Relative to the configured local root; a path outside the root comes back with ".."
+                // segments.
+                string relativePath = Path.GetRelativePath(_configService.CloudDriveContext.LocalRootFolder, filePath);
+
+                // 🔹 Handle updated files
+                if (file.IsUpdated)
+                {
+                    EnqueueFile(OperationType.FileUpdate, filePath, relativePath);
+                    continue;
+                }
+
+                // 🔹 Handle folders
+                if ((File.GetAttributes(filePath) & FileAttributes.Directory) == FileAttributes.Directory)
+                {
+                    _folderOperationsQueueService.EnqueueTask(new QueueTask
+                    {
+                        Type = OperationType.FolderCreate,
+                        FullPath = filePath,
+                        RelativePath = relativePath,
+                    });
+                }
+                else
+                {
+                    EnqueueFile(OperationType.FileCreate, filePath, relativePath);
+                }
             }
-            else
+            catch
             {
-                EnqueueFile(OperationType.FileCreate, filePath, relativePath);
+                // The reservation is only released when the queued upload runs; a path that was
+                // never queued gives it back here, so a later scan takes it again.
+                UploadInFlightTracker.Release(filePath);
+                throw;
             }
         }
     }
