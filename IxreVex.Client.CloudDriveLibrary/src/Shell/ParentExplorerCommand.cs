@@ -78,7 +78,12 @@ namespace IxreVex.Client.CloudDriveLibrary.Shell
 
             // The flag is set before the delegate runs so that SetExplorerCommands leaves out the
             // link commands while the link page is open. It is cleared here only when the delegate
-            // returns false.
+            // returns false. A menu built before the page opened (or kept while offline) still
+            // offers the commands, so a click there is ignored: the one page keeps its file.
+            if (PublicLinksHelper.IsOpenPublicLinkViewPage)
+            {
+                return;
+            }
             PublicLinksHelper.IsOpenPublicLinkViewPage = true;
 
             bool result = await _externalDelegatesService.ExternalDelegates.OnCreatePublicLinkDelegate.Invoke(relativePath, createPublicLinkInClipboard);

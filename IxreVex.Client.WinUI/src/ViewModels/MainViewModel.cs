@@ -146,8 +146,8 @@ namespace IxreVex.Client.WinUI.ViewModels
 
 
         /// <summary>
-        /// The view model is shared, so opening a second link dialog overwrites the values seen by
-        /// one that is already open.
+        /// The view model is shared, so one link dialog is open at a time: CreatePublicLink sends no
+        /// second request while one is open.
         /// </summary>
         private async Task ShowPublicLinkDialog(string domain,VirtualFileDto virtualFile, CompanyDto companySettings, bool createPublicLinkInClipboard)
         {
